@@ -19,6 +19,7 @@ namespace Lanlerix.Combat
         /// SlamWave has no upper-layer clip in ZhdanAnimator.StateFor.
         /// </summary>
         SlamWave,
+        Fire,            // огонь: поджог догорел
     }
 
     /// <summary>Фаза удара.</summary>

@@ -249,7 +249,7 @@ namespace Lanlerix.Enemies
             {
                 health = 0f;
                 if (PlayerTarget.Fuel != null) PlayerTarget.Fuel.Add(PlayerTarget.fuelPerBurnKill);
-                Die(default);
+                Die(new HitInfo { kind = AttackKind.Fire });
             }
         }
 

@@ -1,7 +1,6 @@
 using Lanlerix.Audio;
 using Lanlerix.Combat;
 using UnityEngine;
-using UnityEngine.AI;
 using UnityEngine.Rendering;
 
 namespace Lanlerix.Enemies

@@ -1,4 +1,3 @@
-using Lanlerix.Spells;
 using UnityEngine;
 
 namespace Lanlerix.Enemies

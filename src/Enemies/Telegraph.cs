@@ -1,6 +1,5 @@
 using Lanlerix.Audio;
 using Lanlerix.Movement;
-using Lanlerix.Spells;
 using Lanlerix.Vfx;
 using UnityEngine;
 

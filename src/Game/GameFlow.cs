@@ -6,7 +6,6 @@ using Lanlerix.Movement;
 using Lanlerix.Style;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 
 namespace Lanlerix.Game
 {

@@ -386,7 +386,7 @@ namespace Lanlerix.Vfx
             if (movement != null && movement.IsGrounded && vel.y < 0f) vel.y = 0f;
 
             var kind = combat != null ? combat.CurrentAttack : AttackKind.None;
-            var phase = combat != null ? combat.Phase : AttackPhase.None;
+            var phase = combat != null ? combat.Phase : AttackPhase.Idle;
             float charge = combat != null && phase == AttackPhase.Charging ? combat.Charge01 : 0f;
             bool dash = movement != null && movement.IsDashing;
 

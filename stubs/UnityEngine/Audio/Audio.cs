@@ -1,0 +1,144 @@
+// Stand-in for Unity's engine API (headless, for building and running the game without Unity).
+using System;
+
+namespace UnityEngine
+{
+    public enum AudioRolloffMode { Logarithmic = 0, Linear = 1, Custom = 2 }
+
+    /// <summary>Silent: only the sample count, rate and channels are kept.</summary>
+    public sealed class AudioClip : Object
+    {
+        int sampleCount, rate, channelCount;
+
+        AudioClip() { }
+
+        /// <summary>Seconds: samples / frequency.</summary>
+        public float length => rate > 0 ? (float)sampleCount / rate : 0f;
+        public int samples => sampleCount;
+        public int frequency => rate;
+        public int channels => channelCount;
+
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
+        {
+            if (lengthSamples <= 0 || channels <= 0 || frequency <= 0) throw new ArgumentException("AudioClip.Create needs positive lengthSamples, channels and frequency");
+            return new AudioClip { name = name, sampleCount = lengthSamples, channelCount = channels, rate = frequency };
+        }
+    }
+
+    /// <summary>
+    /// Plays nothing, but keeps time: a started clip counts as playing until clip.length / |pitch|
+    /// seconds of unscaled time have passed (never ending when looping), or Stop, or a new clip.
+    /// AudioListener.pause does not hold the time back here.
+    /// </summary>
+    public sealed class AudioSource : Behaviour
+    {
+        AudioClip clipRef;
+        float vol = 1f, pitchValue = 1f;
+        bool looping, onAwake = true, ignorePause, muted;
+        float blend, doppler = 1f, minDist = 1f, maxDist = 500f;
+        int prio = 128;
+        AudioRolloffMode rolloff = AudioRolloffMode.Logarithmic;
+
+        // Playback: runtime state, not copied by Instantiate.
+        [NonSerialized] bool playing;
+        [NonSerialized] float startReal;   // Time.unscaledTime at the last (re)start
+        [NonSerialized] float startPos;    // clip seconds at startReal
+
+        /// <summary>Assigning a different clip stops playback.</summary>
+        public AudioClip clip
+        {
+            get => clipRef;
+            set
+            {
+                if (!ReferenceEquals(clipRef, value)) { playing = false; startPos = 0f; }
+                clipRef = value;
+            }
+        }
+
+        public float volume { get => vol; set => vol = Mathf.Clamp01(value); }
+
+        /// <summary>Changing pitch keeps the current playback position.</summary>
+        public float pitch
+        {
+            get => pitchValue;
+            set { Rebase(Position); pitchValue = value; }
+        }
+
+        public bool loop { get => looping; set => looping = value; }
+        public bool playOnAwake { get => onAwake; set => onAwake = value; }
+        public float spatialBlend { get => blend; set => blend = Mathf.Clamp01(value); }
+        public int priority { get => prio; set => prio = value; }
+        public bool ignoreListenerPause { get => ignorePause; set => ignorePause = value; }
+        public AudioRolloffMode rolloffMode { get => rolloff; set => rolloff = value; }
+        public float dopplerLevel { get => doppler; set => doppler = value; }
+        public float minDistance { get => minDist; set => minDist = value; }
+        public float maxDistance { get => maxDist; set => maxDist = value; }
+        public bool mute { get => muted; set => muted = value; }
+
+        /// <summary>Playback position in clip seconds.</summary>
+        public float time
+        {
+            get => Position;
+            set => Rebase(Mathf.Clamp(value, 0f, clipRef != null ? clipRef.length : 0f));
+        }
+
+        public bool isPlaying
+        {
+            get
+            {
+                if (!playing || clipRef == null || clipRef.length <= 0f || !enabled || !gameObject.activeInHierarchy) return false;
+                return looping || Unwrapped < clipRef.length;
+            }
+        }
+
+        internal override void OnEngineAwake()
+        {
+            if (onAwake && clipRef != null && enabled) Play();
+        }
+
+        /// <summary>Starts the clip from the beginning; needs a clip and an enabled source on an active object.</summary>
+        public void Play()
+        {
+            if (clipRef == null) return;
+            if (!enabled || !gameObject.activeInHierarchy)
+            {
+                Debug.LogWarning("Can not play a disabled audio source");
+                return;
+            }
+            playing = true;
+            Rebase(0f);
+        }
+
+        public void Stop()
+        {
+            playing = false;
+            startPos = 0f;
+        }
+
+        float Unwrapped => startPos + (Time.unscaledTime - startReal) * Mathf.Abs(pitchValue);
+
+        float Position
+        {
+            get
+            {
+                if (!playing || clipRef == null) return startPos;
+                float len = clipRef.length, p = Unwrapped;
+                if (looping) return len > 0f ? p % len : 0f;
+                return p < len ? p : 0f;   // a finished clip is back at the start
+            }
+        }
+
+        void Rebase(float position)
+        {
+            startPos = position;
+            startReal = Time.unscaledTime;
+        }
+    }
+
+    /// <summary>The ear of the scene; only its static volume and pause are kept.</summary>
+    public sealed class AudioListener : Behaviour
+    {
+        public static float volume { get; set; } = 1f;
+        public static bool pause { get; set; }
+    }
+}

@@ -1,0 +1,207 @@
+// Stand-in for Unity's engine API (headless, for building and running the game without Unity).
+using System;
+using System.Collections.Generic;
+using UnityEngine.InputSystem;
+
+namespace UnityEngine
+{
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+
+    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+
+    public enum ScaleMode { StretchToFill, ScaleAndCrop, ScaleToFit }
+
+    public enum EventType { MouseDown = 0, MouseUp = 1, MouseDrag = 3, Repaint = 7, Layout = 8, Used = 12 }
+
+    public class GUIStyleState
+    {
+        public Color textColor = Color.black;
+        public Texture2D background;
+    }
+
+    /// <summary>Plain data: nothing is measured or rendered.</summary>
+    public class GUIStyle
+    {
+        public static GUIStyle none => new GUIStyle();
+
+        public int fontSize;
+        public FontStyle fontStyle;
+        public TextAnchor alignment;
+        public bool wordWrap, richText;
+        public GUIStyleState normal { get; set; } = new GUIStyleState();
+
+        public GUIStyle() { }
+
+        public GUIStyle(GUIStyle other)
+        {
+            fontSize = other.fontSize;
+            fontStyle = other.fontStyle;
+            alignment = other.alignment;
+            wordWrap = other.wordWrap;
+            richText = other.richText;
+            normal = new GUIStyleState { textColor = other.normal.textColor, background = other.normal.background };
+        }
+    }
+
+    public sealed class GUISkin
+    {
+        public GUIStyle label = new GUIStyle { normal = { textColor = Color.white } };
+        public GUIStyle button = new GUIStyle { alignment = TextAnchor.MiddleCenter, normal = { textColor = Color.white } };
+        public GUIStyle box = new GUIStyle { normal = { textColor = Color.white } };
+    }
+
+    public class GUIContent
+    {
+        public static readonly GUIContent none = new GUIContent("");
+        public string text;
+        public GUIContent(string text) { this.text = text; }
+    }
+
+    public sealed class Event
+    {
+        public static Event current { get; internal set; }
+
+        public EventType type { get; set; }
+        public int button { get; internal set; }
+        internal Vector2 screenMouse;
+
+        /// <summary>The pointer in the current GUI space: through GUI.matrix and the open groups.</summary>
+        public Vector2 mousePosition => (Vector2)GUI.matrix.inverse.MultiplyPoint3x4(screenMouse) - GUI.groupOffset;
+
+        public void Use() => type = EventType.Used;
+    }
+
+    public static class GUIUtility
+    {
+        public static void RotateAroundPivot(float angle, Vector2 pivotPoint)
+        {
+            GUI.matrix = Matrix4x4.TRS(pivotPoint, Quaternion.identity, Vector3.one)
+                         * Matrix4x4.TRS(Vector3.zero, Quaternion.Euler(0f, 0f, angle), Vector3.one)
+                         * Matrix4x4.TRS(-(Vector3)pivotPoint, Quaternion.identity, Vector3.one)
+                         * GUI.matrix;
+        }
+    }
+
+    /// <summary>
+    /// Immediate-mode GUI. Each frame runs OnGUI once for a mouse event (lowest depth first, so the
+    /// topmost script can Use it) and once for Repaint (highest depth first). Labels and textures
+    /// drawn on Repaint are recorded as the frame's screen.
+    /// </summary>
+    public static class GUI
+    {
+        public static Color color = Color.white;
+        public static int depth;
+        public static Matrix4x4 matrix = Matrix4x4.identity;
+        public static GUISkin skin { get; } = new GUISkin();
+
+        internal static Vector2 groupOffset;
+        static readonly Stack<Vector2> groups = new Stack<Vector2>();
+        static List<EngineHost.Shape> recording = new List<EngineHost.Shape>();
+        internal static List<EngineHost.Shape> drawn = new List<EngineHost.Shape>();
+        static readonly Dictionary<MonoBehaviour, int> depths = new Dictionary<MonoBehaviour, int>();
+
+        public static void Label(Rect position, string text) => Label(position, text, skin.label);
+
+        public static void Label(Rect position, string text, GUIStyle style)
+        {
+            if (Event.current?.type != EventType.Repaint) return;
+            var tint = style?.normal.textColor ?? Color.white;
+            Record(position, text ?? "", color * tint);
+        }
+
+        public static void DrawTexture(Rect position, Texture image) => DrawTexture(position, image, ScaleMode.StretchToFill);
+
+        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode)
+        {
+            if (Event.current?.type == EventType.Repaint && image != null) Record(position, null, color);
+        }
+
+        public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords)
+        {
+            if (Event.current?.type == EventType.Repaint && image != null) Record(position, null, color);
+        }
+
+        public static bool Button(Rect position, string text) => Button(position, new GUIContent(text), skin.button);
+
+        /// <summary>Takes the press inside its rect and returns true on the release inside it.</summary>
+        public static bool Button(Rect position, GUIContent content, GUIStyle style)
+        {
+            var e = Event.current;
+            if (e == null) return false;
+            if (e.type == EventType.Repaint)
+            {
+                if (!string.IsNullOrEmpty(content?.text)) Record(position, content.text, color * style.normal.textColor);
+                return false;
+            }
+            if ((e.type != EventType.MouseDown && e.type != EventType.MouseUp) || e.button != 0 || !position.Contains(e.mousePosition))
+                return false;
+            bool released = e.type == EventType.MouseUp;
+            e.Use();
+            return released;
+        }
+
+        public static void BeginGroup(Rect position)
+        {
+            groups.Push(groupOffset);
+            groupOffset += position.position;
+        }
+
+        public static void EndGroup()
+        {
+            if (groups.Count > 0) groupOffset = groups.Pop();
+        }
+
+        static void Record(Rect r, string text, Color c)
+        {
+            r.position += groupOffset;
+            Vector3 a = matrix.MultiplyPoint3x4(new Vector3(r.xMin, r.yMin)), b = matrix.MultiplyPoint3x4(new Vector3(r.xMax, r.yMin));
+            Vector3 d = matrix.MultiplyPoint3x4(new Vector3(r.xMin, r.yMax)), e = matrix.MultiplyPoint3x4(new Vector3(r.xMax, r.yMax));
+            float x0 = Mathf.Min(a.x, b.x, d.x, e.x), x1 = Mathf.Max(a.x, b.x, d.x, e.x);
+            float y0 = Mathf.Min(a.y, b.y, d.y, e.y), y1 = Mathf.Max(a.y, b.y, d.y, e.y);
+            recording.Add(new EngineHost.Shape { rect = new Rect(x0, y0, x1 - x0, y1 - y0), text = text, color = c });
+        }
+
+        internal static void RunFrame(List<MonoBehaviour> scripts, Action<MonoBehaviour> onGUI)
+        {
+            foreach (var dead in new List<MonoBehaviour>(depths.Keys))
+                if (dead.destroyed) depths.Remove(dead);
+            var mouse = InputState.GuiMouse;
+            EventType? mouseEvent = null;
+            if (Mouse.current != null)
+            {
+                if (InputState.LeftNow && !InputState.LeftBefore) mouseEvent = EventType.MouseDown;
+                else if (!InputState.LeftNow && InputState.LeftBefore) mouseEvent = EventType.MouseUp;
+                else if (InputState.LeftNow && Mouse.current.delta.ReadValue() != Vector2.zero) mouseEvent = EventType.MouseDrag;
+            }
+            int Depth(MonoBehaviour s) => depths.TryGetValue(s, out var d) ? d : 0;
+
+            if (mouseEvent.HasValue)
+            {
+                var ev = new Event { type = mouseEvent.Value, screenMouse = mouse };
+                var order = new List<MonoBehaviour>(scripts);
+                order.Sort((x, y) => Depth(x) != Depth(y) ? Depth(x).CompareTo(Depth(y)) : x.serial.CompareTo(y.serial));
+                foreach (var s in order) Run(s, ev, onGUI);
+            }
+
+            recording = new List<EngineHost.Shape>();
+            var back = new List<MonoBehaviour>(scripts);
+            back.Sort((x, y) => Depth(x) != Depth(y) ? Depth(y).CompareTo(Depth(x)) : x.serial.CompareTo(y.serial));
+            foreach (var s in back) Run(s, new Event { type = EventType.Repaint, screenMouse = mouse }, onGUI);
+            drawn = recording;
+            Event.current = null;
+        }
+
+        static void Run(MonoBehaviour s, Event ev, Action<MonoBehaviour> onGUI)
+        {
+            if (s.destroyed || !s.isActiveAndEnabled) return;
+            Event.current = ev;
+            color = Color.white;
+            matrix = Matrix4x4.identity;
+            depth = 0;
+            groups.Clear();
+            groupOffset = Vector2.zero;
+            onGUI(s);
+            depths[s] = depth;
+        }
+    }
+}

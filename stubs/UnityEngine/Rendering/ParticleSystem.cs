@@ -1,0 +1,161 @@
+// Stand-in for Unity's engine API (headless, for building and running the game without Unity).
+using System;
+
+namespace UnityEngine
+{
+    public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
+
+    public enum ParticleSystemSimulationSpace { Local = 0, World = 1, Custom = 2 }
+
+    public enum ParticleSystemStopAction { None = 0, Disable = 1, Destroy = 2, Callback = 3 }
+
+    public enum ParticleSystemShapeType { Sphere = 0, Hemisphere = 2, Cone = 4, Box = 5 }
+
+    public enum ParticleSystemScalingMode { Hierarchy = 0, Local = 1, Shape = 2 }
+
+    public enum ParticleSystemRenderMode { Billboard = 0, Stretch = 1, HorizontalBillboard = 2, VerticalBillboard = 3, Mesh = 4, None = 5 }
+
+    public enum ParticleSystemSortMode { None = 0, Distance = 1, OldestInFront = 2, YoungestInFront = 3 }
+
+    public enum ParticleSystemAnimationMode { Grid = 0, Sprites = 1 }
+
+    public enum ParticleSystemAnimationType { WholeSheet = 0, SingleRow = 1 }
+
+    public enum ParticleSystemNoiseQuality { Low = 0, Medium = 1, High = 2 }
+
+    public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoCurves = 2, TwoConstants = 3 }
+
+    /// <summary>
+    /// Keeps its module settings and a playback state; nothing is simulated or drawn. Time is the
+    /// system's own clock (game time, or unscaled time with main.useUnscaledTime):
+    /// - a non-looping system stops emitting main.duration after Play;
+    /// - after emission stops (Stop with StopEmitting, or the end of a non-looping run) the
+    ///   system still counts as playing for the longest start lifetime, while its last particles
+    ///   would live;
+    /// - particleCount counts particles given by Emit (rate and bursts are not simulated), up to
+    ///   main.maxParticles, and drops to 0 once the longest start lifetime has passed since the
+    ///   last Emit.
+    /// stopAction Destroy destroys the GameObject when such a stop is due (scheduled at Play or
+    /// Stop, and not cancelled by a later Play).
+    /// </summary>
+    [RequireComponent(typeof(ParticleSystemRenderer))]
+    public sealed partial class ParticleSystem : Component
+    {
+        // Playback: runtime state, as in Unity not copied by Instantiate.
+        [NonSerialized] bool playing, emitting;
+        [NonSerialized] float playStart, emitStop;
+        [NonSerialized] int count;
+        [NonSerialized] float countUntil;
+        [NonSerialized] bool destroyScheduled;
+
+        float Now => mainData.useUnscaledTime ? Time.unscaledTime : Time.time;
+        float Longest => mainData.startLifetime.Max;
+        float EmitEnd => !emitting ? emitStop : mainData.loop ? float.PositiveInfinity : playStart + mainData.duration;
+
+        public bool isEmitting => playing && emitting && Now < EmitEnd;
+        public bool isPlaying => playing && Now < EmitEnd + Longest;
+        public int particleCount => Now < countUntil ? count : 0;
+
+        internal override void OnEngineAwake()
+        {
+            if (mainData.playOnAwake) PlayOne();
+        }
+
+        /// <summary>Starts this system and those below it; one already emitting carries on.</summary>
+        public void Play() => Play(true);
+
+        public void Play(bool withChildren)
+        {
+            foreach (var ps in Family(withChildren)) ps.PlayOne();
+        }
+
+        public void Stop() => Stop(true, ParticleSystemStopBehavior.StopEmitting);
+
+        public void Stop(bool withChildren) => Stop(withChildren, ParticleSystemStopBehavior.StopEmitting);
+
+        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
+        {
+            foreach (var ps in Family(withChildren)) ps.StopOne(stopBehavior);
+        }
+
+        /// <summary>Removes the particles; a system that is not emitting stops playing.</summary>
+        public void Clear() => Clear(true);
+
+        public void Clear(bool withChildren)
+        {
+            foreach (var ps in Family(withChildren))
+            {
+                ps.count = 0;
+                if (!ps.isEmitting) ps.playing = false;
+            }
+        }
+
+        public void Emit(int count) => AddParticles(count);
+
+        /// <summary>The parameters are not kept: only the particle count changes.</summary>
+        public void Emit(EmitParams emitParams, int count) => AddParticles(count);
+
+        ParticleSystem[] Family(bool withChildren) =>
+            withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
+
+        void PlayOne()
+        {
+            if (isEmitting) return;
+            playing = emitting = true;
+            playStart = Now;
+            if (!mainData.loop) DueToStop(mainData.duration + Longest);
+        }
+
+        void StopOne(ParticleSystemStopBehavior behavior)
+        {
+            bool wasPlaying = isPlaying;
+            if (behavior == ParticleSystemStopBehavior.StopEmittingAndClear)
+            {
+                playing = emitting = false;
+                count = 0;
+                if (wasPlaying) DueToStop(0f);
+                return;
+            }
+            if (!isEmitting) return;
+            emitStop = Now;
+            emitting = false;
+            DueToStop(Longest);
+        }
+
+        void AddParticles(int n)
+        {
+            if (n <= 0) return;
+            count = Math.Min(mainData.maxParticles, particleCount + n);
+            countUntil = Now + Longest;
+        }
+
+        /// <summary>Applies stopAction Destroy once the system will have stopped, delay seconds from now.</summary>
+        void DueToStop(float delay)
+        {
+            if (mainData.stopAction != ParticleSystemStopAction.Destroy || destroyScheduled) return;
+            destroyScheduled = true;
+            Destroy(gameObject, Math.Max(0f, delay));
+        }
+    }
+
+    public sealed class ParticleSystemRenderer : Renderer
+    {
+        ParticleSystemRenderMode mode = ParticleSystemRenderMode.Billboard;
+        ParticleSystemSortMode sort = ParticleSystemSortMode.None;
+        float minSize;
+        float maxSize = 0.5f;
+        float velScale;
+        float lenScale = 2f;
+        float fudge;
+        Mesh meshRef;
+
+        public ParticleSystemRenderMode renderMode { get => mode; set => mode = value; }
+        public ParticleSystemSortMode sortMode { get => sort; set => sort = value; }
+        public float minParticleSize { get => minSize; set => minSize = value; }
+        public float maxParticleSize { get => maxSize; set => maxSize = value; }
+        public float velocityScale { get => velScale; set => velScale = value; }
+        public float lengthScale { get => lenScale; set => lenScale = value; }
+        public float sortingFudge { get => fudge; set => fudge = value; }
+        public Mesh mesh { get => meshRef; set => meshRef = value; }
+    }
+}

@@ -1,0 +1,52 @@
+// Stand-in for Unity's engine API (headless, for building and running the game without Unity).
+using System;
+using System.Reflection;
+using System.Text.Json;
+using System.Text.Json.Serialization.Metadata;
+
+namespace UnityEngine
+{
+    /// <summary>Public and [SerializeField] fields only, as Unity's serializer sees them; properties are left out.</summary>
+    public static class JsonUtility
+    {
+        static readonly JsonSerializerOptions Options = Make(false), Pretty = Make(true);
+
+        static JsonSerializerOptions Make(bool indented) => new JsonSerializerOptions
+        {
+            WriteIndented = indented,
+            NumberHandling = System.Text.Json.Serialization.JsonNumberHandling.AllowNamedFloatingPointLiterals,
+            TypeInfoResolver = new DefaultJsonTypeInfoResolver { Modifiers = { Fields } },
+        };
+
+        static void Fields(JsonTypeInfo info)
+        {
+            if (info.Kind != JsonTypeInfoKind.Object) return;
+            info.Properties.Clear();
+            for (var t = info.Type; t != null && t != typeof(object); t = t.BaseType)
+            {
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if ((f.Attributes & FieldAttributes.NotSerialized) != 0 || f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
+                    var p = info.CreateJsonPropertyInfo(f.FieldType, f.Name);
+                    var field = f;
+                    p.Get = o => field.GetValue(o);
+                    p.Set = (o, v) => field.SetValue(o, v);
+                    info.Properties.Add(p);
+                }
+            }
+        }
+
+        public static string ToJson(object obj, bool prettyPrint = false)
+            => obj == null ? "" : JsonSerializer.Serialize(obj, obj.GetType(), prettyPrint ? Pretty : Options);
+
+        /// <summary>Throws ArgumentException on text that is not JSON, as Unity does.</summary>
+        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
+
+        public static object FromJson(string json, Type type)
+        {
+            if (string.IsNullOrEmpty(json)) return null;
+            try { return JsonSerializer.Deserialize(json, type, Options); }
+            catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message, e); }
+        }
+    }
+}

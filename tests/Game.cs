@@ -1,0 +1,86 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Lanlerix.Example;
+using Lanlerix.Game;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.LowLevel;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Lanlerix.Tests
+{
+    /// <summary>
+    /// One run of the game for a test: its own PlayerPrefs file, the example's scene builders,
+    /// and frames and devices driven through the stand-in's host driver.
+    /// </summary>
+    public sealed class Game : IDisposable
+    {
+        public const float Frame = 1f / 60f;
+        readonly string prefs = Path.Combine(Path.GetTempPath(), $"lanlerix-test-{Guid.NewGuid():N}.json");
+
+        public Game(params string[] build)
+        {
+            Restart();
+            EngineHost.PrefsPath = prefs;
+            UnityEngine.Random.InitState(7);
+            Scenes.Register(build.Length > 0 ? build : Scenes.Build);
+        }
+
+        /// <summary>As a new process: the world, time, input and the game's statics start over; the prefs file stays.</summary>
+        public void Restart()
+        {
+            EngineHost.Reset();
+            EngineHost.PrefsPath = prefs;
+            typeof(GameProgress).GetField("current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            typeof(GameSettings).GetField("loaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            GameProgress.NextAfterlife = GameProgress.Afterlife.Limbo;
+            Lanlerix.Enemies.PlayerTarget.Reset();
+        }
+
+        public void Dispose()
+        {
+            EngineHost.Reset();
+            File.Delete(prefs);
+        }
+
+        public void Load(string scene) => EngineHost.Load(scene);
+
+        public void Run(float seconds)
+        {
+            for (int i = Mathf.Max(1, Mathf.RoundToInt(seconds / Frame)); i > 0; i--) EngineHost.Step(Frame);
+        }
+
+        public void Press(Key key)
+        {
+            EngineHost.SetKey(key, true);
+            EngineHost.Step(Frame);
+            EngineHost.SetKey(key, false);
+            EngineHost.Step(Frame);
+        }
+
+        public void Hold(Key key, float seconds)
+        {
+            EngineHost.SetKey(key, true);
+            Run(seconds);
+            EngineHost.SetKey(key, false);
+        }
+
+        public void Click(string text)
+        {
+            var label = EngineHost.Drawn.Last(s => s.text != null && s.text.Contains(text));
+            EngineHost.SetMousePosition(label.rect.center);
+            EngineHost.SetMouseButton(MouseButton.Left, true);
+            EngineHost.Step(Frame);
+            EngineHost.SetMouseButton(MouseButton.Left, false);
+            EngineHost.Step(Frame);
+        }
+
+        public bool Shows(string text) => EngineHost.Drawn.Any(s => s.text != null && s.text.Contains(text));
+
+        public static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindAnyObjectByType<T>();
+    }
+}
