@@ -94,6 +94,7 @@ namespace Lanlerix.Game
                     movement.onSlamStart.AddListener(() => HintDone(3));
                 }
                 PlayerTarget.Find();
+                GameBalance.Apply(player);
                 Upgrades.ApplyAll(player);
             }
 

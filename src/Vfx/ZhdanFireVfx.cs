@@ -654,8 +654,10 @@ namespace Lanlerix.Vfx
             FireFx.Burst(hitFire, p, 8, -transform.forward * 3f, 2.5f, 0.2f, blastScale);
         }
 
-        void OnLand(float height)
+        void OnLand(float impactSpeed)
         {
+            // onLand passes the impact speed; the fall height is v²/2g.
+            float height = impactSpeed * impactSpeed / (2f * movement.gravity);
             if (height < 3f) return;
             // k ramps from 0 at 3 m to 1 at 13 m. A fall of 8 m gives k = 0.5 and 16 sparks, and
             // 13 m or more gives 26.

@@ -115,16 +115,14 @@ namespace UnityEngine
             chainLength = n;
         }
 
-        static float Abs(float v) => Math.Abs(v);
-
         /// <summary>A capsule along local axis dir (0 x, 1 y, 2 z) scaled as Unity does.</summary>
         internal static ColliderShape CapsuleShape(Transform t, Vector3 center, float radius, float height, int dir, Vector3 worldAxis)
         {
             Vector3 s = t.lossyScale;
-            float along = Abs(s[dir]);
-            float across = Math.Max(Abs(s[(dir + 1) % 3]), Abs(s[(dir + 2) % 3]));
-            float r = Abs(radius) * across;
-            float half = Math.Max(0f, Abs(height) * along * 0.5f - r);
+            float along = Math.Abs(s[dir]);
+            float across = Math.Max(Math.Abs(s[(dir + 1) % 3]), Math.Abs(s[(dir + 2) % 3]));
+            float r = Math.Abs(radius) * across;
+            float half = Math.Max(0f, Math.Abs(height) * along * 0.5f - r);
             Vector3 c = t.TransformPoint(center);
             return ColliderShape.Capsule(c - worldAxis * half, c + worldAxis * half, r);
         }

@@ -10,8 +10,8 @@ namespace UnityEngine
     /// </summary>
     public static class Physics
     {
+        /// <summary>Every layer; the default mask of every query here.</summary>
         public const int AllLayers = ~0;
-        public const int DefaultRaycastLayers = ~0;
 
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
@@ -30,7 +30,7 @@ namespace UnityEngine
 
         // ------------------------------------------------------------ simulation
 
-        /// <summary>Moves every awake, non-kinematic body on an active object by one frame.</summary>
+        /// <summary>Moves every non-kinematic body on an active object by one frame (the Runtime calls it before Update).</summary>
         internal static void Simulate(float dt)
         {
             if (dt <= 0f) return;
@@ -115,12 +115,12 @@ namespace UnityEngine
 
         /// <summary>True when the ray hits a collider it does not start inside.</summary>
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => Raycast(origin, direction, out _, maxDistance, layerMask, queryTriggerInteraction);
 
         /// <summary>The nearest hit of the ray; colliders containing the origin are not seen.</summary>
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             Cast(origin, 0f, direction, maxDistance, layerMask, queryTriggerInteraction, false);
             return Nearest(out hitInfo);
@@ -128,14 +128,14 @@ namespace UnityEngine
 
         /// <summary>Every collider the ray hits, unsorted; colliders containing the origin are not seen.</summary>
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             Cast(origin, 0f, direction, maxDistance, layerMask, queryTriggerInteraction, false);
             return found.ToArray();
         }
 
         public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             Cast(origin, 0f, direction, maxDistance, layerMask, queryTriggerInteraction, false);
             return CopyOut(results);
@@ -143,7 +143,7 @@ namespace UnityEngine
 
         /// <summary>The nearest hit of the swept sphere; colliders it overlaps at the start are ignored.</summary>
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             Cast(origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction, false);
             return Nearest(out hitInfo);
@@ -154,14 +154,14 @@ namespace UnityEngine
         /// with distance 0, point zero and normal -direction.
         /// </summary>
         public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             Cast(origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction, true);
             return found.ToArray();
         }
 
         public static int SphereCastNonAlloc(Vector3 origin, float radius, Vector3 direction, RaycastHit[] results, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+            int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             Cast(origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction, true);
             return CopyOut(results);
