@@ -79,6 +79,32 @@ namespace Lanlerix.Tests
             EngineHost.Step(Frame);
         }
 
+        public void HoldMouse(MouseButton button, float seconds)
+        {
+            EngineHost.SetMouseButton(button, true);
+            Run(seconds);
+            EngineHost.SetMouseButton(button, false);
+            EngineHost.Step(Frame);
+        }
+
+        public void Look(float dx, float dy)
+        {
+            EngineHost.MoveMouse(new Vector2(dx, dy));
+            EngineHost.Step(Frame);
+        }
+
+        /// <summary>The village with the intro already seen, so the battle begins at once from the given wave.</summary>
+        public GameObject Battle(int wave = 0)
+        {
+            GameProgress.Current.introSeen = true;
+            GameProgress.Current.wave = wave;
+            Load(GameFlow.VillageScene);
+            EngineHost.Step(Frame);
+            return Find<Lanlerix.Movement.ZhdanMovement>().gameObject;
+        }
+
+        public static string Scene => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
+
         public bool Shows(string text) => EngineHost.Drawn.Any(s => s.text != null && s.text.Contains(text));
 
         public static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindAnyObjectByType<T>();
