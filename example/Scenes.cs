@@ -75,7 +75,7 @@ namespace Lanlerix.Example
             cut.front = Vector3.forward;
             cut.fill = Art.Lamp("Fill", LightType.Point, Vector3.up * 2f, 4f, Color.white);
 
-            var zhdan = Person("Zhdan", Vector3.zero, 180f, people);
+            var zhdan = Person("Zhdan", Vector3.zero, 0f, people);
             cut.zhdan = zhdan;
             cut.ropes = Art.Piece("Ropes", PrimitiveType.Cylinder, zhdan.transform, new Vector3(0f, 1.2f, 0f), new Vector3(0.6f, 0.1f, 0.6f), Art.Mat(Wood));
             cut.bound = Bound(zhdan.transform, stake);
@@ -119,7 +119,7 @@ namespace Lanlerix.Example
 
         static BoundPose Bound(Transform zhdan, Transform stake)
         {
-            var model = zhdan.GetChild(0);
+            var model = zhdan;
             Transform Bone(string name, Transform parent, Vector3 at)
             {
                 var t = new GameObject(name).transform;

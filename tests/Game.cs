@@ -22,12 +22,13 @@ namespace Lanlerix.Tests
         public const float Frame = 1f / 60f;
         readonly string prefs = Path.Combine(Path.GetTempPath(), $"lanlerix-test-{Guid.NewGuid():N}.json");
 
+        readonly string[] build;
+
         public Game(params string[] build)
         {
+            this.build = build.Length > 0 ? build : Scenes.Build;
             Restart();
-            EngineHost.PrefsPath = prefs;
             UnityEngine.Random.InitState(7);
-            Scenes.Register(build.Length > 0 ? build : Scenes.Build);
         }
 
         /// <summary>As a new process: the world, time, input and the game's statics start over; the prefs file stays.</summary>
@@ -39,6 +40,7 @@ namespace Lanlerix.Tests
             typeof(GameSettings).GetField("loaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             GameProgress.NextAfterlife = GameProgress.Afterlife.Limbo;
             Lanlerix.Enemies.PlayerTarget.Reset();
+            Scenes.Register(build);
         }
 
         public void Dispose()

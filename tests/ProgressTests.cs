@@ -31,5 +31,63 @@ namespace Lanlerix.Tests
             Assert.Empty(GameProgress.Current.upgrades);
             Assert.False(GameProgress.CanContinue);
         }
+
+        [Fact]
+        public void ResetKeepsOnlyTheBestWaveAndTheTutorialAndIsSaved()
+        {
+            using var game = new Game();
+            var p = GameProgress.Current;
+            p.wave = 5;
+            p.deaths = 2;
+            p.kills = 30;
+            p.time = 90f;
+            p.introSeen = true;
+            p.tutorialDone = true;
+            p.upgrades.Add("wrath");
+            GameProgress.Save();
+
+            GameProgress.Reset();
+            game.Restart();
+            p = GameProgress.Current;
+            Assert.Equal(5, p.bestWave);
+            Assert.True(p.tutorialDone);
+            Assert.False(p.introSeen);
+            Assert.Equal((0, 0, 0, 0f), (p.wave, p.deaths, p.kills, p.time));
+            Assert.Empty(p.upgrades);
+        }
+
+        [Fact]
+        public void BestWaveIsRefreshedOnEverySaveAndNeverDecreases()
+        {
+            using var game = new Game();
+            var p = GameProgress.Current;
+            p.wave = 3;
+            GameProgress.Save();
+            Assert.Equal(3, p.bestWave);
+            p.wave = 1;
+            GameProgress.Save();
+            Assert.Equal(3, p.bestWave);
+            p.wave = 6;
+            GameProgress.Save();
+            Assert.Equal(6, p.bestWave);
+        }
+
+        [Fact]
+        public void ContinueNeedsTheIntroSeenAndAWaveADeathOrAnUpgrade()
+        {
+            using var game = new Game();
+            var p = GameProgress.Current;
+            p.wave = 2;
+            Assert.False(GameProgress.CanContinue);
+            p.introSeen = true;
+            Assert.True(GameProgress.CanContinue);
+            p.wave = 0;
+            Assert.False(GameProgress.CanContinue);
+            p.deaths = 1;
+            Assert.True(GameProgress.CanContinue);
+            p.deaths = 0;
+            p.upgrades.Add("wrath");
+            Assert.True(GameProgress.CanContinue);
+        }
     }
 }
