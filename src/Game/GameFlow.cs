@@ -536,7 +536,11 @@ namespace Lanlerix.Game
                 if (locked)
                     Ui.Fill(r, new Color(0f, 0f, 0f, 0.45f));
                 else if (GUI.Button(r, GUIContent.none, GUIStyle.none))
+                {
+                    // Pick clears the offer, so the loop must not read it again.
                     Pick(i);
+                    break;
+                }
             }
 
             if (locked)

@@ -68,6 +68,7 @@ namespace UnityEngine
             activeBuildIndex = -1;
             building = 0;
             quit = false;
+            Errors = 0;
         }
 
         // ---------------------------------------------------------------- registry
