@@ -45,8 +45,10 @@ namespace Lanlerix.Tests
 
         public void Dispose()
         {
+            int errors = EngineHost.Errors;
             EngineHost.Reset();
             File.Delete(prefs);
+            Assert.Equal(0, errors);
         }
 
         public void Load(string scene) => EngineHost.Load(scene);

@@ -26,7 +26,6 @@ namespace Lanlerix.Tests
             game.Run(1.5f);
             game.Click(cards[1].title);
             Assert.False(game.Shows("ОГОНЬ РАСТЁТ"));
-            Assert.Equal(0, EngineHost.Errors);
             Assert.Equal(new[] { cards[1].id }, GameProgress.Current.upgrades);
             var after = Snapshot(player);
             Assert.NotEqual(before, after);
