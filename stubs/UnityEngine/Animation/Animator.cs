@@ -10,20 +10,17 @@ namespace UnityEngine
     {
         public string name { get; set; }
         public AnimatorControllerParameterType type { get; set; }
-        public int nameHash => Animator.StringToHash(name);
     }
 
     /// <summary>A clip holds no curves here: a name, a length and a frame rate.</summary>
     public class AnimationClip : Object
     {
         float seconds = 1f;
-        float fps = 60f;
 
         public AnimationClip() { }
 
         /// <summary>Seconds (settable here so the host can size its blank clips).</summary>
         public float length { get => seconds; set => seconds = value; }
-        public float frameRate { get => fps; set => fps = value; }
     }
 
     /// <summary>

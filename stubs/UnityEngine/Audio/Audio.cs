@@ -34,7 +34,7 @@ namespace UnityEngine
     {
         AudioClip clipRef;
         float vol = 1f, pitchValue = 1f;
-        bool looping, onAwake = true, ignorePause, muted;
+        bool looping, onAwake = true, ignorePause;
         float blend, doppler = 1f, minDist = 1f, maxDist = 500f;
         int prio = 128;
         AudioRolloffMode rolloff = AudioRolloffMode.Logarithmic;
@@ -73,7 +73,6 @@ namespace UnityEngine
         public float dopplerLevel { get => doppler; set => doppler = value; }
         public float minDistance { get => minDist; set => minDist = value; }
         public float maxDistance { get => maxDist; set => maxDist = value; }
-        public bool mute { get => muted; set => muted = value; }
 
         /// <summary>Playback position in clip seconds.</summary>
         public float time

@@ -57,8 +57,6 @@ namespace UnityEngine
     {
         public Coroutine StartCoroutine(IEnumerator routine) => Runtime.StartCoroutine(this, routine);
 
-        public void StopAllCoroutines() => Runtime.StopCoroutines(this);
-
         /// <summary>Calls the named method after delay seconds of game time.</summary>
         public void Invoke(string methodName, float time) => Runtime.Invoke(this, methodName, time);
 

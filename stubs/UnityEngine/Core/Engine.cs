@@ -10,7 +10,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
-        public static float realtimeSinceStartup => unscaledTime;
         public static int frameCount { get; private set; }
         public static float timeScale { get; set; } = 1f;
 
@@ -156,7 +155,6 @@ namespace UnityEngine.SceneManagement
         public string name { get; }
         public int buildIndex { get; }
         internal Scene(string name, int buildIndex, int handle) { this.name = name; this.buildIndex = buildIndex; this.handle = handle; }
-        public bool IsValid() => name != null;
     }
 
     public static class SceneManager

@@ -59,8 +59,6 @@ namespace UnityEngine
             ? Matrix4x4.TRS(localPos, localRot, localScl)
             : parentInternal.localToWorldMatrix * Matrix4x4.TRS(localPos, localRot, localScl);
 
-        public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
-
         public Transform parent
         {
             get => parentInternal;
@@ -141,7 +139,6 @@ namespace UnityEngine
 
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 TransformVector(Vector3 v) => rotation * Vector3.Scale(lossyScale, v);
 
         public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
         {

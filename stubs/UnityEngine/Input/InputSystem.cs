@@ -114,8 +114,6 @@ namespace UnityEngine.InputSystem
         public Vector2Control position { get; }
         public ButtonControl leftButton => buttons[(int)MouseButton.Left];
         public ButtonControl rightButton => buttons[(int)MouseButton.Right];
-        public ButtonControl middleButton => buttons[(int)MouseButton.Middle];
-        public ButtonControl forwardButton => buttons[(int)MouseButton.Forward];
         public ButtonControl backButton => buttons[(int)MouseButton.Back];
     }
 

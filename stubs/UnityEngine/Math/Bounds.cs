@@ -38,13 +38,6 @@ namespace UnityEngine
             Encapsulate(bounds.m_Center + bounds.m_Extents);
         }
 
-        // Grows the size by amount on every axis (extents by amount / 2).
-        public void Expand(float amount)
-        {
-            amount *= 0.5f;
-            m_Extents += new Vector3(amount, amount, amount);
-        }
-
         // Inclusive of the faces.
         public bool Contains(Vector3 point)
         {
@@ -57,12 +50,6 @@ namespace UnityEngine
         {
             Vector3 lo = min, hi = max;
             return new Vector3(Mathf.Clamp(point.x, lo.x, hi.x), Mathf.Clamp(point.y, lo.y, hi.y), Mathf.Clamp(point.z, lo.z, hi.z));
-        }
-
-        // Squared distance from the point to the box (0 when inside).
-        public float SqrDistance(Vector3 point)
-        {
-            return (ClosestPoint(point) - point).sqrMagnitude;
         }
 
         public static bool operator ==(Bounds lhs, Bounds rhs) { return lhs.m_Center == rhs.m_Center && lhs.m_Extents == rhs.m_Extents; }

@@ -49,24 +49,6 @@ namespace UnityEngine
             }
         }
 
-        public Vector4 GetColumn(int index)
-        {
-            switch (index)
-            {
-                case 0: return new Vector4(m00, m10, m20, m30);
-                case 1: return new Vector4(m01, m11, m21, m31);
-                case 2: return new Vector4(m02, m12, m22, m32);
-                case 3: return new Vector4(m03, m13, m23, m33);
-                default: throw new IndexOutOfRangeException("Invalid column index!");
-            }
-        }
-
-        public void SetColumn(int index, Vector4 column)
-        {
-            if ((uint)index > 3u) throw new IndexOutOfRangeException("Invalid column index!");
-            this[0, index] = column.x; this[1, index] = column.y; this[2, index] = column.z; this[3, index] = column.w;
-        }
-
         public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
         {
             Matrix4x4 r;
@@ -98,17 +80,6 @@ namespace UnityEngine
                 m.m30 * v.x + m.m31 * v.y + m.m32 * v.z + m.m33 * v.w);
         }
 
-        // Full projective transform (divides by w).
-        public Vector3 MultiplyPoint(Vector3 p)
-        {
-            float w = m30 * p.x + m31 * p.y + m32 * p.z + m33;
-            float inv = 1f / w;
-            return new Vector3(
-                (m00 * p.x + m01 * p.y + m02 * p.z + m03) * inv,
-                (m10 * p.x + m11 * p.y + m12 * p.z + m13) * inv,
-                (m20 * p.x + m21 * p.y + m22 * p.z + m23) * inv);
-        }
-
         // Affine transform (ignores the bottom row).
         public Vector3 MultiplyPoint3x4(Vector3 p)
         {
@@ -116,14 +87,6 @@ namespace UnityEngine
                 m00 * p.x + m01 * p.y + m02 * p.z + m03,
                 m10 * p.x + m11 * p.y + m12 * p.z + m13,
                 m20 * p.x + m21 * p.y + m22 * p.z + m23);
-        }
-
-        public Vector3 MultiplyVector(Vector3 v)
-        {
-            return new Vector3(
-                m00 * v.x + m01 * v.y + m02 * v.z,
-                m10 * v.x + m11 * v.y + m12 * v.z,
-                m20 * v.x + m21 * v.y + m22 * v.z);
         }
 
         public static Matrix4x4 Translate(Vector3 v)

@@ -62,11 +62,6 @@ namespace UnityEngine
             return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
         }
 
-        public bool Overlaps(Rect other)
-        {
-            return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
-        }
-
         // Exact comparison, like Unity.
         public static bool operator ==(Rect lhs, Rect rhs) { return lhs.Equals(rhs); }
         public static bool operator !=(Rect lhs, Rect rhs) { return !lhs.Equals(rhs); }

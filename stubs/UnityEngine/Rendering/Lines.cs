@@ -75,13 +75,11 @@ namespace UnityEngine
     {
         string content = "";
         int size;
-        float charSize = 1f;
         Color textColor = Color.white;
         TextAnchor anchorValue = TextAnchor.UpperLeft;
 
         public string text { get => content; set => content = value; }
         public int fontSize { get => size; set => size = value; }
-        public float characterSize { get => charSize; set => charSize = value; }
         public Color color { get => textColor; set => textColor = value; }
         public TextAnchor anchor { get => anchorValue; set => anchorValue = value; }
     }

@@ -132,8 +132,6 @@ namespace UnityEngine
             for (int i = 0; i < pixels.Length; i++) pixels[i] = colors[i];
         }
 
-        public Color[] GetPixels() => (Color[])pixels.Clone();
-
         public void Apply() { }
 
         static Texture2D white;

@@ -47,16 +47,12 @@ namespace UnityEngine
         public static void SetInt(string key, int value) { DeleteKey(key); Data.ints[key] = value; }
         public static void SetString(string key, string value) { DeleteKey(key); Data.strings[key] = value ?? ""; }
 
-        public static bool HasKey(string key) => Data.floats.ContainsKey(key) || Data.ints.ContainsKey(key) || Data.strings.ContainsKey(key);
-
         public static void DeleteKey(string key)
         {
             Data.floats.Remove(key);
             Data.ints.Remove(key);
             Data.strings.Remove(key);
         }
-
-        public static void DeleteAll() => store = new Store();
 
         public static void Save()
         {
