@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Lanlerix.Combat;
+using Lanlerix.Enemies;
 using Lanlerix.Example;
 using Lanlerix.Game;
 using UnityEngine;
@@ -105,6 +107,19 @@ namespace Lanlerix.Tests
             Load(GameFlow.VillageScene);
             EngineHost.Step(Frame);
             return Find<Lanlerix.Movement.ZhdanMovement>().gameObject;
+        }
+
+        /// <summary>Kills each enemy through its own TakeHit once it has had a frame, until the wave is cleared.</summary>
+        public void ClearWave()
+        {
+            var started = new Enemy[0];
+            for (int i = 0; i < 1200 && WaveDirector.Instance.CurrentPhase != WaveDirector.Phase.Break; i++)
+            {
+                foreach (var e in started) e.TakeHit(new HitInfo { damage = 1000f });
+                started = Enemy.All.ToArray();
+                EngineHost.Step(Frame);
+            }
+            EngineHost.Step(Frame);
         }
 
         public static string Scene => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;

@@ -73,13 +73,7 @@ namespace Lanlerix.Tests
             game.Run(0.2f);
             Assert.False(game.Shows("уклонился!"));
 
-            var started = new Enemy[0];
-            for (int i = 0; i < 600 && !game.Shows("передышка"); i++)
-            {
-                foreach (var e in started) e.TakeHit(new HitInfo { damage = 1000f });
-                started = Enemy.All.ToArray();
-                EngineHost.Step(Game.Frame);
-            }
+            game.ClearWave();
             Assert.True(game.Shows("ВОЛНА 1 ОТБИТА"));
             Assert.True(game.Shows("+15 топлива"));
             game.Run(0.5f);

@@ -18,7 +18,7 @@ namespace Lanlerix.Tests
             using var game = new Game();
             var player = game.Battle();
             var before = Snapshot(player);
-            ClearWave();
+            game.ClearWave();
             Assert.True(game.Shows("ОГОНЬ РАСТЁТ"));
             var cards = Cards();
             Assert.Equal(3, cards.Distinct().Count());
@@ -40,7 +40,7 @@ namespace Lanlerix.Tests
         {
             using var game = new Game();
             game.Battle();
-            ClearWave();
+            game.ClearWave();
             var cards = Cards();
             game.Press(Key.Digit1);
             game.Run(1f);
@@ -78,7 +78,7 @@ namespace Lanlerix.Tests
             using var game = new Game();
             foreach (var d in Upgrades.All) GameProgress.Current.upgrades.AddRange(Enumerable.Repeat(d.id, d.max));
             game.Battle();
-            ClearWave();
+            game.ClearWave();
             Assert.False(game.Shows("ОГОНЬ РАСТЁТ"));
             game.Run(5.1f);
             Assert.Equal(WaveDirector.Phase.Fighting, WaveDirector.Instance.CurrentPhase);
@@ -110,17 +110,5 @@ namespace Lanlerix.Tests
 
         static List<Upgrades.Def> Cards() =>
             EngineHost.Drawn.SelectMany(s => Upgrades.All.Where(d => d.title == s.text)).ToList();
-
-        static void ClearWave()
-        {
-            var started = new Enemy[0];
-            for (int i = 0; i < 1200 && WaveDirector.Instance.CurrentPhase != WaveDirector.Phase.Break; i++)
-            {
-                foreach (var e in started) e.TakeHit(new HitInfo { damage = 1000f });
-                started = Enemy.All.ToArray();
-                EngineHost.Step(Game.Frame);
-            }
-            EngineHost.Step(Game.Frame);
-        }
     }
 }
