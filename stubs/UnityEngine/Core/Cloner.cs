@@ -21,18 +21,11 @@ namespace UnityEngine
 
         static readonly Assembly Engine = typeof(Object).Assembly;
 
-        internal static Object Clone(Object original, Vector3? position, Quaternion? rotation, Transform parent)
+        internal static Object Clone(Object original, Vector3 position, Quaternion rotation)
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
-            var sourceGo = original as GameObject ?? (original as Component)?.gameObject;
+            var sourceGo = original as GameObject ?? ((Component)original).gameObject;
             var map = new Dictionary<object, object>(new RefEq());
-            if (sourceGo == null)
-            {
-                var copy = (Object)Activator.CreateInstance(original.GetType(), true);
-                CopyFields(original, copy, map, true);
-                copy.name = original.name + "(Clone)";
-                return copy;
-            }
 
             GameObject root;
             Runtime.Suspend();
@@ -53,9 +46,7 @@ namespace UnityEngine
                     else CopyFields(from, to, map, from.GetType().Assembly == Engine);
                     if (from is Behaviour fb) ((Behaviour)to).enabledRaw = fb.enabled;
                 }
-                if (parent != null) root.transform.SetParent(parent, false);
-                if (position.HasValue) root.transform.position = position.Value;
-                if (rotation.HasValue) root.transform.rotation = rotation.Value;
+                root.transform.SetPositionAndRotation(position, rotation);
             }
             finally { Runtime.Resume(); }
             if (root.activeInHierarchy) Runtime.Activate(root);

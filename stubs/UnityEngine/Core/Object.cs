@@ -58,13 +58,8 @@ namespace UnityEngine
             Runtime.DestroyNow(obj);
         }
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, null, null);
-
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-            => (T)Cloner.Clone(original, position, rotation, null);
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-            => (T)Cloner.Clone(original, null, null, parent);
+            => (T)Cloner.Clone(original, position, rotation);
 
         public static T FindAnyObjectByType<T>() where T : Object => FindAnyObjectByType<T>(FindObjectsInactive.Exclude);
 

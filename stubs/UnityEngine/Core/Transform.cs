@@ -1,5 +1,4 @@
 // Stand-in for Unity's engine API (headless, for building and running the game without Unity).
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -7,7 +6,7 @@ namespace UnityEngine
     public enum Space { World, Self }
 
     /// <summary>Local position, rotation and scale under a parent; the world pose is derived on demand.</summary>
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Transform parentInternal;
         internal readonly List<Transform> children = new List<Transform>();
@@ -55,10 +54,6 @@ namespace UnityEngine
         public Vector3 right => rotation * Vector3.right;
         public Vector3 up => rotation * Vector3.up;
 
-        public Matrix4x4 localToWorldMatrix => parentInternal == null
-            ? Matrix4x4.TRS(localPos, localRot, localScl)
-            : parentInternal.localToWorldMatrix * Matrix4x4.TRS(localPos, localRot, localScl);
-
         public Transform parent
         {
             get => parentInternal;
@@ -83,8 +78,6 @@ namespace UnityEngine
             foreach (var c in children) if (c.name == n) return c;
             return null;
         }
-
-        public IEnumerator GetEnumerator() => new List<Transform>(children).GetEnumerator();
 
         public bool IsChildOf(Transform p)
         {
@@ -145,25 +138,5 @@ namespace UnityEngine
             if (relativeTo == Space.Self) localRot = localRot * Quaternion.AngleAxis(angle, axis);
             else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
         }
-
-        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
-        {
-            var q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) localRot = localRot * q;
-            else rotation = q * rotation;
-        }
-
-        public void Translate(Vector3 translation, Space relativeTo = Space.Self)
-        {
-            position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
-        }
-
-        public void LookAt(Vector3 worldPosition)
-        {
-            var d = worldPosition - position;
-            if (d.sqrMagnitude > 1e-10f) rotation = Quaternion.LookRotation(d);
-        }
-
-        public void LookAt(Transform target) => LookAt(target.position);
     }
 }
