@@ -21,6 +21,8 @@ namespace Lanlerix.Example
         {
             EngineHost.PrefsPath = Environment.GetEnvironmentVariable("LANLERIX_PREFS")
                 ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Lanlerix", "PlayerPrefs.json");
+            // A gamepad at rest changes nothing: ZhdanInput ORs every device together.
+            EngineHost.SetDevices(true, true, true);
             var build = args.Length > 0 ? args : Scenes.Build;
             Scenes.Register(build);
             SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine($"scene: {scene.name}");
@@ -48,10 +50,18 @@ namespace Lanlerix.Example
                     case "press" when w.Length == 2 && Set(w[1], true):
                         Frames(Frame);
                         Set(w[1], false);
+                        Frames(Frame);
                         return true;
                     case "hold" when w.Length == 3 && Set(w[1], true):
                         Frames(Num(2));
                         Set(w[1], false);
+                        return true;
+                    case "down" when w.Length == 2:
+                        return Set(w[1], true);
+                    case "up" when w.Length == 2:
+                        return Set(w[1], false);
+                    case "stick" when w.Length == 4 && (w[1] == "left" || w[1] == "right"):
+                        EngineHost.SetGamepadStick(w[1] == "left", new Vector2(Num(2), Num(3)));
                         return true;
                     case "click" when w.Length >= 2:
                         Click(string.Join(" ", w.Skip(1)));
@@ -75,7 +85,7 @@ namespace Lanlerix.Example
                 EngineHost.Step(Frame);
         }
 
-        /// <summary>A key of the Key enum, or LeftButton, RightButton or BackButton of the mouse.</summary>
+        /// <summary>A key of the Key enum, LeftButton, RightButton or BackButton of the mouse, or a GamepadButton.</summary>
         static bool Set(string name, bool down)
         {
             switch (name)
@@ -84,8 +94,12 @@ namespace Lanlerix.Example
                 case "RightButton": EngineHost.SetMouseButton(MouseButton.Right, down); return true;
                 case "BackButton": EngineHost.SetMouseButton(MouseButton.Back, down); return true;
             }
-            if (!Enum.TryParse(name, out Key key) || !Enum.IsDefined(typeof(Key), key)) return false;
-            EngineHost.SetKey(key, down);
+            if (Enum.TryParse(name, out GamepadButton button) && Enum.IsDefined(typeof(GamepadButton), button))
+                EngineHost.SetGamepadButton(button, down);
+            else if (Enum.TryParse(name, out Key key) && Enum.IsDefined(typeof(Key), key))
+                EngineHost.SetKey(key, down);
+            else
+                return false;
             return true;
         }
 

@@ -15,9 +15,11 @@ namespace Lanlerix.Example
     /// <summary>
     /// The four scenes of the build, made in code as the scene files would hold them: objects,
     /// the game's components and the fields a scene sets. The game's logic stays in src.
+    /// WaveTest, outside the default build, is the village without GameFlow.
     /// </summary>
     public static class Scenes
     {
+        public const string WaveScene = "WaveTest";
         public static readonly string[] Build = { MainMenu.SceneName, GameFlow.ExecutionScene, GameFlow.VillageScene, GameFlow.AfterlifeScene };
 
         public static void Register(IEnumerable<string> names)
@@ -30,6 +32,7 @@ namespace Lanlerix.Example
             MainMenu.SceneName => Menu,
             GameFlow.ExecutionScene => Execution,
             GameFlow.VillageScene => Village,
+            WaveScene => WaveTest,
             GameFlow.AfterlifeScene => Limbo,
             _ => throw new ArgumentException($"No scene named {name}"),
         };
@@ -142,15 +145,23 @@ namespace Lanlerix.Example
 
         // ---------------------------------------------------------------- VillageTest
 
-        static void Village()
+        static void Village() => Village(true);
+
+        /// <summary>The village with no GameFlow: WaveDirector starts by itself and restarts on R or Enter.</summary>
+        static void WaveTest() => Village(false);
+
+        static void Village(bool withFlow)
         {
             var player = Player(Vector3.zero, 0f);
-            var flow = new GameObject("GameFlow").AddComponent<GameFlow>();
-            flow.intro.Add(new GameFlow.Slide { image = Art.Blank(), text = "[комикс, кадр 1: заглушка]" });
-            flow.intro.Add(new GameFlow.Slide { image = Art.Blank(), text = "[комикс, кадр 2: заглушка]" });
+            if (withFlow)
+            {
+                var flow = new GameObject("GameFlow").AddComponent<GameFlow>();
+                flow.intro.Add(new GameFlow.Slide { image = Art.Blank(), text = "[комикс, кадр 1: заглушка]" });
+                flow.intro.Add(new GameFlow.Slide { image = Art.Blank(), text = "[комикс, кадр 2: заглушка]" });
+            }
 
             var director = new GameObject("WaveDirector").AddComponent<WaveDirector>();
-            director.autoStart = false;
+            director.autoStart = !withFlow;
             var kinds = (EnemyKind[])Enum.GetValues(typeof(EnemyKind));
             director.templates = Array.ConvertAll(kinds, Template);
             var points = new List<Vector3>();
@@ -174,7 +185,11 @@ namespace Lanlerix.Example
             Villager(VillagerNpc.Role.Talker, new Vector3(-7f, 0f, 5f), people);
             Villager(VillagerNpc.Role.Prayer, new Vector3(4f, 0f, -7f), people);
             Villager(VillagerNpc.Role.Guard, new Vector3(-6f, 0f, -6f), people);
+            Villager(VillagerNpc.Role.Patrol, new Vector3(-14f, 0f, -6f), people).waypoints =
+                new[] { new Vector3(-16f, 0f, -4f), new Vector3(-16f, 0f, -8f), new Vector3(-12f, 0f, -8f) };
+            Villager(VillagerNpc.Role.Stander, new Vector3(10f, 0f, 2f), people);
             Dummy(new Vector3(0f, 0f, 2.2f));
+            Dummy(new Vector3(2f, 0f, 2.2f)).anchored = true;
 
             Art.Lamp("Sun", LightType.Directional, new Vector3(0f, 10f, 0f), 1f, Color.white).transform.rotation = Quaternion.Euler(50f, 30f, 0f);
             Art.Music("battle", "battle", "boss", "hell", "limbo");
@@ -211,7 +226,7 @@ namespace Lanlerix.Example
             return e;
         }
 
-        static void Villager(VillagerNpc.Role role, Vector3 position, RuntimeAnimatorController controller)
+        static VillagerNpc Villager(VillagerNpc.Role role, Vector3 position, RuntimeAnimatorController controller)
         {
             var go = new GameObject("Villager_" + role);
             go.transform.position = position;
@@ -223,9 +238,10 @@ namespace Lanlerix.Example
             npc.role = role;
             npc.animator = Art.Animated(go.transform, controller);
             Art.Piece("Body", PrimitiveType.Capsule, npc.animator.transform, new Vector3(0f, 1f, 0f), new Vector3(0.7f, 0.9f, 0.5f), Art.Mat(Cloth));
+            return npc;
         }
 
-        static void Dummy(Vector3 position)
+        static TrainingDummy Dummy(Vector3 position)
         {
             var go = new GameObject("TrainingDummy");
             go.transform.position = position;
@@ -241,6 +257,7 @@ namespace Lanlerix.Example
             label.transform.localPosition = new Vector3(0f, 2.3f, 0f);
             label.AddComponent<MeshRenderer>();
             dummy.label = label.AddComponent<TextMesh>();
+            return dummy;
         }
 
         // ---------------------------------------------------------------- Afterlife
@@ -379,6 +396,7 @@ namespace Lanlerix.Example
             var flame = Art.Mat(new Color(1f, 0.48f, 0.1f));
             fire.flameFlipbook = fire.smallFlameFlipbook = fire.tongues = fire.sparks = fire.burst = fire.trace = fire.rings = flame;
             fire.smoke = fire.scorch = Art.Mat(new Color(0.23f, 0.2f, 0.19f));
+            GameBalance.Apply(root);
             return root;
         }
     }

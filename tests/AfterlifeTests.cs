@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Lanlerix.Game;
+using Lanlerix.Movement;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.LowLevel;
@@ -37,7 +38,9 @@ namespace Lanlerix.Tests
             game.Load(GameFlow.AfterlifeScene);
             game.Run(0.5f);
             Assert.True(game.Shows("Иди к Лимбу"));
-            game.Hold(Key.W, 3f);
+            game.Hold(Key.W, 0.5f);
+            Assert.Equal(7.5f, Game.Find<ZhdanMovement>().HorizontalSpeed, 1);
+            game.Hold(Key.W, 2.5f);
             game.Run(1.5f);
             Assert.False(game.Shows("Иди к Лимбу"));
             Assert.True(game.Shows("Здесь нет ни снега"));

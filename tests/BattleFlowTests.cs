@@ -141,8 +141,10 @@ namespace Lanlerix.Tests
             using var game = new Game();
             game.Battle().GetComponent<ZhdanFuel>().Drain(1000f);
             game.Run(0.5f);
-            Assert.True(game.Shows("ОГОНЬ ПОГАС"));
+            Assert.Single(EngineHost.Drawn, s => s.text == "ОГОНЬ ПОГАС");
+            Assert.False(game.Shows("R — заново"));
             Assert.Equal(1, GameProgress.Current.deaths);
+            game.Press(Key.R);
             game.Run(2.3f);
             Assert.Contains(EngineHost.Drawn, s => s.rect.width == Screen.width && s.color.r == 1f && s.color.b == 1f && s.color.a > 0.5f);
             Assert.Equal(GameFlow.VillageScene, Game.Scene);

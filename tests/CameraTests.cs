@@ -38,7 +38,6 @@ namespace Lanlerix.Tests
             game.Look(0f, 5000f);
             Assert.Equal(-85f, Pitch(pivot), 2);
 
-            EngineHost.SetDevices(true, true, true);
             EngineHost.SetGamepadStick(false, new Vector2(0f, -1f));
             game.Run(0.5f);
             EngineHost.SetGamepadStick(false, new Vector2(1f, 0f));

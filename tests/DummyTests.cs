@@ -1,3 +1,4 @@
+using System.Linq;
 using Lanlerix.Combat;
 using UnityEngine;
 using UnityEngine.InputSystem.LowLevel;
@@ -73,9 +74,8 @@ namespace Lanlerix.Tests
         {
             using var game = new Game();
             game.Battle();
-            var dummy = Game.Find<TrainingDummy>();
+            var dummy = Object.FindObjectsByType<TrainingDummy>().Single(d => d.anchored);
             var home = dummy.transform.position;
-            dummy.anchored = true;
 
             dummy.TakeHit(new HitInfo { damage = 5f, knockback = new Vector3(0f, 3f, 10f) });
             game.Run(0.3f);

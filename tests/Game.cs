@@ -38,6 +38,8 @@ namespace Lanlerix.Tests
         {
             EngineHost.Reset();
             EngineHost.PrefsPath = prefs;
+            // A gamepad is plugged in, as in the example.
+            EngineHost.SetDevices(true, true, true);
             typeof(GameProgress).GetField("current", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             typeof(GameSettings).GetField("loaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             GameProgress.NextAfterlife = GameProgress.Afterlife.Limbo;

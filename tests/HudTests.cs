@@ -1,7 +1,6 @@
 using System.Linq;
 using Lanlerix.Combat;
 using Lanlerix.Enemies;
-using Lanlerix.Game;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.LowLevel;
@@ -78,41 +77,6 @@ namespace Lanlerix.Tests
             Assert.True(game.Shows("+15 топлива"));
             game.Run(0.5f);
             Assert.True(game.Shows("передышка 5 с"));
-        }
-
-        [Fact]
-        public void EndScreensWithRestartKeysAreDrawnOnlyWhenNoGameFlowRunsTheGame()
-        {
-            using var game = new Game();
-            game.Battle().GetComponent<ZhdanFuel>().Drain(1000f);
-            game.Run(0.1f);
-            Assert.Single(EngineHost.Drawn, s => s.text == "ОГОНЬ ПОГАС");
-            Assert.False(game.Shows("R — заново"));
-
-            var director = Headless(game);
-            director.autoStart = true;
-            game.Run(0.1f);
-            Game.Find<ZhdanFuel>().Drain(1000f);
-            game.Run(0.1f);
-            Assert.True(game.Shows("ОГОНЬ ПОГАС"));
-            Assert.True(game.Shows("R — заново"));
-
-            director = Headless(game);
-            game.Run(Game.Frame);
-            director.Begin(5);
-            for (int i = 0; i < 600 && !Enemy.All.Any(); i++) EngineHost.Step(Game.Frame);
-            game.Run(Game.Frame);
-            Enemy.All[0].TakeHit(new HitInfo { damage = 1000f });
-            game.Run(0.1f);
-            Assert.True(game.Shows("ДЕРЕВНЯ ОТБИТА"));
-            Assert.True(game.Shows("R — ещё раз"));
-        }
-
-        static WaveDirector Headless(Game game)
-        {
-            game.Load(GameFlow.VillageScene);
-            Game.Find<GameFlow>().enabled = false;
-            return WaveDirector.Instance;
         }
     }
 }

@@ -1,6 +1,8 @@
+using System.Collections.Generic;
 using System.Linq;
 using Lanlerix.Animation;
 using Lanlerix.Combat;
+using Lanlerix.Enemies;
 using Lanlerix.Movement;
 using UnityEngine;
 using UnityEngine.InputSystem.LowLevel;
@@ -17,23 +19,29 @@ namespace Lanlerix.Tests
             new HitInfo { damage = damage, knockback = knockback, direction = knockback.normalized };
 
         [Fact]
-        public void VillagersWanderTalkPrayAndGuardThenCowerAndFleeWhenTheHeroFightsNear()
+        public void VillagersWanderPatrolTalkPrayStandAndGuardThenCowerAndFleeWhenTheHeroFightsNear()
         {
             using var game = new Game();
             var hero = game.Battle().GetComponent<ZhdanMovement>();
+            PlayerTarget.damageMultiplier = 0f;
             var wanderer = Villager(VillagerNpc.Role.Wanderer);
+            var patrol = Villager(VillagerNpc.Role.Patrol);
             var home = wanderer.transform.position;
             bool walked = false;
-            for (int i = 0; i < 150; i++)
+            var reached = new HashSet<Vector3>();
+            for (int i = 0; i < 960; i++)
             {
                 EngineHost.Step(Game.Frame);
                 walked |= wanderer.AnimState == "Walk";
+                reached.UnionWith(patrol.waypoints.Where(p => Vector3.Distance(p, patrol.transform.position) < 0.45f));
             }
             Assert.True(walked);
             Assert.True(Vector3.Distance(home, wanderer.transform.position) > 0.3f);
+            Assert.True(reached.Count >= 2);
             Assert.Equal("Talk", Villager(VillagerNpc.Role.Talker).AnimState);
             Assert.Equal("Pray", Villager(VillagerNpc.Role.Prayer).AnimState);
             Assert.Equal("Idle", Villager(VillagerNpc.Role.Guard).AnimState);
+            Assert.Equal("Idle", Villager(VillagerNpc.Role.Stander).AnimState);
 
             var talker = Villager(VillagerNpc.Role.Talker);
             var spot = talker.transform.position;

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Lanlerix.Combat;
 using Lanlerix.Enemies;
+using Lanlerix.Example;
 using Lanlerix.Game;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -143,30 +144,31 @@ namespace Lanlerix.Tests
             Assert.Equal(new Vector2(18f, 45f), director.spawnDistance);
         }
 
-        [Theory]
-        [InlineData(Key.R)]
-        [InlineData(Key.Enter)]
-        public void WithoutAnExternalFlowTheKeyRestartsAfterGameOver(Key key)
+        [Fact]
+        public void WithoutGameFlowTheHudDrawsTheEndScreensAndRRestarts()
         {
-            using var game = new Game();
-            game.Battle().GetComponent<ZhdanFuel>().Drain(1000f);
-            var director = WaveDirector.Instance;
-            game.Press(key);
-            Assert.Same(director, WaveDirector.Instance);
-
-            game.Load(GameFlow.VillageScene);
-            Game.Find<GameFlow>().enabled = false;
-            director = WaveDirector.Instance;
-            director.autoStart = true;
+            using var game = new Game(Scenes.WaveScene);
+            game.Load(Scenes.WaveScene);
             game.Run(0.1f);
+            var director = WaveDirector.Instance;
             Assert.Equal(WaveDirector.Phase.Intro, director.CurrentPhase);
             Game.Find<ZhdanFuel>().Drain(1000f);
             game.Run(0.1f);
             Assert.Equal(WaveDirector.Phase.GameOver, director.CurrentPhase);
             Assert.Equal(0f, Time.timeScale);
-            game.Press(key);
+            Assert.True(game.Shows("ОГОНЬ ПОГАС"));
+            Assert.True(game.Shows("R — заново"));
+            game.Press(Key.R);
             Assert.NotSame(director, WaveDirector.Instance);
-            Assert.Equal(GameFlow.VillageScene, Game.Scene);
+            Assert.Equal(Scenes.WaveScene, Game.Scene);
+
+            WaveDirector.Instance.Begin(5);
+            for (int i = 0; i < 600 && !Enemy.All.Any(); i++) EngineHost.Step(Game.Frame);
+            game.Run(Game.Frame);
+            Enemy.All[0].TakeHit(new HitInfo { damage = 1000f });
+            game.Run(0.1f);
+            Assert.True(game.Shows("ДЕРЕВНЯ ОТБИТА"));
+            Assert.True(game.Shows("R — ещё раз"));
         }
     }
 }

@@ -180,7 +180,9 @@ namespace Lanlerix.Enemies
 
                 case Phase.Victory:
                 case Phase.GameOver:
-                    if (!externalFlow && RestartPressed()) Restart();
+                    // GameOver is left first, or LateUpdate would set timeScale back to 0 for the
+                    // reloaded scene.
+                    if (!externalFlow && RestartPressed()) { CurrentPhase = Phase.Waiting; Restart(); }
                     break;
             }
         }

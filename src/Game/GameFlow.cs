@@ -94,7 +94,6 @@ namespace Lanlerix.Game
                     movement.onSlamStart.AddListener(() => HintDone(3));
                 }
                 PlayerTarget.Find();
-                GameBalance.Apply(player);
                 Upgrades.ApplyAll(player);
             }
 
