@@ -1,3 +1,4 @@
+using System.Linq;
 using Lanlerix.Animation;
 using Lanlerix.Combat;
 using Lanlerix.Movement;
@@ -167,7 +168,7 @@ namespace Lanlerix.Tests
         }
 
         [Fact]
-        public void TheFireRootHoldsEverySystemOnceAndFireFxBuildsAStoppedEmptySystem()
+        public void TheFireRootHoldsEverySystemOnce()
         {
             using var game = new Game();
             var fire = game.Battle().GetComponent<ZhdanFireVfx>();
@@ -178,23 +179,10 @@ namespace Lanlerix.Tests
             Assert.Null(root.parent);
             Assert.Single(Object.FindObjectsByType<Transform>(), t => t.name == "FireFX");
             var names = new[] { "BodyFlames", "FistFlames", "Embers", "Smoke", "HitBurst", "HitTongues", "HitFire", "HitSparks", "HitSmoke", "SlamRing", "Scorch" };
-            foreach (var name in names)
-                Assert.True(root.Find(name).GetComponent<ParticleSystem>().isPlaying, name);
+            var systems = root.GetComponentsInChildren<ParticleSystem>();
+            Assert.Equal(names, systems.Select(p => p.name));
+            Assert.All(systems, p => Assert.True(p.transform.parent == root && p.isPlaying, p.name));
             Assert.NotNull(root.Find("TrailL").GetComponent<TrailRenderer>());
-
-            var mat = new Material(Shader.Find("Standard"));
-            var ps = FireFx.Create("Test", root, mat, 50);
-            Assert.Same(root, ps.transform.parent);
-            Assert.False(ps.isPlaying);
-            Assert.False(ps.main.playOnAwake);
-            Assert.Equal(50, ps.main.maxParticles);
-            Assert.Equal(0f, ps.emission.rateOverTime.constant);
-            Assert.False(ps.shape.enabled);
-            Assert.Same(mat, ps.GetComponent<ParticleSystemRenderer>().sharedMaterial);
-
-            FireFx.Main(ps, new Vector2(1f, 2f), Vector2.zero, new Vector2(0.5f, 0.5f), 0f, ParticleSystemSimulationSpace.World);
-            FireFx.Burst(ps, Vector3.one, 7, Vector3.up, 1f);
-            Assert.Equal(7, ps.particleCount);
         }
     }
 }

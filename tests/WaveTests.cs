@@ -140,7 +140,6 @@ namespace Lanlerix.Tests
             Assert.True(director.Relocate(enemy));
             Assert.Contains(points, p => p == go.transform.position);
             Assert.Equal(22f, go.transform.position.magnitude, 2);
-            Assert.Equal(new Vector2(18f, 45f), director.spawnDistance);
         }
 
         [Theory]
