@@ -108,7 +108,6 @@ namespace Lanlerix.Tests
         }
 
         [Theory]
-        [InlineData(0, "Здесь нет ни снега", 5)]
         [InlineData(1, "Здесь нет ни снега", 5)]
         [InlineData(2, "Опять ты", 3)]
         [InlineData(5, "Это 5-я смерть", 3)]

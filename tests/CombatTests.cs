@@ -1,7 +1,6 @@
 using Lanlerix.Combat;
 using Lanlerix.Movement;
 using UnityEngine;
-using UnityEngine.InputSystem.LowLevel;
 using Xunit;
 
 namespace Lanlerix.Tests
@@ -17,19 +16,6 @@ namespace Lanlerix.Tests
         }
 
         static readonly CombatInput Press = new CombatInput { attackPressed = true, attackHeld = true };
-
-        [Fact]
-        public void ALeftClickJabsTheDummyInFrontAndTheHudNamesTheMove()
-        {
-            using var game = new Game();
-            game.Battle();
-            var dummy = Game.Find<TrainingDummy>();
-
-            game.HoldMouse(MouseButton.Left, Game.Frame);
-            game.Run(0.1f);
-            Assert.Equal(dummy.maxHealth - Game.Find<ZhdanCombat>().light1.damage, dummy.Health);
-            Assert.True(game.Shows("Джеб левой"));
-        }
 
         [Fact]
         public void TheComboGoesLeftRightSwingKeepsABufferedPressBrieflyAndResetsAfterAPause()

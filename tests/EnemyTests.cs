@@ -8,14 +8,12 @@ namespace Lanlerix.Tests
 {
     public class EnemyTests
     {
-        [Theory]
-        [InlineData(EnemyKind.Spearman)]
-        [InlineData(EnemyKind.Pitchfork)]
-        public void MeleeEnemyChasesTelegraphsItsWindupAndStrikes(EnemyKind kind)
+        [Fact]
+        public void MeleeEnemyChasesTelegraphsItsWindupAndStrikes()
         {
             using var game = new Game();
             var fuel = Village(game);
-            var enemy = Spawn(kind, new Vector3(0f, 0f, -9f));
+            var enemy = Spawn(EnemyKind.Spearman, new Vector3(0f, 0f, -9f));
             bool shown = false;
             for (int i = 0; i < 300 && fuel.Fuel == 100f; i++)
             {

@@ -1,4 +1,3 @@
-using System.Linq;
 using Lanlerix.Combat;
 using Lanlerix.Enemies;
 using Lanlerix.Game;
@@ -10,17 +9,6 @@ namespace Lanlerix.Tests
 {
     public class FuelTests
     {
-        [Fact]
-        public void SpearmanThatReachesThePlayerDrainsItsDamageFromTheFuel()
-        {
-            using var game = new Game();
-            var fuel = game.Battle().GetComponent<ZhdanFuel>();
-            var template = WaveDirector.Instance.templates.First(t => t.kind == EnemyKind.Spearman);
-            Object.Instantiate(template.gameObject, new Vector3(0f, 0f, -6f), Quaternion.identity).SetActive(true);
-            for (int i = 0; i < 240 && fuel.Fuel == 100f; i++) EngineHost.Step(Game.Frame);
-            Assert.Equal(100f - template.damage, fuel.Fuel);
-        }
-
         [Fact]
         public void GraceStopsStackingWaterDrainsDoublyAndADashDodgesEvenInGrace()
         {

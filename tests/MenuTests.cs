@@ -78,17 +78,6 @@ namespace Lanlerix.Tests
         }
 
         [Fact]
-        public void SettingsButtonOpensTheSettings()
-        {
-            using var game = new Game();
-            game.Load(MainMenu.SceneName);
-            game.Run(1.5f);
-            game.Click("Настройки");
-            Assert.True(game.Shows("Громкость"));
-            Assert.False(game.Shows("Новая игра"));
-        }
-
-        [Fact]
         public void ExitSavesTheProgressAndQuits()
         {
             using var game = new Game();

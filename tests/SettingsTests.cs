@@ -31,6 +31,7 @@ namespace Lanlerix.Tests
             game.Load(MainMenu.SceneName);
             game.Run(1.5f);
             game.Click("Настройки");
+            Assert.False(game.Shows("Новая игра"));
             Slide("Громкость", 0.25f);
             Slide("Музыка", 0.5f);
             Assert.Equal(0.25f, AudioListener.volume, 2);
