@@ -5,10 +5,10 @@ namespace UnityEngine
 {
     public struct Color32
     {
-        public byte r;
-        public byte g;
-        public byte b;
-        public byte a;
+        internal byte r;
+        internal byte g;
+        internal byte b;
+        internal byte a;
 
         public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
 
@@ -23,7 +23,5 @@ namespace UnityEngine
         }
 
         static byte ToByte(float f) { return (byte)Math.Round(Mathf.Clamp01(f) * 255f); }
-
-        public override string ToString() { return "RGBA(" + r + ", " + g + ", " + b + ", " + a + ")"; }
     }
 }

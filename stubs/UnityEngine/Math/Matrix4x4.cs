@@ -1,51 +1,21 @@
 // Stand-in for Unity's engine API (headless, for building and running the game without Unity).
-using System;
-
 namespace UnityEngine
 {
-    // Fields are named mRowCol and declared column by column, as in Unity.
+    // Entries mRC: row R, column C.
     public struct Matrix4x4
     {
-        public float m00, m10, m20, m30;
-        public float m01, m11, m21, m31;
-        public float m02, m12, m22, m32;
-        public float m03, m13, m23, m33;
+        float m00, m10, m20, m30;
+        float m01, m11, m21, m31;
+        float m02, m12, m22, m32;
+        float m03, m13, m23, m33;
 
-        public static Matrix4x4 zero { get { return new Matrix4x4(); } }
-
-        public static Matrix4x4 identity
+        internal static Matrix4x4 identity
         {
             get
             {
                 var m = new Matrix4x4();
                 m.m00 = 1f; m.m11 = 1f; m.m22 = 1f; m.m33 = 1f;
                 return m;
-            }
-        }
-
-        public float this[int row, int column]
-        {
-            get
-            {
-                if ((uint)row > 3u || (uint)column > 3u) throw new IndexOutOfRangeException("Invalid matrix index!");
-                switch (row + column * 4)
-                {
-                    case 0: return m00; case 1: return m10; case 2: return m20; case 3: return m30;
-                    case 4: return m01; case 5: return m11; case 6: return m21; case 7: return m31;
-                    case 8: return m02; case 9: return m12; case 10: return m22; case 11: return m32;
-                    case 12: return m03; case 13: return m13; case 14: return m23; default: return m33;
-                }
-            }
-            set
-            {
-                if ((uint)row > 3u || (uint)column > 3u) throw new IndexOutOfRangeException("Invalid matrix index!");
-                switch (row + column * 4)
-                {
-                    case 0: m00 = value; break; case 1: m10 = value; break; case 2: m20 = value; break; case 3: m30 = value; break;
-                    case 4: m01 = value; break; case 5: m11 = value; break; case 6: m21 = value; break; case 7: m31 = value; break;
-                    case 8: m02 = value; break; case 9: m12 = value; break; case 10: m22 = value; break; case 11: m32 = value; break;
-                    case 12: m03 = value; break; case 13: m13 = value; break; case 14: m23 = value; break; default: m33 = value; break;
-                }
             }
         }
 
@@ -71,17 +41,8 @@ namespace UnityEngine
             return r;
         }
 
-        public static Vector4 operator *(Matrix4x4 m, Vector4 v)
-        {
-            return new Vector4(
-                m.m00 * v.x + m.m01 * v.y + m.m02 * v.z + m.m03 * v.w,
-                m.m10 * v.x + m.m11 * v.y + m.m12 * v.z + m.m13 * v.w,
-                m.m20 * v.x + m.m21 * v.y + m.m22 * v.z + m.m23 * v.w,
-                m.m30 * v.x + m.m31 * v.y + m.m32 * v.z + m.m33 * v.w);
-        }
-
         // Affine transform (ignores the bottom row).
-        public Vector3 MultiplyPoint3x4(Vector3 p)
+        internal Vector3 MultiplyPoint3x4(Vector3 p)
         {
             return new Vector3(
                 m00 * p.x + m01 * p.y + m02 * p.z + m03,
@@ -89,24 +50,8 @@ namespace UnityEngine
                 m20 * p.x + m21 * p.y + m22 * p.z + m23);
         }
 
-        public static Matrix4x4 Translate(Vector3 v)
-        {
-            Matrix4x4 m = identity;
-            m.m03 = v.x; m.m13 = v.y; m.m23 = v.z;
-            return m;
-        }
-
-        public static Matrix4x4 Scale(Vector3 v)
-        {
-            var m = new Matrix4x4();
-            m.m00 = v.x; m.m11 = v.y; m.m22 = v.z; m.m33 = 1f;
-            return m;
-        }
-
-        public static Matrix4x4 Rotate(Quaternion q) { return TRS(Vector3.zero, q, Vector3.one); }
-
         // Translation * Rotation * Scale.
-        public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
+        internal static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
         {
             float x2 = q.x + q.x, y2 = q.y + q.y, z2 = q.z + q.z;
             float xx = q.x * x2, yy = q.y * y2, zz = q.z * z2;
@@ -120,8 +65,8 @@ namespace UnityEngine
             return m;
         }
 
-        // General inverse via 2x2 sub-determinants; a singular matrix gives Matrix4x4.zero.
-        public Matrix4x4 inverse
+        // General inverse via 2x2 sub-determinants; a singular matrix gives all zeros.
+        internal Matrix4x4 inverse
         {
             get
             {
@@ -138,7 +83,7 @@ namespace UnityEngine
                 double c1 = (double)m20 * m32 - (double)m30 * m22;
                 double c0 = (double)m20 * m31 - (double)m30 * m21;
                 double det = s0 * c5 - s1 * c4 + s2 * c3 + s3 * c2 - s4 * c1 + s5 * c0;
-                if (det == 0.0) return zero;
+                if (det == 0.0) return new Matrix4x4();
                 double k = 1.0 / det;
                 Matrix4x4 r;
                 r.m00 = (float)((m11 * c5 - m12 * c4 + m13 * c3) * k);

@@ -1,17 +1,16 @@
 // Stand-in for Unity's engine API (headless, for building and running the game without Unity).
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
-    public struct Quaternion : IEquatable<Quaternion>
+    public struct Quaternion
     {
-        public float x;
-        public float y;
-        public float z;
-        public float w;
+        internal float x;
+        internal float y;
+        internal float z;
+        internal float w;
 
-        public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+        internal Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
 
         public static Quaternion identity { get { return new Quaternion(0f, 0f, 0f, 1f); } }
 
@@ -36,31 +35,25 @@ namespace UnityEngine
                 v.z + q.w * tz + (q.x * ty - q.y * tx));
         }
 
-        // Unity's rule: rotations are equal when their dot product is above 1 - 1e-6.
-        public static bool operator ==(Quaternion lhs, Quaternion rhs) { return Dot(lhs, rhs) > 0.999999f; }
-        public static bool operator !=(Quaternion lhs, Quaternion rhs) { return !(lhs == rhs); }
+        static float Dot(Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
 
-        public static float Dot(Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
-
-        public static Quaternion Inverse(Quaternion q)
+        internal static Quaternion Inverse(Quaternion q)
         {
             float n = Dot(q, q);
-            if (n < Mathf.Epsilon) return identity;
+            if (n == 0f) return identity;
             float inv = 1f / n;
             return new Quaternion(-q.x * inv, -q.y * inv, -q.z * inv, q.w * inv);
         }
 
-        public Quaternion normalized
+        Quaternion normalized
         {
             get
             {
                 float mag = (float)Math.Sqrt(Dot(this, this));
-                if (mag < Mathf.Epsilon) return identity;
+                if (mag == 0f) return identity;
                 return new Quaternion(x / mag, y / mag, z / mag, w / mag);
             }
         }
-
-        public void Normalize() { this = normalized; }
 
         // Degrees; applied Z first, then X, then Y (q = qy * qx * qz).
         public static Quaternion Euler(float x, float y, float z)
@@ -79,7 +72,7 @@ namespace UnityEngine
         public static Quaternion Euler(Vector3 euler) { return Euler(euler.x, euler.y, euler.z); }
 
         // Each angle in [0, 360).
-        public Vector3 eulerAngles
+        internal Vector3 eulerAngles
         {
             get
             {
@@ -110,7 +103,6 @@ namespace UnityEngine
                 const double r2d = 180.0 / Math.PI;
                 return new Vector3(WrapDegrees(ax * r2d), WrapDegrees(ay * r2d), WrapDegrees(az * r2d));
             }
-            set { this = Euler(value); }
         }
 
         static float WrapDegrees(double a)
@@ -130,14 +122,12 @@ namespace UnityEngine
             return new Quaternion(axis.x * s, axis.y * s, axis.z * s, (float)Math.Cos(half));
         }
 
-        public static Quaternion LookRotation(Vector3 forward) { return LookRotation(forward, Vector3.up); }
-
-        // Zero forward gives identity. If up is parallel to forward, the shortest arc from +Z is used.
-        public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
+        // Zero forward gives identity. If forward is vertical, the shortest arc from +Z is used.
+        public static Quaternion LookRotation(Vector3 forward)
         {
             Vector3 f = forward.normalized;
             if (f.sqrMagnitude == 0f) return identity;
-            Vector3 r = Vector3.Cross(upwards, f);
+            Vector3 r = Vector3.Cross(Vector3.up, f);
             float rMag = r.magnitude;
             if (rMag < 1e-6f) return FromToRotation(Vector3.forward, f);
             r /= rMag;
@@ -215,14 +205,6 @@ namespace UnityEngine
             return new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb).normalized;
         }
 
-        // Normalized linear interpolation along the shorter path; t clamped.
-        public static Quaternion Lerp(Quaternion a, Quaternion b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            float sb = Dot(a, b) < 0f ? -t : t, sa = 1f - t;
-            return new Quaternion(a.x * sa + b.x * sb, a.y * sa + b.y * sb, a.z * sa + b.z * sb, a.w * sa + b.w * sb).normalized;
-        }
-
         // Steps from 'from' toward 'to' by at most maxDegreesDelta without overshooting;
         // a negative step moves away, up to the opposite rotation.
         public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
@@ -233,22 +215,12 @@ namespace UnityEngine
             return SlerpUnclamped(from, to, (angle - remaining) / angle);
         }
 
+        // Angle in degrees of the rotation that takes a to b: from the relative rotation conj(a) * b.
         public static float Angle(Quaternion a, Quaternion b)
         {
-            float d = Math.Min(Math.Abs(Dot(a, b)), 1f);
-            return d > 0.999999f ? 0f : (float)(Math.Acos(d) * 2.0 * (180.0 / Math.PI));
-        }
-
-        public bool Equals(Quaternion other) { return x == other.x && y == other.y && z == other.z && w == other.w; }
-        public override bool Equals(object other) { return other is Quaternion && Equals((Quaternion)other); }
-        public override int GetHashCode()
-        {
-            return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "({0:F5}, {1:F5}, {2:F5}, {3:F5})", x, y, z, w);
+            Quaternion r = new Quaternion(-a.x, -a.y, -a.z, a.w) * b;
+            double sin = Math.Sqrt((double)r.x * r.x + (double)r.y * r.y + (double)r.z * r.z);
+            return (float)(2.0 * Math.Atan2(sin, Math.Abs(r.w)) * (180.0 / Math.PI));
         }
     }
 }

@@ -9,12 +9,12 @@ namespace UnityEngine
         const int DefaultSeed = 12345;
         const int ValueSteps = 1 << 24;
 
-        static System.Random s_Rng = new System.Random(DefaultSeed);
+        static System.Random rng = new System.Random(DefaultSeed);
 
-        public static void InitState(int seed) { s_Rng = new System.Random(seed); }
+        public static void InitState(int seed) { rng = new System.Random(seed); }
 
         // Uniform in [0, 1], both ends inclusive.
-        public static float value { get { return s_Rng.Next(ValueSteps + 1) / (float)ValueSteps; } }
+        public static float value { get { return rng.Next(ValueSteps + 1) / (float)ValueSteps; } }
 
         // Inclusive of both ends.
         public static float Range(float minInclusive, float maxInclusive)
@@ -26,15 +26,15 @@ namespace UnityEngine
         public static int Range(int minInclusive, int maxExclusive)
         {
             if (maxExclusive <= minInclusive) return minInclusive;
-            return s_Rng.Next(minInclusive, maxExclusive);
+            return rng.Next(minInclusive, maxExclusive);
         }
 
         public static Vector2 insideUnitCircle
         {
             get
             {
-                double angle = s_Rng.NextDouble() * (2.0 * Math.PI);
-                double radius = Math.Sqrt(s_Rng.NextDouble());
+                double angle = rng.NextDouble() * (2.0 * Math.PI);
+                double radius = Math.Sqrt(rng.NextDouble());
                 return new Vector2((float)(Math.Cos(angle) * radius), (float)(Math.Sin(angle) * radius));
             }
         }
@@ -43,8 +43,8 @@ namespace UnityEngine
         {
             get
             {
-                double z = s_Rng.NextDouble() * 2.0 - 1.0;
-                double angle = s_Rng.NextDouble() * (2.0 * Math.PI);
+                double z = rng.NextDouble() * 2.0 - 1.0;
+                double angle = rng.NextDouble() * (2.0 * Math.PI);
                 double r = Math.Sqrt(1.0 - z * z);
                 return new Vector3((float)(Math.Cos(angle) * r), (float)(Math.Sin(angle) * r), (float)z);
             }
@@ -52,7 +52,7 @@ namespace UnityEngine
 
         public static Vector3 insideUnitSphere
         {
-            get { return onUnitSphere * (float)Math.Cbrt(s_Rng.NextDouble()); }
+            get { return onUnitSphere * (float)Math.Cbrt(rng.NextDouble()); }
         }
     }
 }

@@ -4,14 +4,14 @@ using System.Globalization;
 
 namespace UnityEngine
 {
-    public struct Vector3 : IEquatable<Vector3>
+    public struct Vector3
     {
         public float x;
         public float y;
         public float z;
 
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-        public Vector3(float x, float y) { this.x = x; this.y = y; z = 0f; }
+        internal Vector3(float x, float y) { this.x = x; this.y = y; z = 0f; }
 
         public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
         public static Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
@@ -20,9 +20,8 @@ namespace UnityEngine
         public static Vector3 left { get { return new Vector3(-1f, 0f, 0f); } }
         public static Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
         public static Vector3 forward { get { return new Vector3(0f, 0f, 1f); } }
-        public static Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
 
-        public float this[int index]
+        internal float this[int index]
         {
             get
             {
@@ -31,7 +30,7 @@ namespace UnityEngine
                     case 0: return x;
                     case 1: return y;
                     case 2: return z;
-                    default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
+                    default: throw new IndexOutOfRangeException();
                 }
             }
             set
@@ -41,24 +40,25 @@ namespace UnityEngine
                     case 0: x = value; break;
                     case 1: y = value; break;
                     case 2: z = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Vector3 index!");
+                    default: throw new IndexOutOfRangeException();
                 }
             }
         }
 
         public float sqrMagnitude { get { return x * x + y * y + z * z; } }
         public float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
-        public Vector3 normalized { get { return Normalize(this); } }
 
-        public void Normalize() { this = Normalize(this); }
-
-        // Vectors shorter than 1e-5 become zero, as in Unity.
-        public static Vector3 Normalize(Vector3 value)
+        // Near-zero vectors have no direction and give zero.
+        public Vector3 normalized
         {
-            float mag = value.magnitude;
-            if (mag > 1e-5f) return new Vector3(value.x / mag, value.y / mag, value.z / mag);
-            return new Vector3(0f, 0f, 0f);
+            get
+            {
+                float mag = magnitude;
+                return mag > 1e-6f ? this / mag : zero;
+            }
         }
+
+        public void Normalize() { this = normalized; }
 
         public static float Dot(Vector3 a, Vector3 b) { return a.x * b.x + a.y * b.y + a.z * b.z; }
 
@@ -67,75 +67,62 @@ namespace UnityEngine
             return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         }
 
-        public static float Distance(Vector3 a, Vector3 b)
-        {
-            float dx = a.x - b.x, dy = a.y - b.y, dz = a.z - b.z;
-            return (float)Math.Sqrt(dx * dx + dy * dy + dz * dz);
-        }
+        public static float Distance(Vector3 a, Vector3 b) { return (a - b).magnitude; }
 
-        public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { return LerpUnclamped(a, b, Mathf.Clamp01(t)); }
+        public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { return a + (b - a) * Mathf.Clamp01(t); }
 
-        public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t)
-        {
-            return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
-        }
-
+        // Moves at most maxDistanceDelta toward target, without overshooting.
         public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
         {
-            float dx = target.x - current.x, dy = target.y - current.y, dz = target.z - current.z;
-            float sqr = dx * dx + dy * dy + dz * dz;
-            if (sqr == 0f || (maxDistanceDelta >= 0f && sqr <= maxDistanceDelta * maxDistanceDelta)) return target;
-            float f = maxDistanceDelta / (float)Math.Sqrt(sqr);
-            return new Vector3(current.x + dx * f, current.y + dy * f, current.z + dz * f);
+            Vector3 d = target - current;
+            float dist = d.magnitude;
+            if (dist == 0f || dist <= maxDistanceDelta) return target;
+            return current + d * (maxDistanceDelta / dist);
         }
 
         public static Vector3 ClampMagnitude(Vector3 vector, float maxLength)
         {
-            float sqr = vector.sqrMagnitude;
-            if (sqr > maxLength * maxLength) return vector * (maxLength / (float)Math.Sqrt(sqr));
-            return vector;
+            float mag = vector.magnitude;
+            return mag > maxLength ? vector * (maxLength / mag) : vector;
         }
 
-        public static Vector3 Project(Vector3 vector, Vector3 onNormal)
-        {
-            float sqr = Dot(onNormal, onNormal);
-            if (sqr < Mathf.Epsilon) return zero;
-            return onNormal * (Dot(vector, onNormal) / sqr);
-        }
-
+        // The vector minus its part along planeNormal.
         public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
         {
-            return vector - Project(vector, planeNormal);
+            float sqr = planeNormal.sqrMagnitude;
+            if (sqr == 0f) return vector;
+            return vector - planeNormal * (Dot(vector, planeNormal) / sqr);
         }
 
         public static Vector3 Reflect(Vector3 inDirection, Vector3 inNormal)
         {
-            return inDirection - 2f * Dot(inNormal, inDirection) * inNormal;
+            return inDirection - inNormal * (2f * Dot(inNormal, inDirection));
         }
 
-        // Unsigned angle in degrees (0..180); 0 if either vector is (nearly) zero.
+        // Unsigned angle in degrees (0..180); 0 if either vector is zero.
         public static float Angle(Vector3 from, Vector3 to)
         {
-            double denom = Math.Sqrt((double)from.sqrMagnitude * to.sqrMagnitude);
-            if (denom < 1e-15) return 0f;
-            double cos = Math.Max(-1.0, Math.Min(1.0, Dot(from, to) / denom));
+            double lengths = Math.Sqrt((double)from.sqrMagnitude * to.sqrMagnitude);
+            if (lengths == 0.0) return 0f;
+            double cos = Math.Max(-1.0, Math.Min(1.0, Dot(from, to) / lengths));
             return (float)(Math.Acos(cos) * (180.0 / Math.PI));
         }
 
+        // Negative when the turn from 'from' to 'to' is clockwise about axis.
         public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
         {
-            return Angle(from, to) * Mathf.Sign(Dot(axis, Cross(from, to)));
+            float angle = Angle(from, to);
+            return Dot(axis, Cross(from, to)) < 0f ? -angle : angle;
         }
 
-        public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
-        public void Scale(Vector3 scale) { x *= scale.x; y *= scale.y; z *= scale.z; }
+        internal static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
 
-        public static Vector3 Min(Vector3 a, Vector3 b)
+        internal static Vector3 Min(Vector3 a, Vector3 b)
         {
             return new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z));
         }
 
-        public static Vector3 Max(Vector3 a, Vector3 b)
+        internal static Vector3 Max(Vector3 a, Vector3 b)
         {
             return new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z));
         }
@@ -144,22 +131,14 @@ namespace UnityEngine
         public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
         public static Vector3 operator -(Vector3 a) { return new Vector3(-a.x, -a.y, -a.z); }
         public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
-        public static Vector3 operator *(float d, Vector3 a) { return new Vector3(a.x * d, a.y * d, a.z * d); }
         public static Vector3 operator /(Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
 
-        // Approximate: equal when the squared distance is below 1e-10 (Unity's rule).
-        public static bool operator ==(Vector3 lhs, Vector3 rhs)
-        {
-            float dx = lhs.x - rhs.x, dy = lhs.y - rhs.y, dz = lhs.z - rhs.z;
-            return dx * dx + dy * dy + dz * dz < 1e-10f;
-        }
+        // Exact, component by component.
+        public static bool operator ==(Vector3 a, Vector3 b) { return a.x == b.x && a.y == b.y && a.z == b.z; }
+        public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
 
-        public static bool operator !=(Vector3 lhs, Vector3 rhs) { return !(lhs == rhs); }
-
-        // Equals is exact, like Unity.
-        public bool Equals(Vector3 other) { return x == other.x && y == other.y && z == other.z; }
-        public override bool Equals(object other) { return other is Vector3 && Equals((Vector3)other); }
-        public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2); }
+        public override bool Equals(object other) { return other is Vector3 v && this == v; }
+        public override int GetHashCode() { return HashCode.Combine(x, y, z); }
 
         public override string ToString()
         {
