@@ -4,23 +4,21 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
+    public enum AnimatorControllerParameterType { Float }
 
     public class AnimatorControllerParameter
     {
-        public string name { get; set; }
-        public AnimatorControllerParameterType type { get; set; }
+        public string name { get; internal set; }
+        public AnimatorControllerParameterType type { get; internal set; }
     }
 
-    /// <summary>A clip holds no curves here: a name, a length and a frame rate.</summary>
+    /// <summary>A clip holds no curves here: a name and a length.</summary>
     public class AnimationClip : Object
     {
-        float seconds = 1f;
+        internal AnimationClip() { }
 
-        public AnimationClip() { }
-
-        /// <summary>Seconds (settable here so the host can size its blank clips).</summary>
-        public float length { get => seconds; set => seconds = value; }
+        /// <summary>Seconds: every clip here is a blank 1 s clip.</summary>
+        public float length => 1f;
     }
 
     /// <summary>
@@ -47,7 +45,7 @@ namespace UnityEngine
             floats = (string[])(floatParameters ?? new string[0]).Clone();
         }
 
-        /// <summary>The clips of every layer (the same objects, so their lengths can be set).</summary>
+        /// <summary>The clips of every layer.</summary>
         public AnimationClip[] animationClips
         {
             get
@@ -71,8 +69,6 @@ namespace UnityEngine
     {
         internal int hash;
         internal float time;
-
-        public int shortNameHash => hash;
 
         /// <summary>Cycles played: 0 at the start, 1 at the end of the first loop, and on.</summary>
         public float normalizedTime => time;
@@ -150,12 +146,10 @@ namespace UnityEngine
             if (floatValues.ContainsKey(id)) floatValues[id] = value;
         }
 
-        public float GetFloat(string name) => GetFloat(StringToHash(name));
-
-        public float GetFloat(int id)
+        public float GetFloat(string name)
         {
             State();
-            return floatValues.TryGetValue(id, out var v) ? v : 0f;
+            return floatValues.TryGetValue(StringToHash(name), out var v) ? v : 0f;
         }
 
         /// <summary>Layer 0 always weighs 1; other layers start at 0.</summary>
@@ -178,13 +172,11 @@ namespace UnityEngine
         /// <summary>
         /// Goes to the state at normalizedTime; the default (negative infinity) keeps the time of a
         /// state already playing and starts any other from 0. layer -1 means the first layer that
-        /// has the state. An unknown state is ignored with a warning.
+        /// has the state. An unknown state is ignored.
         /// </summary>
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
-            => Play(StringToHash(stateName), layer, normalizedTime);
-
-        public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {
+            int stateNameHash = StringToHash(stateName);
             var l = Target(stateNameHash, ref layer, out var clip);
             if (l == null) return;
             if (float.IsNegativeInfinity(normalizedTime))
@@ -220,12 +212,7 @@ namespace UnityEngine
             if (layer < 0)
                 for (int i = 0; i < s.Length && clip == null; i++) { clip = controller.Find(i, hash); if (clip != null) layer = i; }
             else clip = controller?.Find(layer, hash);
-            if (clip == null)
-            {
-                Debug.LogWarning($"Animator.GotoState: State could not be found ({name})");
-                return null;
-            }
-            return s[layer];
+            return clip == null ? null : s[layer];
         }
 
         void Enter(Layer l, int hash, AnimationClip clip, float normalizedTime)

@@ -3,25 +3,20 @@ using System;
 
 namespace UnityEngine
 {
-    public enum AudioRolloffMode { Logarithmic = 0, Linear = 1, Custom = 2 }
+    public enum AudioRolloffMode { Linear }
 
-    /// <summary>Silent: only the sample count, rate and channels are kept.</summary>
+    /// <summary>Silent: only its length is kept.</summary>
     public sealed class AudioClip : Object
     {
-        int sampleCount, rate, channelCount;
-
         AudioClip() { }
 
         /// <summary>Seconds: samples / frequency.</summary>
-        public float length => rate > 0 ? (float)sampleCount / rate : 0f;
-        public int samples => sampleCount;
-        public int frequency => rate;
-        public int channels => channelCount;
+        internal float length { get; private set; }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
             if (lengthSamples <= 0 || channels <= 0 || frequency <= 0) throw new ArgumentException("AudioClip.Create needs positive lengthSamples, channels and frequency");
-            return new AudioClip { name = name, sampleCount = lengthSamples, channelCount = channels, rate = frequency };
+            return new AudioClip { name = name, length = (float)lengthSamples / frequency };
         }
     }
 
@@ -37,7 +32,7 @@ namespace UnityEngine
         bool looping, onAwake = true, ignorePause;
         float blend, doppler = 1f, minDist = 1f, maxDist = 500f;
         int prio = 128;
-        AudioRolloffMode rolloff = AudioRolloffMode.Logarithmic;
+        AudioRolloffMode rolloff;
 
         // Playback: runtime state, not copied by Instantiate.
         [NonSerialized] bool playing;
@@ -75,11 +70,7 @@ namespace UnityEngine
         public float maxDistance { get => maxDist; set => maxDist = value; }
 
         /// <summary>Playback position in clip seconds.</summary>
-        public float time
-        {
-            get => Position;
-            set => Rebase(Mathf.Clamp(value, 0f, clipRef != null ? clipRef.length : 0f));
-        }
+        public float time => Position;
 
         public bool isPlaying
         {
@@ -98,12 +89,7 @@ namespace UnityEngine
         /// <summary>Starts the clip from the beginning; needs a clip and an enabled source on an active object.</summary>
         public void Play()
         {
-            if (clipRef == null) return;
-            if (!enabled || !gameObject.activeInHierarchy)
-            {
-                Debug.LogWarning("Can not play a disabled audio source");
-                return;
-            }
+            if (clipRef == null || !enabled || !gameObject.activeInHierarchy) return;
             playing = true;
             Rebase(0f);
         }

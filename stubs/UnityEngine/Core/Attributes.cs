@@ -10,29 +10,25 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public class HeaderAttribute : Attribute
     {
-        public readonly string header;
-        public HeaderAttribute(string header) { this.header = header; }
+        public HeaderAttribute(string header) { }
     }
 
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property, AllowMultiple = true)]
     public class TooltipAttribute : Attribute
     {
-        public readonly string tooltip;
-        public TooltipAttribute(string tooltip) { this.tooltip = tooltip; }
+        public TooltipAttribute(string tooltip) { }
     }
 
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class RangeAttribute : Attribute
     {
-        public readonly float min, max;
-        public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
+        public RangeAttribute(float min, float max) { }
     }
 
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class MinAttribute : Attribute
     {
-        public readonly float min;
-        public MinAttribute(float min) { this.min = min; }
+        public MinAttribute(float min) { }
     }
 
     [AttributeUsage(AttributeTargets.Field)]
@@ -45,15 +41,15 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed class RequireComponent : Attribute
     {
-        public readonly Type m_Type0;
-        public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
+        internal readonly Type required;
+        public RequireComponent(Type requiredComponent) { required = requiredComponent; }
     }
 
     /// <summary>Lower orders run their Awake, Start, Update and LateUpdate first.</summary>
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class DefaultExecutionOrder : Attribute
     {
-        public int order { get; }
+        internal readonly int order;
         public DefaultExecutionOrder(int order) { this.order = order; }
     }
 }

@@ -23,7 +23,7 @@ namespace UnityEngine
 
         internal static Object Clone(Object original, Vector3 position, Quaternion rotation)
         {
-            if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
+            if (original == null) throw new ArgumentNullException(nameof(original));
             var sourceGo = original as GameObject ?? ((Component)original).gameObject;
             var map = new Dictionary<object, object>(new RefEq());
 
@@ -55,7 +55,7 @@ namespace UnityEngine
 
         static GameObject CloneTree(GameObject source, Dictionary<object, object> map, List<(Component, Component)> pairs)
         {
-            var go = new GameObject(source.name) { layer = source.layer, tag = source.tag };
+            var go = new GameObject(source.name) { tag = source.tag };
             map[source] = go;
             map[source.transform] = go.transform;
             pairs.Add((source.transform, go.transform));

@@ -1,5 +1,4 @@
 // Stand-in for Unity's engine API (headless, for building and running the game without Unity).
-using System;
 using System.Collections;
 
 namespace UnityEngine
@@ -16,11 +15,8 @@ namespace UnityEngine
         public Transform transform => owner.transform;
 
         public override string name { get => owner.name; set => owner.name = value; }
-        public string tag { get => owner.tag; set => owner.tag = value; }
-        public bool CompareTag(string t) => owner.CompareTag(t);
 
         public T GetComponent<T>() => owner.GetComponent<T>();
-        public Component GetComponent(Type type) => owner.GetComponent(type);
         public Component GetComponent(string type) => owner.GetComponent(type);
         public T[] GetComponents<T>() => owner.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => owner.GetComponentInChildren<T>(includeInactive);
@@ -59,22 +55,11 @@ namespace UnityEngine
 
         /// <summary>Calls the named method after delay seconds of game time.</summary>
         public void Invoke(string methodName, float time) => Runtime.Invoke(this, methodName, time);
-
-        public void CancelInvoke() => Runtime.CancelInvoke(this);
     }
 
-    public class YieldInstruction { }
-
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal Coroutine() { }
-    }
-
-    /// <summary>Waits in game time, so it stretches with Time.timeScale.</summary>
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float seconds;
-        public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
     /// <summary>Waits in unscaled time.</summary>

@@ -10,7 +10,7 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
-        public static int frameCount { get; private set; }
+        internal static int frameCount { get; private set; }
         public static float timeScale { get; set; } = 1f;
 
         internal static void Advance(float dt)
@@ -40,7 +40,7 @@ namespace UnityEngine
         public static void Quit() => Runtime.quit = true;
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorLockMode { None, Locked }
 
     public static class Cursor
     {
@@ -50,8 +50,8 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get; internal set; } = 1920;
-        public static int height { get; internal set; } = 1080;
+        public static int width { get; } = 1920;
+        public static int height { get; } = 1080;
     }
 
     public static class Resources
@@ -59,12 +59,6 @@ namespace UnityEngine
         /// <summary>Only the built-in meshes exist, as blank placeholders.</summary>
         public static T GetBuiltinResource<T>(string path) where T : Object
             => typeof(T) == typeof(Mesh) ? (T)(Object)new Mesh { name = path } : null;
-    }
-
-    public static class Debug
-    {
-        public static void LogWarning(object message) => Console.Error.WriteLine(message);
-        public static void LogError(object message) => Console.Error.WriteLine(message);
     }
 
     /// <summary>
@@ -116,12 +110,6 @@ namespace UnityEngine
             set { PlayerPrefs.Forget(); PlayerPrefs.path = value; }
         }
 
-        public static void SetScreenSize(int width, int height)
-        {
-            Screen.width = width;
-            Screen.height = height;
-        }
-
         /// <summary>Which devices are plugged in; an absent one reads as null through .current.</summary>
         public static void SetDevices(bool keyboard, bool mouse, bool gamepad) => InputSystem.InputState.SetDevices(keyboard, mouse, gamepad);
 
@@ -146,21 +134,20 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public struct Scene
     {
-        readonly int handle;
         public string name { get; }
         public int buildIndex { get; }
-        internal Scene(string name, int buildIndex, int handle) { this.name = name; this.buildIndex = buildIndex; this.handle = handle; }
+        internal Scene(string name, int buildIndex) { this.name = name; this.buildIndex = buildIndex; }
     }
 
     public static class SceneManager
     {
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
-        public static Scene GetActiveScene() => Runtime.SceneByHandle(Runtime.CurrentSceneHandle);
+        public static Scene GetActiveScene() => Runtime.ActiveScene();
 
         /// <summary>Takes effect at the end of the frame.</summary>
         public static void LoadScene(string sceneName) => Runtime.RequestLoad(sceneName);

@@ -4,34 +4,26 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube }
 
     public sealed class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
-        internal int sceneHandle;
         bool activeSelfValue = true;
-
-        public GameObject() : this("New Game Object") { }
 
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
-            sceneHandle = Runtime.CurrentSceneHandle;
             Runtime.AddComponent(this, typeof(Transform));
             foreach (var t in components) AddComponent(t);
         }
 
         public Transform transform => (Transform)components[0];
-        public GameObject gameObject => this;
-        public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
-        public bool CompareTag(string t) => tag == t;
-        public SceneManagement.Scene scene => Runtime.SceneByHandle(sceneHandle);
 
         public bool activeSelf => activeSelfValue;
 
-        public bool activeInHierarchy
+        internal bool activeInHierarchy
         {
             get
             {
@@ -55,7 +47,7 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
-        public Component AddComponent(Type type) => Runtime.AddComponent(this, type);
+        internal Component AddComponent(Type type) => Runtime.AddComponent(this, type);
 
         public T GetComponent<T>()
         {
@@ -64,15 +56,15 @@ namespace UnityEngine
             return default;
         }
 
-        public Component GetComponent(Type type)
+        internal Component GetComponent(Type type)
         {
             foreach (var c in components)
                 if (!c.destroyed && type.IsInstanceOfType(c)) return c;
             return null;
         }
 
-        /// <summary>By the component's type name, as Unity's string overload.</summary>
-        public Component GetComponent(string type)
+        /// <summary>By the component's type name.</summary>
+        internal Component GetComponent(string type)
         {
             foreach (var c in components)
                 if (!c.destroyed && c.GetType().Name == type) return c;
@@ -115,7 +107,7 @@ namespace UnityEngine
             foreach (var child in go.transform.children) Collect(child.gameObject, includeInactive, list);
         }
 
-        public T GetComponentInParent<T>(bool includeInactive = false)
+        internal T GetComponentInParent<T>(bool includeInactive)
         {
             for (var t = transform; t != null; t = t.parentInternal)
             {
@@ -126,7 +118,7 @@ namespace UnityEngine
             return default;
         }
 
-        /// <summary>A unit primitive with a renderer and a collider of its shape. The plane's collider is a thin box.</summary>
+        /// <summary>A unit primitive with a renderer and a collider of its shape.</summary>
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
             var go = new GameObject(type.ToString());
@@ -140,12 +132,6 @@ namespace UnityEngine
                 case PrimitiveType.Capsule:
                 case PrimitiveType.Cylinder:
                     go.AddComponent<CapsuleCollider>();
-                    break;
-                case PrimitiveType.Plane:
-                    go.AddComponent<BoxCollider>().size = new Vector3(10f, 0f, 10f);
-                    break;
-                case PrimitiveType.Quad:
-                    go.AddComponent<BoxCollider>().size = new Vector3(1f, 1f, 0f);
                     break;
                 default:
                     go.AddComponent<BoxCollider>();

@@ -1,13 +1,11 @@
 // Stand-in for Unity's engine API (headless, for building and running the game without Unity).
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    [Flags]
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
+    public enum HideFlags { DontSave, HideAndDontSave }
 
-    public enum FindObjectsInactive { Exclude, Include }
+    public enum FindObjectsInactive { Exclude }
 
     /// <summary>
     /// Base of everything the engine owns. A destroyed object compares equal to null and converts
@@ -43,8 +41,6 @@ namespace UnityEngine
 
         public override int GetHashCode() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
 
-        public override string ToString() => IsNull(this) ? "null" : $"{name} ({GetType().Name})";
-
         /// <summary>Takes effect at the end of the frame, or t seconds of game time later.</summary>
         public static void Destroy(Object obj, float t = 0f)
         {
@@ -61,17 +57,14 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
             => (T)Cloner.Clone(original, position, rotation);
 
-        public static T FindAnyObjectByType<T>() where T : Object => FindAnyObjectByType<T>(FindObjectsInactive.Exclude);
-
-        public static T FindAnyObjectByType<T>(FindObjectsInactive inactive) where T : Object
+        public static T FindAnyObjectByType<T>() where T : Object
         {
-            foreach (var o in Runtime.Live<T>(inactive == FindObjectsInactive.Include)) return o;
+            foreach (var o in Runtime.Live<T>()) return o;
             return null;
         }
 
-        public static T[] FindObjectsByType<T>() where T : Object => FindObjectsByType<T>(FindObjectsInactive.Exclude);
+        public static T[] FindObjectsByType<T>() where T : Object => new List<T>(Runtime.Live<T>()).ToArray();
 
-        public static T[] FindObjectsByType<T>(FindObjectsInactive inactive) where T : Object
-            => new List<T>(Runtime.Live<T>(inactive == FindObjectsInactive.Include)).ToArray();
+        public static T[] FindObjectsByType<T>(FindObjectsInactive inactive) where T : Object => FindObjectsByType<T>();
     }
 }

@@ -22,8 +22,8 @@ namespace UnityEngine
         {
             public MonoBehaviour owner;
             public readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
-            public float resumeAt;
-            public bool timed, realtime, done;
+            public float resumeAt;   // unscaled time
+            public bool timed, done;
             public int frame;
         }
 
@@ -46,7 +46,6 @@ namespace UnityEngine
         static long serials;
 
         internal static readonly List<(string name, Action build)> scenes = new List<(string, Action)>();
-        internal static int CurrentSceneHandle;
         internal static int activeBuildIndex = -1;
         static string pendingScene;
         static int building;
@@ -105,27 +104,24 @@ namespace UnityEngine
             return null;
         }
 
-        internal static IEnumerable<T> Live<T>(bool includeInactive)
+        /// <summary>The live objects of type T on active objects.</summary>
+        internal static IEnumerable<T> Live<T>()
         {
             if (typeof(T) == typeof(GameObject))
             {
                 foreach (var go in objects.ToArray())
-                    if (!go.destroyed && (includeInactive || go.activeInHierarchy)) yield return (T)(object)go;
+                    if (!go.destroyed && go.activeInHierarchy) yield return (T)(object)go;
                 yield break;
             }
             foreach (var c in components.ToArray())
-            {
-                if (c.destroyed || !(c is T t)) continue;
-                if (!includeInactive && !c.owner.activeInHierarchy) continue;
-                yield return t;
-            }
+                if (!c.destroyed && c is T t && c.owner.activeInHierarchy) yield return t;
         }
 
         /// <summary>Attaches a new component; Awake and OnEnable run at once on an active object.</summary>
         internal static Component AddComponent(GameObject go, Type type)
         {
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                if (req.m_Type0 != null && go.GetComponent(req.m_Type0) == null) AddComponent(go, req.m_Type0);
+                if (req.required != null && go.GetComponent(req.required) == null) AddComponent(go, req.required);
             var c = CreateBare(go, type);
             if (go.activeInHierarchy && !Suspended) Awaken(c);
             return c;
@@ -332,12 +328,7 @@ namespace UnityEngine
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
-            if (routine == null) return null;
-            if (!owner.gameObject.activeInHierarchy)
-            {
-                Console.Error.WriteLine($"Coroutine couldn't be started because {owner.name} is inactive");
-                return null;
-            }
+            if (routine == null || !owner.gameObject.activeInHierarchy) return null;
             var r = new Routine { owner = owner };
             r.stack.Push(routine);
             routines.Add(r);
@@ -362,11 +353,8 @@ namespace UnityEngine
                     case IEnumerator nested:
                         r.stack.Push(nested);
                         continue;
-                    case WaitForSeconds w:
-                        r.timed = true; r.realtime = false; r.resumeAt = Time.time + w.seconds;
-                        return;
                     case WaitForSecondsRealtime w:
-                        r.timed = true; r.realtime = true; r.resumeAt = Time.unscaledTime + w.seconds;
+                        r.timed = true; r.resumeAt = Time.unscaledTime + w.seconds;
                         return;
                     default:
                         r.frame = Time.frameCount;
@@ -381,11 +369,7 @@ namespace UnityEngine
             foreach (var r in routines.ToArray())
             {
                 if (r.done || r.owner.destroyed) { r.done = true; continue; }
-                if (r.timed)
-                {
-                    if ((r.realtime ? Time.unscaledTime : Time.time) < r.resumeAt) continue;
-                }
-                else if (r.frame >= Time.frameCount) continue;
+                if (r.timed ? Time.unscaledTime < r.resumeAt : r.frame >= Time.frameCount) continue;
                 Advance(r);
             }
             routines.RemoveAll(r => r.done);
@@ -443,7 +427,6 @@ namespace UnityEngine
             }
             GUI.RunFrame(gui, s => Call(s, CallbacksFor(s.GetType()).onGUI));
 
-            InputSystem.InputState.EndFrame();
             FlushDestroyQueue();
             if (pendingScene != null)
             {
@@ -457,19 +440,15 @@ namespace UnityEngine
 
         internal static int BuildIndex(string name) => scenes.FindIndex(s => s.name == name);
 
-        internal static SceneManagement.Scene SceneByHandle(int handle) =>
-            handle == CurrentSceneHandle && activeBuildIndex >= 0
-                ? new SceneManagement.Scene(scenes[activeBuildIndex].name, activeBuildIndex, handle)
-                : new SceneManagement.Scene(null, -1, handle);
+        internal static SceneManagement.Scene ActiveScene() =>
+            activeBuildIndex >= 0
+                ? new SceneManagement.Scene(scenes[activeBuildIndex].name, activeBuildIndex)
+                : new SceneManagement.Scene(null, -1);
 
+        /// <summary>A name that is not in the build is ignored.</summary>
         internal static void RequestLoad(string name)
         {
-            if (BuildIndex(name) < 0)
-            {
-                Console.Error.WriteLine($"Scene '{name}' couldn't be loaded because it is not in the build");
-                return;
-            }
-            pendingScene = name;
+            if (BuildIndex(name) >= 0) pendingScene = name;
         }
 
         /// <summary>Disables and destroys the old scene, then builds the new one and wakes it in execution order.</summary>
@@ -486,7 +465,6 @@ namespace UnityEngine
             routines.Clear();
             invokes.Clear();
 
-            CurrentSceneHandle++;
             activeBuildIndex = index;
             RenderSettings.Reset();
             Suspend();
@@ -494,7 +472,7 @@ namespace UnityEngine
             finally { Resume(); }
             foreach (var c in Sorted(new List<Component>(components)))
                 if (!c.awoken && !c.destroyed && c.owner.activeInHierarchy) Awaken(c);
-            SceneManagement.SceneManager.RaiseLoaded(SceneByHandle(CurrentSceneHandle));
+            SceneManagement.SceneManager.RaiseLoaded(ActiveScene());
         }
     }
 }

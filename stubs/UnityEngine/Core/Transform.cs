@@ -18,11 +18,7 @@ namespace UnityEngine
         public Quaternion localRotation { get => localRot; set => localRot = value; }
         public Vector3 localScale { get => localScl; set => localScl = value; }
 
-        public Vector3 localEulerAngles
-        {
-            get => localRot.eulerAngles;
-            set => localRot = Quaternion.Euler(value);
-        }
+        public Vector3 localEulerAngles => localRot.eulerAngles;
 
         public Vector3 position
         {
@@ -36,39 +32,16 @@ namespace UnityEngine
             set => localRot = parentInternal == null ? value : Quaternion.Inverse(parentInternal.rotation) * value;
         }
 
-        public Vector3 eulerAngles
-        {
-            get => rotation.eulerAngles;
-            set => rotation = Quaternion.Euler(value);
-        }
+        public Vector3 eulerAngles => rotation.eulerAngles;
 
         /// <summary>The product of the scales up the chain; skew from rotated parents is ignored.</summary>
         public Vector3 lossyScale => parentInternal == null ? localScl : Vector3.Scale(parentInternal.lossyScale, localScl);
 
-        public Vector3 forward
-        {
-            get => rotation * Vector3.forward;
-            set => rotation = Quaternion.LookRotation(value);
-        }
-
+        public Vector3 forward => rotation * Vector3.forward;
         public Vector3 right => rotation * Vector3.right;
         public Vector3 up => rotation * Vector3.up;
 
-        public Transform parent
-        {
-            get => parentInternal;
-            set => SetParent(value, true);
-        }
-
-        public Transform root
-        {
-            get
-            {
-                var t = this;
-                while (t.parentInternal != null) t = t.parentInternal;
-                return t;
-            }
-        }
+        public Transform parent => parentInternal;
 
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
@@ -85,8 +58,6 @@ namespace UnityEngine
                 if (ReferenceEquals(t, p)) return true;
             return false;
         }
-
-        public void SetParent(Transform p) => SetParent(p, true);
 
         public void SetParent(Transform p, bool worldPositionStays)
         {
@@ -123,7 +94,7 @@ namespace UnityEngine
             return parentInternal == null ? local : parentInternal.TransformPoint(local);
         }
 
-        public Vector3 InverseTransformPoint(Vector3 p)
+        internal Vector3 InverseTransformPoint(Vector3 p)
         {
             if (parentInternal != null) p = parentInternal.InverseTransformPoint(p);
             var v = Quaternion.Inverse(localRot) * (p - localPos);

@@ -5,18 +5,17 @@ using UnityEngine.InputSystem;
 
 namespace UnityEngine
 {
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum TextAnchor { UpperLeft, UpperCenter, MiddleLeft, MiddleCenter, MiddleRight }
 
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum FontStyle { Bold }
 
-    public enum ScaleMode { StretchToFill, ScaleAndCrop, ScaleToFit }
+    public enum ScaleMode { ScaleToFit }
 
-    public enum EventType { MouseDown = 0, MouseUp = 1, MouseDrag = 3, Repaint = 7, Layout = 8, Used = 12 }
+    public enum EventType { MouseDown, MouseUp, MouseDrag, Repaint, Used }
 
     public class GUIStyleState
     {
         public Color textColor = Color.black;
-        public Texture2D background;
     }
 
     /// <summary>Plain data: nothing is measured or rendered.</summary>
@@ -28,9 +27,9 @@ namespace UnityEngine
         public FontStyle fontStyle;
         public TextAnchor alignment;
         public bool wordWrap, richText;
-        public GUIStyleState normal { get; set; } = new GUIStyleState();
+        public GUIStyleState normal { get; } = new GUIStyleState();
 
-        public GUIStyle() { }
+        internal GUIStyle() { }
 
         public GUIStyle(GUIStyle other)
         {
@@ -39,30 +38,27 @@ namespace UnityEngine
             alignment = other.alignment;
             wordWrap = other.wordWrap;
             richText = other.richText;
-            normal = new GUIStyleState { textColor = other.normal.textColor, background = other.normal.background };
+            normal.textColor = other.normal.textColor;
         }
     }
 
     public sealed class GUISkin
     {
         public GUIStyle label = new GUIStyle { normal = { textColor = Color.white } };
-        public GUIStyle button = new GUIStyle { alignment = TextAnchor.MiddleCenter, normal = { textColor = Color.white } };
-        public GUIStyle box = new GUIStyle { normal = { textColor = Color.white } };
     }
 
+    /// <summary>Only the empty content exists here.</summary>
     public class GUIContent
     {
-        public static readonly GUIContent none = new GUIContent("");
-        public string text;
-        public GUIContent(string text) { this.text = text; }
+        public static readonly GUIContent none = new GUIContent();
+        GUIContent() { }
     }
 
     public sealed class Event
     {
         public static Event current { get; internal set; }
 
-        public EventType type { get; set; }
-        public int button { get; internal set; }
+        public EventType type { get; internal set; }
         internal Vector2 screenMouse;
 
         /// <summary>The pointer in the current GUI space: through GUI.matrix and the open groups.</summary>
@@ -100,8 +96,6 @@ namespace UnityEngine
         internal static List<EngineHost.Shape> drawn = new List<EngineHost.Shape>();
         static readonly Dictionary<MonoBehaviour, int> depths = new Dictionary<MonoBehaviour, int>();
 
-        public static void Label(Rect position, string text) => Label(position, text, skin.label);
-
         public static void Label(Rect position, string text, GUIStyle style)
         {
             if (Event.current?.type != EventType.Repaint) return;
@@ -109,31 +103,23 @@ namespace UnityEngine
             Record(position, text ?? "", color * tint);
         }
 
-        public static void DrawTexture(Rect position, Texture image) => DrawTexture(position, image, ScaleMode.StretchToFill);
-
-        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode)
+        public static void DrawTexture(Rect position, Texture image)
         {
             if (Event.current?.type == EventType.Repaint && image != null) Record(position, null, color);
         }
+
+        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) => DrawTexture(position, image);
 
         public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords)
         {
             if (Event.current?.type == EventType.Repaint && image != null) Record(position, null, color);
         }
 
-        public static bool Button(Rect position, string text) => Button(position, new GUIContent(text), skin.button);
-
-        /// <summary>Takes the press inside its rect and returns true on the release inside it.</summary>
+        /// <summary>Takes the press inside its rect and returns true on the release inside it; it draws nothing.</summary>
         public static bool Button(Rect position, GUIContent content, GUIStyle style)
         {
             var e = Event.current;
-            if (e == null) return false;
-            if (e.type == EventType.Repaint)
-            {
-                if (!string.IsNullOrEmpty(content?.text)) Record(position, content.text, color * style.normal.textColor);
-                return false;
-            }
-            if ((e.type != EventType.MouseDown && e.type != EventType.MouseUp) || e.button != 0 || !position.Contains(e.mousePosition))
+            if (e == null || (e.type != EventType.MouseDown && e.type != EventType.MouseUp) || !position.Contains(e.mousePosition))
                 return false;
             bool released = e.type == EventType.MouseUp;
             e.Use();

@@ -9,7 +9,7 @@ namespace UnityEngine.InputSystem.LowLevel
         LeftStick, RightStick, LeftShoulder, RightShoulder, Start, Select, LeftTrigger, RightTrigger,
     }
 
-    public enum MouseButton { Left, Right, Middle, Forward, Back }
+    public enum MouseButton { Left, Right, Back }
 }
 
 namespace UnityEngine.InputSystem.Controls
@@ -29,7 +29,6 @@ namespace UnityEngine.InputSystem.Controls
 
         public bool isPressed => current[index];
         public bool wasPressedThisFrame => current[index] && !previous[index];
-        public bool wasReleasedThisFrame => !current[index] && previous[index];
     }
 
     public sealed class KeyControl : ButtonControl
@@ -66,9 +65,7 @@ namespace UnityEngine.InputSystem
         F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
     }
 
-    public abstract class InputDevice { }
-
-    public sealed class Keyboard : InputDevice
+    public sealed class Keyboard
     {
         readonly KeyControl[] keys;
 
@@ -94,7 +91,7 @@ namespace UnityEngine.InputSystem
         public KeyControl f1Key => this[Key.F1];
     }
 
-    public sealed class Mouse : InputDevice
+    public sealed class Mouse
     {
         readonly ButtonControl[] buttons;
 
@@ -103,21 +100,18 @@ namespace UnityEngine.InputSystem
             buttons = new ButtonControl[current.Length];
             for (int i = 0; i < buttons.Length; i++) buttons[i] = new ButtonControl(current, previous, i);
             delta = new Vector2Control(() => InputState.mouseDelta);
-            position = new Vector2Control(() => InputState.mousePosition);
         }
 
         public static Mouse current => InputState.mousePresent ? InputState.mouse : null;
 
         /// <summary>Pixels moved this frame.</summary>
         public Vector2Control delta { get; }
-        /// <summary>Screen pixels from the bottom left.</summary>
-        public Vector2Control position { get; }
         public ButtonControl leftButton => buttons[(int)MouseButton.Left];
         public ButtonControl rightButton => buttons[(int)MouseButton.Right];
         public ButtonControl backButton => buttons[(int)MouseButton.Back];
     }
 
-    public sealed class Gamepad : InputDevice
+    public sealed class Gamepad
     {
         readonly ButtonControl[] buttons;
 
@@ -142,9 +136,9 @@ namespace UnityEngine.InputSystem
     /// </summary>
     internal static class InputState
     {
-        static readonly int KeyCount = Enum.GetValues(typeof(Key)).Length;
+        static readonly int KeyCount = Enum.GetValues(typeof(Key)).Length, ButtonCount = Enum.GetValues(typeof(MouseButton)).Length;
         static readonly bool[] keysWanted = new bool[KeyCount], keysNow = new bool[KeyCount], keysBefore = new bool[KeyCount];
-        static readonly bool[] mouseWanted = new bool[5], mouseNow = new bool[5], mouseBefore = new bool[5];
+        static readonly bool[] mouseWanted = new bool[ButtonCount], mouseNow = new bool[ButtonCount], mouseBefore = new bool[ButtonCount];
         static readonly bool[] padWanted = new bool[16], padNow = new bool[16], padBefore = new bool[16];
         static Vector2 pendingDelta;
 
@@ -168,8 +162,6 @@ namespace UnityEngine.InputSystem
             Array.Copy(now, before, now.Length);
             Array.Copy(wanted, now, now.Length);
         }
-
-        internal static void EndFrame() { }
 
         internal static void Reset()
         {

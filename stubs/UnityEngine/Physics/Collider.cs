@@ -9,8 +9,7 @@ namespace UnityEngine
     /// </summary>
     public abstract class Collider : Component
     {
-        bool m_Enabled = true;
-        bool m_IsTrigger;
+        bool enabledValue = true;
 
         // Shape cache: the solid, and the local pose of every transform up to the root when it was built.
         [NonSerialized] internal ColliderShape shape;
@@ -21,9 +20,7 @@ namespace UnityEngine
         [NonSerialized] int chainLength;
 
         /// <summary>A disabled collider takes part in nothing.</summary>
-        public bool enabled { get => m_Enabled; set => m_Enabled = value; }
-
-        public bool isTrigger { get => m_IsTrigger; set => m_IsTrigger = value; }
+        public bool enabled { get => enabledValue; set => enabledValue = value; }
 
         /// <summary>The world-space AABB of the solid.</summary>
         public Bounds bounds
@@ -36,7 +33,7 @@ namespace UnityEngine
         }
 
         /// <summary>The nearest Rigidbody on this object or up its parents.</summary>
-        public Rigidbody attachedRigidbody
+        internal Rigidbody attachedRigidbody
         {
             get
             {
@@ -71,7 +68,7 @@ namespace UnityEngine
         /// </summary>
         internal bool Refresh()
         {
-            if (destroyed || !m_Enabled || owner is null) return false;
+            if (destroyed || !enabledValue || owner is null) return false;
             bool moved = !cacheValid;
             int i = 0;
             for (var t = owner.transform; t is not null; t = t.parentInternal, i++)
@@ -115,73 +112,60 @@ namespace UnityEngine
             chainLength = n;
         }
 
-        /// <summary>A capsule along local axis dir (0 x, 1 y, 2 z) scaled as Unity does.</summary>
-        internal static ColliderShape CapsuleShape(Transform t, Vector3 center, float radius, float height, int dir, Vector3 worldAxis)
+        /// <summary>
+        /// A capsule along the local y axis, lying along worldAxis: the height scales with y, the
+        /// radius with the larger of x and z.
+        /// </summary>
+        internal static ColliderShape CapsuleShape(Transform t, Vector3 center, float radius, float height, Vector3 worldAxis)
         {
             Vector3 s = t.lossyScale;
-            float along = Math.Abs(s[dir]);
-            float across = Math.Max(Math.Abs(s[(dir + 1) % 3]), Math.Abs(s[(dir + 2) % 3]));
-            float r = Math.Abs(radius) * across;
-            float half = Math.Max(0f, Math.Abs(height) * along * 0.5f - r);
+            float r = Math.Abs(radius) * Math.Max(Math.Abs(s.x), Math.Abs(s.z));
+            float half = Math.Max(0f, Math.Abs(height) * Math.Abs(s.y) * 0.5f - r);
             Vector3 c = t.TransformPoint(center);
             return ColliderShape.Capsule(c - worldAxis * half, c + worldAxis * half, r);
         }
     }
 
-    public class BoxCollider : Collider
+    /// <summary>A unit cube at the transform.</summary>
+    internal class BoxCollider : Collider
     {
-        Vector3 m_Center;
-        Vector3 m_Size = Vector3.one;
-
-        public Vector3 center { get => m_Center; set { m_Center = value; Invalidate(); } }
-        public Vector3 size { get => m_Size; set { m_Size = value; Invalidate(); } }
-
         internal override ColliderShape BuildShape()
         {
             var t = transform;
             Vector3 s = t.lossyScale;
-            var h = new Vector3(Math.Abs(m_Size.x * s.x), Math.Abs(m_Size.y * s.y), Math.Abs(m_Size.z * s.z)) * 0.5f;
-            return ColliderShape.Box(t.TransformPoint(m_Center), t.rotation, h);
+            var h = new Vector3(Math.Abs(s.x), Math.Abs(s.y), Math.Abs(s.z)) * 0.5f;
+            return ColliderShape.Box(t.position, t.rotation, h);
         }
     }
 
-    public class SphereCollider : Collider
+    /// <summary>A sphere of radius 0.5 at the transform, scaled by its largest axis.</summary>
+    internal class SphereCollider : Collider
     {
-        Vector3 m_Center;
-        float m_Radius = 0.5f;
-
-        public Vector3 center { get => m_Center; set { m_Center = value; Invalidate(); } }
-        public float radius { get => m_Radius; set { m_Radius = value; Invalidate(); } }
-
         internal override ColliderShape BuildShape()
         {
             var t = transform;
             Vector3 s = t.lossyScale;
             float k = Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z)));
-            Vector3 c = t.TransformPoint(m_Center);
-            return ColliderShape.Capsule(c, c, Math.Abs(m_Radius) * k);
+            Vector3 c = t.position;
+            return ColliderShape.Capsule(c, c, 0.5f * k);
         }
     }
 
+    /// <summary>A capsule along the transform's up axis.</summary>
     public class CapsuleCollider : Collider
     {
-        Vector3 m_Center;
-        float m_Radius = 0.5f;
-        float m_Height = 2f;
-        int m_Direction = 1;
+        Vector3 capsuleCenter;
+        float capsuleRadius = 0.5f;
+        float capsuleHeight = 2f;
 
-        public Vector3 center { get => m_Center; set { m_Center = value; Invalidate(); } }
-        public float radius { get => m_Radius; set { m_Radius = value; Invalidate(); } }
-        public float height { get => m_Height; set { m_Height = value; Invalidate(); } }
-
-        /// <summary>The capsule's axis: 0 X, 1 Y, 2 Z.</summary>
-        public int direction { get => m_Direction; set { m_Direction = Mathf.Clamp(value, 0, 2); Invalidate(); } }
+        public Vector3 center { get => capsuleCenter; set { capsuleCenter = value; Invalidate(); } }
+        public float radius { get => capsuleRadius; set { capsuleRadius = value; Invalidate(); } }
+        public float height { get => capsuleHeight; set { capsuleHeight = value; Invalidate(); } }
 
         internal override ColliderShape BuildShape()
         {
             var t = transform;
-            Vector3 axis = m_Direction == 0 ? Vector3.right : m_Direction == 2 ? Vector3.forward : Vector3.up;
-            return CapsuleShape(t, m_Center, m_Radius, m_Height, m_Direction, t.rotation * axis);
+            return CapsuleShape(t, capsuleCenter, capsuleRadius, capsuleHeight, t.rotation * Vector3.up);
         }
     }
 }

@@ -6,17 +6,12 @@ namespace UnityEngine
 {
     /// <summary>
     /// Scene queries over the live colliders, and the per-frame step of the rigidbodies.
-    /// Only enabled colliders on active objects are seen; the layer mask tests 1 &lt;&lt; layer.
+    /// Only enabled colliders on active objects are seen. Every object is on layer 0 here, so a
+    /// layer mask sees them all when its bit 0 is set, and none otherwise.
     /// </summary>
     public static class Physics
     {
-        /// <summary>Every layer; the default mask of every query here.</summary>
-        public const int AllLayers = ~0;
-
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
-
-        /// <summary>Whether QueryTriggerInteraction.UseGlobal sees triggers.</summary>
-        public static bool queriesHitTriggers { get; set; } = true;
+        internal static readonly Vector3 gravity = new Vector3(0f, -9.81f, 0f);
 
         internal static readonly List<Collider> colliders = new List<Collider>();
         internal static readonly List<Rigidbody> bodies = new List<Rigidbody>();
@@ -42,7 +37,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>The solid colliders whose AABB meets min..max, leaving out those under self.</summary>
+        /// <summary>The colliders whose AABB meets min..max, leaving out those under self.</summary>
         internal static void GatherSolid(Vector3 min, Vector3 max, Transform self, List<Collider> found, List<ColliderShape> shapes)
         {
             found.Clear();
@@ -50,7 +45,7 @@ namespace UnityEngine
             for (int i = 0; i < colliders.Count; i++)
             {
                 var c = colliders[i];
-                if (c.isTrigger || !c.Refresh()) continue;
+                if (!c.Refresh()) continue;
                 ref readonly var s = ref c.shape;
                 if (s.min.x > max.x || s.max.x < min.x || s.min.y > max.y || s.max.y < min.y || s.min.z > max.z || s.max.z < min.z) continue;
                 if (c.transform.IsChildOf(self)) continue;
@@ -59,13 +54,8 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Passes the mask and trigger rule and takes part now; then c.shape is current.</summary>
-        static bool Takes(Collider c, int mask, QueryTriggerInteraction q)
-        {
-            if (c.isTrigger && (q == QueryTriggerInteraction.Ignore || (q == QueryTriggerInteraction.UseGlobal && !queriesHitTriggers))) return false;
-            if (c.owner is null || (mask & (1 << c.owner.layer)) == 0) return false;
-            return c.Refresh();
-        }
+        /// <summary>Passes the mask and takes part now; then c.shape is current.</summary>
+        static bool Takes(Collider c, int mask) => (mask & 1) != 0 && !(c.owner is null) && c.Refresh();
 
         // ------------------------------------------------------------ casts
 
@@ -76,7 +66,7 @@ namespace UnityEngine
         /// Fills found with every hit of a sphere of radius r (0: a ray) swept along direction.
         /// Colliders overlapping the start are left out, or reported at distance 0 when startOverlaps.
         /// </summary>
-        static void Cast(Vector3 origin, float r, Vector3 direction, float maxDistance, int mask, QueryTriggerInteraction q, bool startOverlaps)
+        static void Cast(Vector3 origin, float r, Vector3 direction, float maxDistance, int mask, bool startOverlaps)
         {
             found.Clear();
             float len = direction.magnitude;
@@ -85,7 +75,7 @@ namespace UnityEngine
             for (int i = 0; i < colliders.Count; i++)
             {
                 var c = colliders[i];
-                if (!Takes(c, mask, q)) continue;
+                if (!Takes(c, mask)) continue;
                 if (!PhysicsMath.RayAabb(c.shape, r, origin, inv, maxDistance)) continue;
                 int kind = PhysicsMath.Cast(c.shape, origin, d, r, maxDistance, out float t, out Vector3 n);
                 if (kind == PhysicsMath.Hit) found.Add(new RaycastHit(c, origin + d * t - n * r, n, t));
@@ -113,39 +103,34 @@ namespace UnityEngine
             return n;
         }
 
-        /// <summary>True when the ray hits a collider it does not start inside.</summary>
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity,
-            int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Raycast(origin, direction, out _, maxDistance, layerMask, queryTriggerInteraction);
-
         /// <summary>The nearest hit of the ray; colliders containing the origin are not seen.</summary>
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity,
-            int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance,
+            int layerMask, QueryTriggerInteraction queryTriggerInteraction)
         {
-            Cast(origin, 0f, direction, maxDistance, layerMask, queryTriggerInteraction, false);
+            Cast(origin, 0f, direction, maxDistance, layerMask, false);
             return Nearest(out hitInfo);
         }
 
         /// <summary>Every collider the ray hits, unsorted; colliders containing the origin are not seen.</summary>
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity,
-            int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance,
+            int layerMask, QueryTriggerInteraction queryTriggerInteraction)
         {
-            Cast(origin, 0f, direction, maxDistance, layerMask, queryTriggerInteraction, false);
+            Cast(origin, 0f, direction, maxDistance, layerMask, false);
             return found.ToArray();
         }
 
-        public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = Mathf.Infinity,
-            int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance,
+            int layerMask, QueryTriggerInteraction queryTriggerInteraction)
         {
-            Cast(origin, 0f, direction, maxDistance, layerMask, queryTriggerInteraction, false);
+            Cast(origin, 0f, direction, maxDistance, layerMask, false);
             return CopyOut(results);
         }
 
         /// <summary>The nearest hit of the swept sphere; colliders it overlaps at the start are ignored.</summary>
-        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity,
-            int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance,
+            int layerMask, QueryTriggerInteraction queryTriggerInteraction)
         {
-            Cast(origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction, false);
+            Cast(origin, radius, direction, maxDistance, layerMask, false);
             return Nearest(out hitInfo);
         }
 
@@ -153,23 +138,23 @@ namespace UnityEngine
         /// Every hit of the swept sphere, unsorted. Colliders overlapping at the start are included
         /// with distance 0, point zero and normal -direction.
         /// </summary>
-        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = Mathf.Infinity,
-            int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance,
+            int layerMask, QueryTriggerInteraction queryTriggerInteraction)
         {
-            Cast(origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction, true);
+            Cast(origin, radius, direction, maxDistance, layerMask, true);
             return found.ToArray();
         }
 
-        public static int SphereCastNonAlloc(Vector3 origin, float radius, Vector3 direction, RaycastHit[] results, float maxDistance = Mathf.Infinity,
-            int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
+        public static int SphereCastNonAlloc(Vector3 origin, float radius, Vector3 direction, RaycastHit[] results, float maxDistance,
+            int layerMask, QueryTriggerInteraction queryTriggerInteraction)
         {
-            Cast(origin, radius, direction, maxDistance, layerMask, queryTriggerInteraction, true);
+            Cast(origin, radius, direction, maxDistance, layerMask, true);
             return CopyOut(results);
         }
 
         // ------------------------------------------------------------ overlaps
 
-        static int Overlap(Vector3 a, Vector3 b, float radius, Collider[] results, int mask, QueryTriggerInteraction q)
+        static int Overlap(Vector3 a, Vector3 b, float radius, Collider[] results, int mask)
         {
             if (results == null || !(radius >= 0f)) return 0;
             var e = new Vector3(radius, radius, radius);
@@ -178,7 +163,7 @@ namespace UnityEngine
             for (int i = 0; i < colliders.Count && n < results.Length; i++)
             {
                 var c = colliders[i];
-                if (!Takes(c, mask, q)) continue;
+                if (!Takes(c, mask)) continue;
                 ref readonly var s = ref c.shape;
                 if (s.min.x > max.x || s.max.x < min.x || s.min.y > max.y || s.max.y < min.y || s.min.z > max.z || s.max.z < min.z) continue;
                 if (PhysicsMath.OverlapsCapsule(s, a, b, radius)) results[n++] = c;
@@ -188,12 +173,12 @@ namespace UnityEngine
 
         /// <summary>Colliders touching or inside the sphere, up to results.Length.</summary>
         public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results,
-            int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Overlap(position, position, radius, results, layerMask, queryTriggerInteraction);
+            int layerMask, QueryTriggerInteraction queryTriggerInteraction)
+            => Overlap(position, position, radius, results, layerMask);
 
         /// <summary>Colliders touching or inside the capsule point0-point1, up to results.Length.</summary>
         public static int OverlapCapsuleNonAlloc(Vector3 point0, Vector3 point1, float radius, Collider[] results,
-            int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Overlap(point0, point1, radius, results, layerMask, queryTriggerInteraction);
+            int layerMask, QueryTriggerInteraction queryTriggerInteraction)
+            => Overlap(point0, point1, radius, results, layerMask);
     }
 }

@@ -11,7 +11,6 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public float mass { get; set; } = 1f;
-        public bool useGravity { get; set; } = true;
         public bool isKinematic { get; set; }
         public Vector3 linearVelocity { get; set; }
         public Vector3 angularVelocity { get; set; }
@@ -30,7 +29,7 @@ namespace UnityEngine
         internal void Step(float dt)
         {
             Vector3 v = linearVelocity;
-            if (useGravity) v += Physics.gravity * dt;
+            v += Physics.gravity * dt;
             var t = transform;
 
             // The body's own solid colliders: on it or its children, not under another body.
@@ -39,7 +38,7 @@ namespace UnityEngine
             for (int i = 0; i < all.Count; i++)
             {
                 var c = all[i];
-                if (!c.Live || c.isTrigger || !c.transform.IsChildOf(t) || !ReferenceEquals(c.attachedRigidbody, this)) continue;
+                if (!c.Live || !c.transform.IsChildOf(t) || !ReferenceEquals(c.attachedRigidbody, this)) continue;
                 own.Add(c);
                 ownShapes.Add(c.WorldShape());
             }

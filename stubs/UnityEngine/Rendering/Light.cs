@@ -3,29 +3,29 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine.Rendering
 {
-    public enum LightShadowResolution { FromQualitySettings = -1, Low = 0, Medium = 1, High = 2, VeryHigh = 3 }
+    public enum LightShadowResolution { Low }
 }
 
 namespace UnityEngine
 {
-    public enum LightType { Spot = 0, Directional = 1, Point = 2 }
+    public enum LightType { Directional, Point }
 
-    public enum LightRenderMode { Auto = 0, ForcePixel = 1, ForceVertex = 2 }
+    public enum LightRenderMode { ForcePixel }
 
-    public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
+    public enum LightShadows { None, Soft }
 
-    /// <summary>Keeps its settings; lights nothing. Defaults are those of a newly added Unity light.</summary>
+    /// <summary>Keeps its settings; lights nothing.</summary>
     public sealed class Light : Behaviour
     {
         LightType lightType = LightType.Point;
         Color lightColor = Color.white;
         float lightIntensity = 1f;
         float lightRange = 10f;
-        LightRenderMode mode = LightRenderMode.Auto;
+        LightRenderMode mode;
         LightShadows shadowType = LightShadows.None;
         float strength = 1f;
         float nearPlane = 0.2f;
-        LightShadowResolution resolution = LightShadowResolution.FromQualitySettings;
+        LightShadowResolution resolution;
         int layers = 1;
 
         public LightType type { get => lightType; set => lightType = value; }
@@ -48,7 +48,7 @@ namespace UnityEngine.Rendering.Universal
     [RequireComponent(typeof(Light))]
     public sealed class UniversalAdditionalLightData : Component
     {
-        RenderingLayerMask layers = (RenderingLayerMask)1u;
+        RenderingLayerMask layers;
 
         public RenderingLayerMask renderingLayers { get => layers; set => layers = value; }
     }

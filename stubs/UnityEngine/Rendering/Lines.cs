@@ -3,17 +3,17 @@ using System;
 
 namespace UnityEngine
 {
-    public enum LineAlignment { View = 0, TransformZ = 1 }
+    public enum LineAlignment { TransformZ }
 
-    public enum LineTextureMode { Stretch = 0, Tile = 1 }
+    public enum LineTextureMode { Stretch }
 
-    /// <summary>Keeps its points and look; draws nothing. A new line has two points, (0,0,0) and (0,0,1).</summary>
+    /// <summary>Keeps its look and its number of points; draws nothing, so the points themselves are not kept.</summary>
     public sealed class LineRenderer : Renderer
     {
-        Vector3[] points = { Vector3.zero, Vector3.forward };
+        int count = 2;
         bool worldSpace = true;
         Color start = Color.white, end = Color.white;
-        LineAlignment align = LineAlignment.View;
+        LineAlignment align;
         int capVertices;
         bool closed;
         float width = 1f;
@@ -26,24 +26,9 @@ namespace UnityEngine
         public bool loop { get => closed; set => closed = value; }
         public float widthMultiplier { get => width; set => width = value; }
 
-        /// <summary>Resizing keeps the existing points; new ones are (0,0,0).</summary>
-        public int positionCount
-        {
-            get => points.Length;
-            set => Array.Resize(ref points, Math.Max(0, value));
-        }
+        public int positionCount { get => count; set => count = Math.Max(0, value); }
 
-        public void SetPosition(int index, Vector3 position)
-        {
-            if (index < 0 || index >= points.Length) { Debug.LogError("LineRenderer.SetPosition index out of bounds!"); return; }
-            points[index] = position;
-        }
-
-        public Vector3 GetPosition(int index)
-        {
-            if (index < 0 || index >= points.Length) { Debug.LogError("LineRenderer.GetPosition index out of bounds!"); return Vector3.zero; }
-            return points[index];
-        }
+        public void SetPosition(int index, Vector3 position) { }
     }
 
     /// <summary>Keeps its settings; records no trail.</summary>
@@ -74,13 +59,7 @@ namespace UnityEngine
     public sealed class TextMesh : Component
     {
         string content = "";
-        int size;
-        Color textColor = Color.white;
-        TextAnchor anchorValue = TextAnchor.UpperLeft;
 
         public string text { get => content; set => content = value; }
-        public int fontSize { get => size; set => size = value; }
-        public Color color { get => textColor; set => textColor = value; }
-        public TextAnchor anchor { get => anchorValue; set => anchorValue = value; }
     }
 }

@@ -61,13 +61,8 @@ namespace UnityEngine
 
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
 
-            public ParticleSystemCurveMode mode { get => curveMode; set => curveMode = value; }
-
-            /// <summary>The same value as constantMax.</summary>
-            public float constant { get => max; set => max = value; }
-            public float constantMin { get => min; set => min = value; }
-            public float constantMax { get => max; set => max = value; }
-            public AnimationCurve curve { get => curveRef; set => curveRef = value; }
+            /// <summary>The constant (the upper one of two).</summary>
+            public float constant => max;
 
             /// <summary>time (0..1 over a lifetime) picks the curve point; lerpFactor picks between the two constants.</summary>
             public float Evaluate(float time, float lerpFactor) => curveMode switch
@@ -91,30 +86,20 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>A colour, a random colour between two, or a gradient.</summary>
+        /// <summary>A colour, a random colour between two, or a gradient; not kept, as nothing here reads it.</summary>
         public struct MinMaxGradient
         {
-            Color min, max;
-            Gradient gradientRef;
+            public MinMaxGradient(Color min, Color max) { }
+            public MinMaxGradient(Gradient gradient) { }
 
-            public MinMaxGradient(Color color) { min = max = color; gradientRef = null; }
-            public MinMaxGradient(Color min, Color max) { this.min = min; this.max = max; gradientRef = null; }
-            public MinMaxGradient(Gradient gradient) { min = max = default; gradientRef = gradient; }
-
-            public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
-            public static implicit operator MinMaxGradient(Gradient gradient) => new MinMaxGradient(gradient);
-
-            /// <summary>The constant colour (the upper one of two).</summary>
-            public Color color { get => max; set => max = value; }
-            public Gradient gradient { get => gradientRef; set => gradientRef = value; }
+            public static implicit operator MinMaxGradient(Color color) => default;
+            public static implicit operator MinMaxGradient(Gradient gradient) => default;
         }
 
+        /// <summary>Not kept: bursts are not simulated.</summary>
         public struct Burst
         {
-            public Burst(float time, short count) { this.time = time; this.count = count; }
-
-            public float time { get; set; }
-            public MinMaxCurve count { get; set; }
+            public Burst(float time, short count) { }
         }
 
         /// <summary>Per-particle overrides for Emit (kept by the caller only; nothing is simulated).</summary>
@@ -131,7 +116,7 @@ namespace UnityEngine
             public void ResetStartColor() => startColor = default;
         }
 
-        // ------------------------------------------------------------ settings (Unity's defaults)
+        // ------------------------------------------------------------ settings and their defaults
 
         [Serializable]
         internal sealed class MainData
@@ -141,19 +126,17 @@ namespace UnityEngine
             public int maxParticles = 1000;
             public MinMaxCurve startLifetime = 5f, startSpeed = 5f, startSize = 1f, gravityModifier = 0f;
             public MinMaxCurve startRotationX = 0f, startRotationY = 0f, startRotationZ = 0f;
-            public MinMaxGradient startColor = Color.white;
-            public ParticleSystemSimulationSpace simulationSpace = ParticleSystemSimulationSpace.Local;
+            public MinMaxGradient startColor;
+            public ParticleSystemSimulationSpace simulationSpace;
             public Transform customSimulationSpace;
-            public ParticleSystemScalingMode scalingMode = ParticleSystemScalingMode.Local;
+            public ParticleSystemScalingMode scalingMode;
             public ParticleSystemStopAction stopAction = ParticleSystemStopAction.None;
         }
 
         [Serializable]
         internal sealed class EmissionData
         {
-            public bool enabled = true;
             public MinMaxCurve rateOverTime = 10f;
-            public Burst[] bursts = new Burst[0];
         }
 
         [Serializable]
@@ -169,7 +152,7 @@ namespace UnityEngine
         internal sealed class ColorOverLifetimeData
         {
             public bool enabled;
-            public MinMaxGradient color = Color.white;
+            public MinMaxGradient color;
         }
 
         [Serializable]
@@ -210,7 +193,7 @@ namespace UnityEngine
         {
             public bool enabled;
             public MinMaxCurve x = 0f, y = 0f, z = 0f, speedModifier = 1f;
-            public ParticleSystemSimulationSpace space = ParticleSystemSimulationSpace.Local;
+            public ParticleSystemSimulationSpace space;
         }
 
         [Serializable]
@@ -219,7 +202,7 @@ namespace UnityEngine
             public bool enabled;
             public MinMaxCurve strength = 1f, scrollSpeed = 0f;
             public float frequency = 0.5f;
-            public ParticleSystemNoiseQuality quality = ParticleSystemNoiseQuality.High;
+            public ParticleSystemNoiseQuality quality;
         }
 
         // ------------------------------------------------------------ modules
@@ -260,9 +243,8 @@ namespace UnityEngine
             internal EmissionModule(EmissionData d) { this.d = d; }
             EmissionData D => d ?? new EmissionData();
 
-            public bool enabled { get => D.enabled; set => D.enabled = value; }
             public MinMaxCurve rateOverTime { get => D.rateOverTime; set => D.rateOverTime = value; }
-            public void SetBursts(Burst[] bursts) => D.bursts = bursts == null ? new Burst[0] : (Burst[])bursts.Clone();
+            public void SetBursts(Burst[] bursts) { }
         }
 
         public struct ShapeModule

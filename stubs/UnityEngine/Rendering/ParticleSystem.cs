@@ -3,27 +3,27 @@ using System;
 
 namespace UnityEngine
 {
-    public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
+    public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
 
-    public enum ParticleSystemSimulationSpace { Local = 0, World = 1, Custom = 2 }
+    public enum ParticleSystemSimulationSpace { World, Custom }
 
-    public enum ParticleSystemStopAction { None = 0, Disable = 1, Destroy = 2, Callback = 3 }
+    public enum ParticleSystemStopAction { None, Destroy }
 
-    public enum ParticleSystemShapeType { Sphere = 0, Hemisphere = 2, Cone = 4, Box = 5 }
+    public enum ParticleSystemShapeType { Sphere, Hemisphere, Cone, Box }
 
-    public enum ParticleSystemScalingMode { Hierarchy = 0, Local = 1, Shape = 2 }
+    public enum ParticleSystemScalingMode { Hierarchy }
 
-    public enum ParticleSystemRenderMode { Billboard = 0, Stretch = 1, HorizontalBillboard = 2, VerticalBillboard = 3, Mesh = 4, None = 5 }
+    public enum ParticleSystemRenderMode { Billboard, Stretch, HorizontalBillboard, Mesh }
 
-    public enum ParticleSystemSortMode { None = 0, Distance = 1, OldestInFront = 2, YoungestInFront = 3 }
+    public enum ParticleSystemSortMode { OldestInFront, YoungestInFront }
 
-    public enum ParticleSystemAnimationMode { Grid = 0, Sprites = 1 }
+    public enum ParticleSystemAnimationMode { Grid }
 
-    public enum ParticleSystemAnimationType { WholeSheet = 0, SingleRow = 1 }
+    public enum ParticleSystemAnimationType { WholeSheet }
 
-    public enum ParticleSystemNoiseQuality { Low = 0, Medium = 1, High = 2 }
+    public enum ParticleSystemNoiseQuality { Medium }
 
-    public enum ParticleSystemCurveMode { Constant = 0, Curve = 1, TwoCurves = 2, TwoConstants = 3 }
+    internal enum ParticleSystemCurveMode { Constant, Curve, TwoConstants }
 
     /// <summary>
     /// Keeps its module settings and a playback state; nothing is simulated or drawn. Time is the
@@ -41,7 +41,7 @@ namespace UnityEngine
     [RequireComponent(typeof(ParticleSystemRenderer))]
     public sealed partial class ParticleSystem : Component
     {
-        // Playback: runtime state, as in Unity not copied by Instantiate.
+        // Playback: runtime state, not copied by Instantiate.
         [NonSerialized] bool playing, emitting;
         [NonSerialized] float playStart, emitStop;
         [NonSerialized] int count;
@@ -69,28 +69,12 @@ namespace UnityEngine
             foreach (var ps in Family(withChildren)) ps.PlayOne();
         }
 
-        public void Stop() => Stop(true, ParticleSystemStopBehavior.StopEmitting);
-
         public void Stop(bool withChildren) => Stop(withChildren, ParticleSystemStopBehavior.StopEmitting);
 
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
         {
             foreach (var ps in Family(withChildren)) ps.StopOne(stopBehavior);
         }
-
-        /// <summary>Removes the particles; a system that is not emitting stops playing.</summary>
-        public void Clear() => Clear(true);
-
-        public void Clear(bool withChildren)
-        {
-            foreach (var ps in Family(withChildren))
-            {
-                ps.count = 0;
-                if (!ps.isEmitting) ps.playing = false;
-            }
-        }
-
-        public void Emit(int count) => AddParticles(count);
 
         /// <summary>The parameters are not kept: only the particle count changes.</summary>
         public void Emit(EmitParams emitParams, int count) => AddParticles(count);
@@ -141,7 +125,7 @@ namespace UnityEngine
     public sealed class ParticleSystemRenderer : Renderer
     {
         ParticleSystemRenderMode mode = ParticleSystemRenderMode.Billboard;
-        ParticleSystemSortMode sort = ParticleSystemSortMode.None;
+        ParticleSystemSortMode sort;
         float minSize;
         float maxSize = 0.5f;
         float velScale;

@@ -5,19 +5,15 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
+    public enum ShadowCastingMode { Off, On, ShadowsOnly }
 }
 
 namespace UnityEngine
 {
-    /// <summary>A bit mask of rendering layers (bit 0 is the default layer).</summary>
+    /// <summary>A mask of rendering layers; its bits are not kept, as nothing here reads them.</summary>
     public struct RenderingLayerMask
     {
-        uint bits;
-
-        public static explicit operator RenderingLayerMask(uint mask) => new RenderingLayerMask { bits = mask };
-        public static explicit operator RenderingLayerMask(int mask) => new RenderingLayerMask { bits = unchecked((uint)mask) };
-        public static implicit operator uint(RenderingLayerMask mask) => mask.bits;
+        public static explicit operator RenderingLayerMask(uint mask) => default;
     }
 
     /// <summary>Per-renderer colour overrides that leave the shared material untouched.</summary>
@@ -29,8 +25,6 @@ namespace UnityEngine
 
         /// <summary>A colour never set reads as clear (0,0,0,0).</summary>
         public Color GetColor(string name) => colors.TryGetValue(name, out var c) ? c : default;
-
-        public void Clear() => colors.Clear();
     }
 
     /// <summary>
@@ -45,9 +39,8 @@ namespace UnityEngine
         bool receive = true;
         uint layerMask = 1u;
 
-        // Runtime state, as in Unity: not copied by Instantiate.
-        [NonSerialized] Material instanced;
-        // Property blocks by material slot; -1 is the block for the whole renderer.
+        // Property blocks by material slot; -1 is the block for the whole renderer. Runtime state:
+        // not copied by Instantiate.
         [NonSerialized] Dictionary<int, Dictionary<string, Color>> blocks = new Dictionary<int, Dictionary<string, Color>>();
 
         public bool enabled { get => enabledValue; set => enabledValue = value; }
@@ -62,26 +55,8 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>A copy of the slots; assigning copies the given array.</summary>
-        public Material[] sharedMaterials
-        {
-            get => (Material[])materials.Clone();
-            set => materials = value == null ? new Material[0] : (Material[])value.Clone();
-        }
-
-        /// <summary>On first read, the first slot is replaced by this renderer's own copy of its material.</summary>
-        public Material material
-        {
-            get
-            {
-                var shared = sharedMaterial;
-                if (shared == null || ReferenceEquals(shared, instanced)) return shared;
-                instanced = new Material(shared) { name = shared.name + " (Instance)" };
-                sharedMaterial = instanced;
-                return instanced;
-            }
-            set { sharedMaterial = value; instanced = value; }
-        }
+        /// <summary>A copy of the slots.</summary>
+        public Material[] sharedMaterials => (Material[])materials.Clone();
 
         public ShadowCastingMode shadowCastingMode { get => shadowMode; set => shadowMode = value; }
         public bool receiveShadows { get => receive; set => receive = value; }
@@ -142,13 +117,11 @@ namespace UnityEngine
     /// <summary>Geometry is not kept: a mesh is a name and its local bounds.</summary>
     public sealed class Mesh : Object
     {
-        Bounds localBounds;
+        internal Bounds bounds;
 
-        public Bounds bounds { get => localBounds; set => localBounds = value; }
+        static readonly Mesh[] primitives = new Mesh[4];
 
-        static readonly Mesh[] primitives = new Mesh[6];
-
-        /// <summary>The shared built-in mesh of a primitive, with Unity's unit sizes.</summary>
+        /// <summary>The shared built-in mesh of a primitive, with the primitive's size.</summary>
         internal static Mesh Primitive(PrimitiveType type)
         {
             int i = (int)type;
@@ -157,8 +130,6 @@ namespace UnityEngine
                 var size = type switch
                 {
                     PrimitiveType.Capsule or PrimitiveType.Cylinder => new Vector3(1f, 2f, 1f),
-                    PrimitiveType.Plane => new Vector3(10f, 0f, 10f),
-                    PrimitiveType.Quad => new Vector3(1f, 1f, 0f),
                     _ => Vector3.one,
                 };
                 primitives[i] = new Mesh { name = type.ToString(), bounds = new Bounds(Vector3.zero, size) };
@@ -167,24 +138,8 @@ namespace UnityEngine
         }
     }
 
-    public sealed class MeshFilter : Component
+    internal sealed class MeshFilter : Component
     {
-        Mesh shared;
-        [NonSerialized] Mesh instanced;
-
-        public Mesh sharedMesh { get => shared; set => shared = value; }
-
-        /// <summary>On first read, the shared mesh is replaced by this filter's own copy.</summary>
-        public Mesh mesh
-        {
-            get
-            {
-                if (shared == null || ReferenceEquals(shared, instanced)) return shared;
-                instanced = new Mesh { name = shared.name + " Instance", bounds = shared.bounds };
-                shared = instanced;
-                return instanced;
-            }
-            set { shared = value; instanced = value; }
-        }
+        internal Mesh sharedMesh;
     }
 }

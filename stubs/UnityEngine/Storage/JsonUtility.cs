@@ -9,11 +9,8 @@ namespace UnityEngine
     /// <summary>Public and [SerializeField] fields only, as Unity's serializer sees them; properties are left out.</summary>
     public static class JsonUtility
     {
-        static readonly JsonSerializerOptions Options = Make(false), Pretty = Make(true);
-
-        static JsonSerializerOptions Make(bool indented) => new JsonSerializerOptions
+        static readonly JsonSerializerOptions Options = new JsonSerializerOptions
         {
-            WriteIndented = indented,
             NumberHandling = System.Text.Json.Serialization.JsonNumberHandling.AllowNamedFloatingPointLiterals,
             TypeInfoResolver = new DefaultJsonTypeInfoResolver { Modifiers = { Fields } },
         };
@@ -36,16 +33,13 @@ namespace UnityEngine
             }
         }
 
-        public static string ToJson(object obj, bool prettyPrint = false)
-            => obj == null ? "" : JsonSerializer.Serialize(obj, obj.GetType(), prettyPrint ? Pretty : Options);
+        public static string ToJson(object obj) => obj == null ? "" : JsonSerializer.Serialize(obj, obj.GetType(), Options);
 
         /// <summary>Throws ArgumentException on text that is not JSON, as Unity does.</summary>
-        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
-
-        public static object FromJson(string json, Type type)
+        public static T FromJson<T>(string json)
         {
-            if (string.IsNullOrEmpty(json)) return null;
-            try { return JsonSerializer.Deserialize(json, type, Options); }
+            if (string.IsNullOrEmpty(json)) return default;
+            try { return JsonSerializer.Deserialize<T>(json, Options); }
             catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message, e); }
         }
     }

@@ -47,7 +47,7 @@ namespace UnityEngine
         public static void SetInt(string key, int value) { DeleteKey(key); Data.ints[key] = value; }
         public static void SetString(string key, string value) { DeleteKey(key); Data.strings[key] = value ?? ""; }
 
-        public static void DeleteKey(string key)
+        static void DeleteKey(string key)
         {
             Data.floats.Remove(key);
             Data.ints.Remove(key);
