@@ -4,9 +4,6 @@ using System;
 namespace UnityEngine
 {
     // Inspector attributes are plain data here.
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class SerializeField : Attribute { }
-
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public class HeaderAttribute : Attribute
     {

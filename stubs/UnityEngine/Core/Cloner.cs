@@ -8,8 +8,8 @@ namespace UnityEngine
 {
     /// <summary>
     /// Instantiate: copies a GameObject with its children and what a scene would save of each
-    /// component (public and [SerializeField] fields, serializable plain classes; all state of the
-    /// engine's own components). References into the copied hierarchy point at the copies.
+    /// component (public fields, serializable plain classes; all state of the engine's own
+    /// components). References into the copied hierarchy point at the copies.
     /// </summary>
     internal static class Cloner
     {
@@ -80,7 +80,7 @@ namespace UnityEngine
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (f.IsDefined(typeof(NonSerializedAttribute), false) || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
-                    if (!engine && (f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField))))) continue;
+                    if (!engine && (f.IsInitOnly || !f.IsPublic)) continue;
                     if (f.IsInitOnly && !f.FieldType.IsValueType && !IsCollection(f.FieldType)) continue;
                     var value = CopyValue(f.GetValue(from), map, engine, out bool keep);
                     if (!keep) continue;

@@ -134,7 +134,8 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single }
+    /// <summary>Names the sceneLoaded handler's second argument; every load here replaces the scene.</summary>
+    public enum LoadSceneMode { }
 
     public struct Scene
     {
@@ -157,6 +158,6 @@ namespace UnityEngine.SceneManagement
             if (sceneBuildIndex >= 0 && sceneBuildIndex < Runtime.scenes.Count) Runtime.RequestLoad(Runtime.scenes[sceneBuildIndex].name);
         }
 
-        internal static void RaiseLoaded(Scene s) => sceneLoaded?.Invoke(s, LoadSceneMode.Single);
+        internal static void RaiseLoaded(Scene s) => sceneLoaded?.Invoke(s, default);
     }
 }

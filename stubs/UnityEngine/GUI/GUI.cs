@@ -62,7 +62,14 @@ namespace UnityEngine
         internal Vector2 screenMouse;
 
         /// <summary>The pointer in the current GUI space: through GUI.matrix and the open groups.</summary>
-        public Vector2 mousePosition => (Vector2)GUI.matrix.inverse.MultiplyPoint3x4(screenMouse) - GUI.groupOffset;
+        public Vector2 mousePosition
+        {
+            get
+            {
+                Vector3 p = GUI.matrix.inverse.MultiplyPoint3x4(new Vector3(screenMouse.x, screenMouse.y, 0f));
+                return new Vector2(p.x - GUI.groupOffset.x, p.y - GUI.groupOffset.y);
+            }
+        }
 
         public void Use() => type = EventType.Used;
     }
@@ -71,10 +78,11 @@ namespace UnityEngine
     {
         public static void RotateAroundPivot(float angle, Vector2 pivotPoint)
         {
-            GUI.matrix = Matrix4x4.TRS(pivotPoint, Quaternion.identity, Vector3.one)
-                         * Matrix4x4.TRS(Vector3.zero, Quaternion.Euler(0f, 0f, angle), Vector3.one)
-                         * Matrix4x4.TRS(-(Vector3)pivotPoint, Quaternion.identity, Vector3.one)
-                         * GUI.matrix;
+            // Move the pivot to the origin, turn about z, move it back; then what GUI.matrix did before.
+            var to = Matrix4x4.TRS(new Vector3(pivotPoint.x, pivotPoint.y, 0f), Quaternion.identity, Vector3.one);
+            var turn = Matrix4x4.TRS(Vector3.zero, Quaternion.Euler(0f, 0f, angle), Vector3.one);
+            var from = Matrix4x4.TRS(new Vector3(-pivotPoint.x, -pivotPoint.y, 0f), Quaternion.identity, Vector3.one);
+            GUI.matrix = Matrix4x4.Multiply(Matrix4x4.Multiply(Matrix4x4.Multiply(to, turn), from), GUI.matrix);
         }
     }
 
@@ -100,7 +108,7 @@ namespace UnityEngine
         {
             if (Event.current?.type != EventType.Repaint) return;
             var tint = style?.normal.textColor ?? Color.white;
-            Record(position, text ?? "", color * tint);
+            Record(position, text ?? "", new Color(color.r * tint.r, color.g * tint.g, color.b * tint.b, color.a * tint.a));
         }
 
         public static void DrawTexture(Rect position, Texture image)
@@ -157,8 +165,9 @@ namespace UnityEngine
             {
                 if (InputState.LeftNow && !InputState.LeftBefore) mouseEvent = EventType.MouseDown;
                 else if (!InputState.LeftNow && InputState.LeftBefore) mouseEvent = EventType.MouseUp;
-                else if (InputState.LeftNow && Mouse.current.delta.ReadValue() != Vector2.zero) mouseEvent = EventType.MouseDrag;
+                else if (InputState.LeftNow && Moved(Mouse.current.delta.ReadValue())) mouseEvent = EventType.MouseDrag;
             }
+            static bool Moved(Vector2 d) => d.x != 0f || d.y != 0f;
             int Depth(MonoBehaviour s) => depths.TryGetValue(s, out var d) ? d : 0;
 
             if (mouseEvent.HasValue)

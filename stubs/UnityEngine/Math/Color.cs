@@ -22,14 +22,10 @@ namespace UnityEngine
         public float grayscale { get { return 0.299f * r + 0.587f * g + 0.114f * b; } }
         public float maxColorComponent { get { return Math.Max(Math.Max(r, g), b); } }
 
-        public static Color Lerp(Color a, Color b, float t) { return LerpUnclamped(a, b, Mathf.Clamp01(t)); }
-
-        internal static Color LerpUnclamped(Color a, Color b, float t)
+        public static Color Lerp(Color a, Color b, float t)
         {
+            t = Mathf.Clamp01(t);
             return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
         }
-
-        // Tint: channel by channel.
-        public static Color operator *(Color a, Color b) { return new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a); }
     }
 }

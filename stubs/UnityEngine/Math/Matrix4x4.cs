@@ -19,7 +19,8 @@ namespace UnityEngine
             }
         }
 
-        public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
+        // The product a·b: applied to a point, b acts first.
+        internal static Matrix4x4 Multiply(Matrix4x4 a, Matrix4x4 b)
         {
             Matrix4x4 r;
             r.m00 = a.m00 * b.m00 + a.m01 * b.m10 + a.m02 * b.m20 + a.m03 * b.m30;

@@ -1,6 +1,5 @@
 // Stand-in for Unity's engine API (headless, for building and running the game without Unity).
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -139,10 +138,5 @@ namespace UnityEngine
 
         public override bool Equals(object other) { return other is Vector3 v && this == v; }
         public override int GetHashCode() { return HashCode.Combine(x, y, z); }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", x, y, z);
-        }
     }
 }

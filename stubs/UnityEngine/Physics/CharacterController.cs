@@ -45,8 +45,8 @@ namespace UnityEngine
         /// </summary>
         public CollisionFlags Move(Vector3 motion)
         {
-            if (!Live) return CollisionFlags.None;
-            if (float.IsNaN(motion.x) || float.IsNaN(motion.y) || float.IsNaN(motion.z)) return CollisionFlags.None;
+            if (!Live) return default;
+            if (float.IsNaN(motion.x) || float.IsNaN(motion.y) || float.IsNaN(motion.z)) return default;
 
             var t = transform;
             Vector3 start = t.position;
@@ -63,7 +63,7 @@ namespace UnityEngine
 
             contacts.Clear();
             float walkY = Math.Max(Mathf.Cos(slopeLimit * Mathf.Deg2Rad), 0.5f);
-            CollisionFlags flags = CollisionFlags.None;
+            CollisionFlags flags = default;
             Vector3 offset = Vector3.zero;
             for (int k = 0; k < steps; k++)
             {
@@ -90,7 +90,7 @@ namespace UnityEngine
         /// </summary>
         static CollisionFlags Resolve(in ColliderShape me, ref Vector3 offset, Vector3 step, float walkY)
         {
-            CollisionFlags sides = CollisionFlags.None;
+            CollisionFlags flags = default;
             for (int iter = 0; iter < 4; iter++)
             {
                 bool pushed = false;
@@ -108,14 +108,12 @@ namespace UnityEngine
                         pushed = true;
                     }
                     Touch(near[i], n);
-                    sides |= Side(n);
+                    if (n.y < -0.7f) flags |= CollisionFlags.Above;   // pushed down: a ceiling
                 }
                 if (!pushed) break;
             }
-            return sides;
+            return flags;
         }
-
-        static CollisionFlags Side(Vector3 n) => n.y > 0.7f ? CollisionFlags.Below : n.y < -0.7f ? CollisionFlags.Above : CollisionFlags.Sides;
 
         static bool Overlap(in ColliderShape a, in ColliderShape b, float margin)
             => a.min.x <= b.max.x + margin && a.max.x >= b.min.x - margin

@@ -3,9 +3,9 @@ using System;
 
 namespace UnityEngine
 {
-    /// <summary>Which sides of a CharacterController touched something during the last Move.</summary>
+    /// <summary>What a CharacterController's Move ran into; no flag set means nothing above it.</summary>
     [Flags]
-    public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
+    public enum CollisionFlags { Above = 1 }
 
     /// <summary>Taken by the queries; there are no trigger colliders here, so it changes nothing.</summary>
     public enum QueryTriggerInteraction { Ignore }

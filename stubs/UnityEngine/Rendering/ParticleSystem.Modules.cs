@@ -130,7 +130,7 @@ namespace UnityEngine
             public ParticleSystemSimulationSpace simulationSpace;
             public Transform customSimulationSpace;
             public ParticleSystemScalingMode scalingMode;
-            public ParticleSystemStopAction stopAction = ParticleSystemStopAction.None;
+            public ParticleSystemStopAction stopAction;
         }
 
         [Serializable]

@@ -7,7 +7,8 @@ namespace UnityEngine
 
     public enum ParticleSystemSimulationSpace { World, Custom }
 
-    public enum ParticleSystemStopAction { None, Destroy }
+    /// <summary>The default (no member) does nothing when the system stops.</summary>
+    public enum ParticleSystemStopAction { Destroy = 1 }
 
     public enum ParticleSystemShapeType { Sphere, Hemisphere, Cone, Box }
 

@@ -6,7 +6,7 @@ using System.Text.Json.Serialization.Metadata;
 
 namespace UnityEngine
 {
-    /// <summary>Public and [SerializeField] fields only, as Unity's serializer sees them; properties are left out.</summary>
+    /// <summary>Public fields only; properties are left out.</summary>
     public static class JsonUtility
     {
         static readonly JsonSerializerOptions Options = new JsonSerializerOptions
@@ -21,9 +21,9 @@ namespace UnityEngine
             info.Properties.Clear();
             for (var t = info.Type; t != null && t != typeof(object); t = t.BaseType)
             {
-                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsInitOnly || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
+                    if (f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsInitOnly) continue;
                     var p = info.CreateJsonPropertyInfo(f.FieldType, f.Name);
                     var field = f;
                     p.Get = o => field.GetValue(o);
