@@ -29,10 +29,8 @@ namespace UnityEngine
     {
         AudioClip clipRef;
         float vol = 1f, pitchValue = 1f;
-        bool looping, onAwake = true, ignorePause;
-        float blend, doppler = 1f, minDist = 1f, maxDist = 500f;
-        int prio = 128;
-        AudioRolloffMode rolloff;
+        bool looping, onAwake = true;
+        float blend;
 
         // Playback: runtime state, not copied by Instantiate.
         [NonSerialized] bool playing;
@@ -62,12 +60,12 @@ namespace UnityEngine
         public bool loop { get => looping; set => looping = value; }
         public bool playOnAwake { get => onAwake; set => onAwake = value; }
         public float spatialBlend { get => blend; set => blend = Mathf.Clamp01(value); }
-        public int priority { get => prio; set => prio = value; }
-        public bool ignoreListenerPause { get => ignorePause; set => ignorePause = value; }
-        public AudioRolloffMode rolloffMode { get => rolloff; set => rolloff = value; }
-        public float dopplerLevel { get => doppler; set => doppler = value; }
-        public float minDistance { get => minDist; set => minDist = value; }
-        public float maxDistance { get => maxDist; set => maxDist = value; }
+        public int priority { get; set; } = 128;
+        public bool ignoreListenerPause { get; set; }
+        public AudioRolloffMode rolloffMode { get; set; }
+        public float dopplerLevel { get; set; } = 1f;
+        public float minDistance { get; set; } = 1f;
+        public float maxDistance { get; set; } = 500f;
 
         /// <summary>Playback position in clip seconds.</summary>
         public float time => Position;

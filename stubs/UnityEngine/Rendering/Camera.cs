@@ -6,7 +6,6 @@ namespace UnityEngine
     public sealed class Camera : Behaviour
     {
         const float FieldOfView = 60f;   // vertical, in degrees
-        Color background = Color.black;
 
         /// <summary>The first camera created that is active and enabled and tagged "MainCamera"; else null.</summary>
         public static Camera main
@@ -19,7 +18,7 @@ namespace UnityEngine
             }
         }
 
-        public Color backgroundColor { get => background; set => background = value; }
+        public Color backgroundColor { get; set; } = Color.black;
 
         /// <summary>
         /// Perspective projection over the whole screen: x from the left and y from the bottom in

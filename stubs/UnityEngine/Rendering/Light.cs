@@ -17,27 +17,16 @@ namespace UnityEngine
     /// <summary>Keeps its settings; lights nothing.</summary>
     public sealed class Light : Behaviour
     {
-        LightType lightType = LightType.Point;
-        Color lightColor = Color.white;
-        float lightIntensity = 1f;
-        float lightRange = 10f;
-        LightRenderMode mode;
-        LightShadows shadowType = LightShadows.None;
-        float strength = 1f;
-        float nearPlane = 0.2f;
-        LightShadowResolution resolution;
-        int layers = 1;
-
-        public LightType type { get => lightType; set => lightType = value; }
-        public Color color { get => lightColor; set => lightColor = value; }
-        public float intensity { get => lightIntensity; set => lightIntensity = value; }
-        public float range { get => lightRange; set => lightRange = value; }
-        public LightRenderMode renderMode { get => mode; set => mode = value; }
-        public LightShadows shadows { get => shadowType; set => shadowType = value; }
-        public float shadowStrength { get => strength; set => strength = value; }
-        public float shadowNearPlane { get => nearPlane; set => nearPlane = value; }
-        public LightShadowResolution shadowResolution { get => resolution; set => resolution = value; }
-        public int renderingLayerMask { get => layers; set => layers = value; }
+        public LightType type { get; set; } = LightType.Point;
+        public Color color { get; set; } = Color.white;
+        public float intensity { get; set; } = 1f;
+        public float range { get; set; } = 10f;
+        public LightRenderMode renderMode { get; set; }
+        public LightShadows shadows { get; set; } = LightShadows.None;
+        public float shadowStrength { get; set; } = 1f;
+        public float shadowNearPlane { get; set; } = 0.2f;
+        public LightShadowResolution shadowResolution { get; set; }
+        public int renderingLayerMask { get; set; } = 1;
     }
 }
 
@@ -48,9 +37,7 @@ namespace UnityEngine.Rendering.Universal
     [RequireComponent(typeof(Light))]
     public sealed class UniversalAdditionalLightData : Component
     {
-        RenderingLayerMask layers;
-
-        public RenderingLayerMask renderingLayers { get => layers; set => layers = value; }
+        public RenderingLayerMask renderingLayers { get; set; }
     }
 
     public static class LightExtensions

@@ -11,20 +11,14 @@ namespace UnityEngine
     public sealed class LineRenderer : Renderer
     {
         int count = 2;
-        bool worldSpace = true;
-        Color start = Color.white, end = Color.white;
-        LineAlignment align;
-        int capVertices;
-        bool closed;
-        float width = 1f;
 
-        public bool useWorldSpace { get => worldSpace; set => worldSpace = value; }
-        public Color startColor { get => start; set => start = value; }
-        public Color endColor { get => end; set => end = value; }
-        public LineAlignment alignment { get => align; set => align = value; }
-        public int numCapVertices { get => capVertices; set => capVertices = value; }
-        public bool loop { get => closed; set => closed = value; }
-        public float widthMultiplier { get => width; set => width = value; }
+        public bool useWorldSpace { get; set; } = true;
+        public Color startColor { get; set; } = Color.white;
+        public Color endColor { get; set; } = Color.white;
+        public LineAlignment alignment { get; set; }
+        public int numCapVertices { get; set; }
+        public bool loop { get; set; }
+        public float widthMultiplier { get; set; } = 1f;
 
         public int positionCount { get => count; set => count = Math.Max(0, value); }
 
@@ -34,21 +28,13 @@ namespace UnityEngine
     /// <summary>Keeps its settings; records no trail.</summary>
     public sealed class TrailRenderer : Renderer
     {
-        float lifetime = 5f;
-        float minDistance = 0.1f;
-        LineTextureMode texMode = LineTextureMode.Stretch;
-        AnimationCurve width = new AnimationCurve(new Keyframe(0f, 1f));
-        Gradient gradient = new Gradient();
-        bool emit = true;
-        float widthScale = 1f;
-
-        public float time { get => lifetime; set => lifetime = value; }
-        public float minVertexDistance { get => minDistance; set => minDistance = value; }
-        public LineTextureMode textureMode { get => texMode; set => texMode = value; }
-        public AnimationCurve widthCurve { get => width; set => width = value; }
-        public Gradient colorGradient { get => gradient; set => gradient = value; }
-        public bool emitting { get => emit; set => emit = value; }
-        public float widthMultiplier { get => widthScale; set => widthScale = value; }
+        public float time { get; set; } = 5f;
+        public float minVertexDistance { get; set; } = 0.1f;
+        public LineTextureMode textureMode { get; set; } = LineTextureMode.Stretch;
+        public AnimationCurve widthCurve { get; set; } = new AnimationCurve(new Keyframe(0f, 1f));
+        public Gradient colorGradient { get; set; } = new Gradient();
+        public bool emitting { get; set; } = true;
+        public float widthMultiplier { get; set; } = 1f;
 
         /// <summary>Would drop the recorded trail; there is none.</summary>
         public void Clear() { }
@@ -58,8 +44,6 @@ namespace UnityEngine
     [RequireComponent(typeof(MeshRenderer))]
     public sealed class TextMesh : Component
     {
-        string content = "";
-
-        public string text { get => content; set => content = value; }
+        public string text { get; set; } = "";
     }
 }

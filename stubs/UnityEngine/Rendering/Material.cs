@@ -59,13 +59,12 @@ namespace UnityEngine
     public class Texture : Object
     {
         internal int w, h;
-        TextureWrapMode wrap = TextureWrapMode.Repeat;
 
         internal Texture() { }
 
         public int width => w;
         public int height => h;
-        public TextureWrapMode wrapMode { get => wrap; set => wrap = value; }
+        public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
     }
 
     /// <summary>Keeps its size only: nothing here reads its pixels, and Apply uploads nothing.</summary>

@@ -125,22 +125,13 @@ namespace UnityEngine
 
     public sealed class ParticleSystemRenderer : Renderer
     {
-        ParticleSystemRenderMode mode = ParticleSystemRenderMode.Billboard;
-        ParticleSystemSortMode sort;
-        float minSize;
-        float maxSize = 0.5f;
-        float velScale;
-        float lenScale = 2f;
-        float fudge;
-        Mesh meshRef;
-
-        public ParticleSystemRenderMode renderMode { get => mode; set => mode = value; }
-        public ParticleSystemSortMode sortMode { get => sort; set => sort = value; }
-        public float minParticleSize { get => minSize; set => minSize = value; }
-        public float maxParticleSize { get => maxSize; set => maxSize = value; }
-        public float velocityScale { get => velScale; set => velScale = value; }
-        public float lengthScale { get => lenScale; set => lenScale = value; }
-        public float sortingFudge { get => fudge; set => fudge = value; }
-        public Mesh mesh { get => meshRef; set => meshRef = value; }
+        public ParticleSystemRenderMode renderMode { get; set; } = ParticleSystemRenderMode.Billboard;
+        public ParticleSystemSortMode sortMode { get; set; }
+        public float minParticleSize { get; set; }
+        public float maxParticleSize { get; set; } = 0.5f;
+        public float velocityScale { get; set; }
+        public float lengthScale { get; set; } = 2f;
+        public float sortingFudge { get; set; }
+        public Mesh mesh { get; set; }
     }
 }

@@ -33,17 +33,13 @@ namespace UnityEngine
     /// </summary>
     public class Renderer : Component
     {
-        bool enabledValue = true;
         Material[] materials = new Material[0];
-        ShadowCastingMode shadowMode = ShadowCastingMode.On;
-        bool receive = true;
-        uint layerMask = 1u;
 
         // Property blocks by material slot; -1 is the block for the whole renderer. Runtime state:
         // not copied by Instantiate.
         [NonSerialized] Dictionary<int, Dictionary<string, Color>> blocks = new Dictionary<int, Dictionary<string, Color>>();
 
-        public bool enabled { get => enabledValue; set => enabledValue = value; }
+        public bool enabled { get; set; } = true;
 
         public Material sharedMaterial
         {
@@ -58,9 +54,9 @@ namespace UnityEngine
         /// <summary>A copy of the slots.</summary>
         public Material[] sharedMaterials => (Material[])materials.Clone();
 
-        public ShadowCastingMode shadowCastingMode { get => shadowMode; set => shadowMode = value; }
-        public bool receiveShadows { get => receive; set => receive = value; }
-        public uint renderingLayerMask { get => layerMask; set => layerMask = value; }
+        public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
+        public bool receiveShadows { get; set; } = true;
+        public uint renderingLayerMask { get; set; } = 1u;
 
         /// <summary>
         /// World AABB of the MeshFilter's mesh under this transform's position, rotation and lossy
