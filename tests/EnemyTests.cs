@@ -100,6 +100,7 @@ namespace Lanlerix.Tests
         public void BurningHurtsOverTimeAndABurnKillGivesFuelAndTurnsToAsh()
         {
             using var game = new Game();
+            PlayerTarget.fuelPerBurnKill = 25f;   // a perk left from the last run
             var fuel = Village(game);
             var enemy = Spawn(EnemyKind.Spearman, new Vector3(0f, 0f, -30f));
             enemy.Ignite(3.5f);
@@ -111,7 +112,7 @@ namespace Lanlerix.Tests
             enemy.TakeHit(new HitInfo { damage = enemy.Health - 0.5f, kind = AttackKind.Light1 });
             game.Run(0.2f);
             Assert.False(enemy.IsAlive);
-            Assert.Equal(50f + PlayerTarget.fuelPerBurnKill, fuel.Fuel);
+            Assert.Equal(60f, fuel.Fuel);
             game.Run(1.5f);
             Assert.True(Hidden(enemy));
             Assert.True(enemy.transform.localScale.y < 0.1f);

@@ -25,6 +25,7 @@ namespace Lanlerix.Tests
         readonly string prefs = Path.Combine(Path.GetTempPath(), $"lanlerix-test-{Guid.NewGuid():N}.json");
 
         readonly string[] build;
+        int errors;
 
         public Game(params string[] build)
         {
@@ -36,6 +37,8 @@ namespace Lanlerix.Tests
         /// <summary>As a new process: the world, time, input and the game's statics start over; the prefs file stays.</summary>
         public void Restart()
         {
+            // A script exception before the restart still fails the test.
+            errors += EngineHost.Errors;
             EngineHost.Reset();
             EngineHost.PrefsPath = prefs;
             // A gamepad is plugged in, as in the example.
@@ -49,7 +52,7 @@ namespace Lanlerix.Tests
 
         public void Dispose()
         {
-            int errors = EngineHost.Errors;
+            errors += EngineHost.Errors;
             EngineHost.Reset();
             File.Delete(prefs);
             Assert.Equal(0, errors);

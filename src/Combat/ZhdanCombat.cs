@@ -587,6 +587,8 @@ namespace Lanlerix.Combat
             {
                 displayName = "Удар оземь", hitstop = slamWaveHitstop, shake = slamWaveShake,
             };
+            // The running attack's hits are kept aside, so it does not hit them again after the wave.
+            var running = new List<IDamageable>(hitThisAttack);
             hitThisAttack.Clear();
             int n = Physics.OverlapSphereNonAlloc(c, r, overlapBuffer, hitMask, QueryTriggerInteraction.Ignore);
             GatherFromColliders(n, c);
@@ -602,6 +604,8 @@ namespace Lanlerix.Combat
                     dmg, wave);
             }
             current = old;
+            hitThisAttack.Clear();
+            hitThisAttack.UnionWith(running);
         }
 
         void GatherCapsule(Vector3 origin, Vector3 dir, float range, float radius)

@@ -64,6 +64,7 @@ namespace Lanlerix.Enemies
             Fx = null;
             damageMultiplier = 1f;
             igniteAll = false;
+            fuelPerBurnKill = 10f;
             killBlastDamage = 0f;
             Hurt = null;
             Dodged = null;

@@ -521,6 +521,8 @@ namespace Lanlerix.Game
             float d = UnityEngine.Mathf.Max(.01f, dur - delay);
             for (float t = 0; t < d; t += UnityEngine.Time.unscaledDeltaTime)
             {
+                // A skip stops the fade, so it cannot undo the full shade that Crane forces.
+                if (skip) yield break;
                 endFade = UnityEngine.Mathf.Lerp(from, to, t / d);
                 yield return null;
             }
