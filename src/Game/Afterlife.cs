@@ -1,3 +1,7 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
 namespace Lanlerix.Game
 {
     /// <summary>
@@ -8,54 +12,54 @@ namespace Lanlerix.Game
     /// Концовки — катсцены: камера идёт вокруг героя,
     /// и только потом экран с текстом.
     /// </summary>
-    public class Afterlife : UnityEngine.MonoBehaviour
+    public class Afterlife : MonoBehaviour
     {
-        [UnityEngine.Header("Сцена (ставит GameSetup)")]
-        public UnityEngine.Transform limbo;
-        public UnityEngine.Renderer ground;
-        public UnityEngine.Camera cam;
-        public UnityEngine.ParticleSystem hellFire;         // в аду всегда горит
-        public UnityEngine.Light sun;
-        [UnityEngine.Tooltip("Ближе этого к Лимбу — он заговорит, м")]
+        [Header("Сцена (ставит GameSetup)")]
+        public Transform limbo;
+        public Renderer ground;
+        public Camera cam;
+        public ParticleSystem hellFire;         // в аду всегда горит
+        public Light sun;
+        [Tooltip("Ближе этого к Лимбу — он заговорит, м")]
         public float talkDistance = 4.5f;
 
-        [UnityEngine.Header("Портрет Лимба в разговоре")]
-        public UnityEngine.Texture2D limboImage;
+        [Header("Портрет Лимба в разговоре")]
+        public Texture2D limboImage;
 
-        [UnityEngine.Header("Концовки-катсцены (ставит GameSetup)")]
-        [UnityEngine.Tooltip("Камера концовок; при концовке герой с камерой выключается")]
-        public UnityEngine.Camera endCam;
-        [UnityEngine.Tooltip("Ждан со стороны: модель героя с анимацией")]
-        public UnityEngine.Transform actor;
-        public UnityEngine.ParticleSystem actorFire;     // огонь на самой модели
-        public UnityEngine.Light actorLight;
-        [UnityEngine.Tooltip("Рай: постамент с караваем, светлые искры")]
-        public UnityEngine.GameObject heavenProps;
-        public UnityEngine.Transform bread;
-        [UnityEngine.Tooltip("Ад: убитые жители стоят в огне")]
-        public UnityEngine.GameObject hellCrowd;
+        [Header("Концовки-катсцены (ставит GameSetup)")]
+        [Tooltip("Камера концовок; при концовке герой с камерой выключается")]
+        public Camera endCam;
+        [Tooltip("Ждан со стороны: модель героя с анимацией")]
+        public Transform actor;
+        public ParticleSystem actorFire;     // огонь на самой модели
+        public Light actorLight;
+        [Tooltip("Рай: постамент с караваем, светлые искры")]
+        public GameObject heavenProps;
+        public Transform bread;
+        [Tooltip("Ад: убитые жители стоят в огне")]
+        public GameObject hellCrowd;
 
-        static readonly UnityEngine.Color HellSky = new UnityEngine.Color32(18, 6, 6, 255);
-        static readonly UnityEngine.Color HellGround = new UnityEngine.Color32(90, 12, 16, 255);
-        static readonly UnityEngine.Color HeavenSky = new UnityEngine.Color32(255, 246, 226, 255);
+        static readonly Color HellSky = new Color32(18, 6, 6, 255);
+        static readonly Color HellGround = new Color32(90, 12, 16, 255);
+        static readonly Color HeavenSky = new Color32(255, 246, 226, 255);
 
         enum Mode { Walk, Talk, Ending }
 
         Mode mode;
         GameProgress.Afterlife kind;
-        UnityEngine.GameObject player;
+        GameObject player;
         int line;
         float lineTime, endTime;
         float fade = 1f;
         bool fadingOut;
         string fadeTarget;
 
-        System.Collections.Generic.List<string> lines;
-        System.Collections.Generic.List<string> ending;
+        List<string> lines;
+        List<string> ending;
         bool skip;
         bool finalCard;
         float endFade;                       // полотно поверх всего
-        UnityEngine.Color endFadeColor = UnityEngine.Color.white;
+        Color endFadeColor = Color.white;
         string subtitle = "";
         float subTime;
 
@@ -63,8 +67,8 @@ namespace Lanlerix.Game
         {
             // Normal speed and sound are restored on load, even if they were left paused. Every
             // timer in this scene reads unscaled time regardless.
-            UnityEngine.Time.timeScale = 1f;
-            UnityEngine.AudioListener.pause = false;
+            Time.timeScale = 1f;
+            AudioListener.pause = false;
             GameSettings.Load();
         }
 
@@ -74,7 +78,7 @@ namespace Lanlerix.Game
             // The requested afterlife is used once. Resetting it to Limbo means the next load of
             // this scene opens the talk unless something sets it again.
             GameProgress.NextAfterlife = GameProgress.Afterlife.Limbo;
-            var pc = UnityEngine.Object.FindAnyObjectByType<Lanlerix.Movement.ZhdanMovement>();
+            var pc = Object.FindAnyObjectByType<Lanlerix.Movement.ZhdanMovement>();
             player = pc != null ? pc.gameObject : null;
             GameSettings.Apply();
 
@@ -93,9 +97,9 @@ namespace Lanlerix.Game
         /// <summary>
         /// Лимб говорит про тебя — на сколько смертей пришёл, сколько убил.
         /// </summary>
-        static System.Collections.Generic.List<string> LimboLines(GameProgress p)
+        static List<string> LimboLines(GameProgress p)
         {
-            var l = new System.Collections.Generic.List<string>();
+            var l = new List<string>();
             // Deaths 0 and 1 share the first-visit lines. Any count other than 2 takes the last
             // branch, which prints the number, as in 3-я.
             if (p.deaths == 0 || p.deaths == 1)
@@ -123,7 +127,7 @@ namespace Lanlerix.Game
         /// <summary>
         /// Рай: Ждан сам погасил в себе огонь.
         /// </summary>
-        static System.Collections.Generic.List<string> HeavenText(GameProgress p) => new System.Collections.Generic.List<string>
+        static List<string> HeavenText(GameProgress p) => new List<string>
         {
             "Ждан опустил руки. Огонь вышел из него, как вздох, и стало тихо.",
             "Снег над деревней падал ровно. Кто-то оставил на окне каравай — просто так.",
@@ -134,7 +138,7 @@ namespace Lanlerix.Game
         /// <summary>
         /// Ад: деревни больше нет, остался только огонь.
         /// </summary>
-        static System.Collections.Generic.List<string> HellText(GameProgress p) => new System.Collections.Generic.List<string>
+        static List<string> HellText(GameProgress p) => new List<string>
         {
             "Палач Корней упал в снег, и снег под ним зашипел.",
             "Деревни больше нет. Нет ни царя, ни попа, ни хлеба. Есть только огонь.",
@@ -145,15 +149,15 @@ namespace Lanlerix.Game
 
         void Update()
         {
-            float dt = UnityEngine.Time.unscaledDeltaTime;
+            float dt = Time.unscaledDeltaTime;
             if (fadingOut)
             {
-                fade = UnityEngine.Mathf.MoveTowards(fade, 1f, dt / 1.5f);
+                fade = Mathf.MoveTowards(fade, 1f, dt / 1.5f);
                 if (fade >= 1f) GameFlow.Load(fadeTarget);
                 return;
             }
             // fade starts at 1, so the scene fades in from full shade over 1.5 s.
-            fade = UnityEngine.Mathf.MoveTowards(fade, 0f, dt / 1.5f);
+            fade = Mathf.MoveTowards(fade, 0f, dt / 1.5f);
 
             switch (mode)
             {
@@ -161,13 +165,13 @@ namespace Lanlerix.Game
                     // Without Limbo or a player, the talk can never start.
                     if (limbo != null && player != null)
                     {
-                        UnityEngine.Vector3 d = limbo.position - player.transform.position;
+                        Vector3 d = limbo.position - player.transform.position;
                         d.y = 0;
                         // Skipped when the two are within 0.1 m horizontally, where the direction
                         // would be near zero.
                         if (d.sqrMagnitude > 0.01f)
-                            limbo.rotation = UnityEngine.Quaternion.Slerp(limbo.rotation,
-                                UnityEngine.Quaternion.LookRotation(-d.normalized), dt * 2f);
+                            limbo.rotation = Quaternion.Slerp(limbo.rotation,
+                                Quaternion.LookRotation(-d.normalized), dt * 2f);
                         // Distance is horizontal because y was zeroed. Pressing e starts the talk
                         // from any distance.
                         if (d.magnitude < talkDistance || Ui.Pressed("e"))
@@ -235,7 +239,7 @@ namespace Lanlerix.Game
 
         // ---------- концовки ----------
 
-        void StartEnding(System.Collections.Generic.List<string> text)
+        void StartEnding(List<string> text)
         {
             mode = Mode.Ending;
             ending = text;
@@ -254,12 +258,12 @@ namespace Lanlerix.Game
             // Without an ending camera or actor, nothing is staged. The hero stays active and
             // Place drives the scene camera.
             if (endCam == null || actor == null) return;
-            UnityEngine.Vector3 gp = player != null ? player.transform.position : UnityEngine.Vector3.zero;
-            UnityEngine.Vector3 to = limbo != null ? limbo.position - gp : UnityEngine.Vector3.forward;
+            Vector3 gp = player != null ? player.transform.position : Vector3.zero;
+            Vector3 to = limbo != null ? limbo.position - gp : Vector3.forward;
             to.y = 0;
             // The actor faces Limbo horizontally, or world forward if Limbo is missing or directly
             // above or below the hero.
-            actor.SetPositionAndRotation(gp, UnityEngine.Quaternion.LookRotation(to.sqrMagnitude > 0.01f ? to.normalized : UnityEngine.Vector3.forward));
+            actor.SetPositionAndRotation(gp, Quaternion.LookRotation(to.sqrMagnitude > 0.01f ? to.normalized : Vector3.forward));
             actor.gameObject.SetActive(true);
             endCam.gameObject.SetActive(true);
             if (player != null) player.SetActive(false);
@@ -269,7 +273,7 @@ namespace Lanlerix.Game
         /// Рай: огонь на Ждане гаснет, камера показывает каравай, Лимб уходит,
         /// а камера поднимается над Жданом.
         /// </summary>
-        System.Collections.IEnumerator HeavenScene()
+        IEnumerator HeavenScene()
         {
             StageOn();
             // SetupHeaven hid Limbo, so it is shown again for the cutscene.
@@ -277,59 +281,59 @@ namespace Lanlerix.Game
             if (heavenProps != null) heavenProps.SetActive(true);
 
             // Read after StageOn, so the cutscene is built around the placed actor.
-            UnityEngine.Vector3 hp = actor != null ? actor.position : UnityEngine.Vector3.zero;
-            UnityEngine.Vector3 f = actor != null ? actor.forward : UnityEngine.Vector3.forward;
+            Vector3 hp = actor != null ? actor.position : Vector3.zero;
+            Vector3 f = actor != null ? actor.forward : Vector3.forward;
             // Up crossed with forward gives the actor's right in Unity's left-handed axes.
-            UnityEngine.Vector3 r = UnityEngine.Vector3.Cross(UnityEngine.Vector3.up, f);
+            Vector3 r = Vector3.Cross(Vector3.up, f);
             Anim(LimboAnim, "Idle");
             // Fire on the hero dies from full to nothing over 4 s.
             StartCoroutine(FireTo(0f, 4f));
 
-            endFadeColor = UnityEngine.Color.white;
+            endFadeColor = Color.white;
             endFade = 1f;
             StartCoroutine(EndFade(0f, 1.5f));
 
             Say(ending[0]);
             // Swings from 30 to 80 degrees around the hero's facing, 4.2 m out, with the camera
             // 3.1 m above the hero's feet.
-            yield return Orbit(hp + UnityEngine.Vector3.up * 1.4f, 4.2f, 1.7f, -150, -100, 7f);
+            yield return Orbit(hp + Vector3.up * 1.4f, 4.2f, 1.7f, -150, -100, 7f);
             Say(ending[1]);
             // Without a loaf, the shot aims 5 m ahead and 3 m to the right.
-            UnityEngine.Vector3 bp = bread != null ? bread.position : hp + f * 5f + r * 3f;
-            yield return Shot(6f, bp + UnityEngine.Vector3.up * 0.45f - f * 1.7f + r * 0.7f,
-                bp + UnityEngine.Vector3.up * 0.3f - f * 1.1f + r * 0.4f,
-                bp, bp + UnityEngine.Vector3.up * 0.05f);
+            Vector3 bp = bread != null ? bread.position : hp + f * 5f + r * 3f;
+            yield return Shot(6f, bp + Vector3.up * 0.45f - f * 1.7f + r * 0.7f,
+                bp + Vector3.up * 0.3f - f * 1.1f + r * 0.4f,
+                bp, bp + Vector3.up * 0.05f);
             Say(ending[2]);
             // Runs alongside the next shot. Limbo waits 1.5 s, then walks at 1.1 m/s for up to 8
             // s, which is at most 8.8 m.
             StartCoroutine(LimboLeaves(f));
-            yield return Shot(7f, hp - f * 2.2f + r * 0.7f + UnityEngine.Vector3.up * 1.8f,
-                hp - f * 1.6f + r * 0.5f + UnityEngine.Vector3.up * 1.7f,
-                hp + f * 8f + UnityEngine.Vector3.up * 1.5f, hp + f * 14f + UnityEngine.Vector3.up * 1.6f);
+            yield return Shot(7f, hp - f * 2.2f + r * 0.7f + Vector3.up * 1.8f,
+                hp - f * 1.6f + r * 0.5f + Vector3.up * 1.7f,
+                hp + f * 8f + Vector3.up * 1.5f, hp + f * 14f + Vector3.up * 1.6f);
 
             Say("");
-            yield return Crane(hp, 6f, UnityEngine.Color.white);
+            yield return Crane(hp, 6f, Color.white);
             yield return FinalCard();
         }
 
-        UnityEngine.Animator LimboAnim =>
-            limbo != null ? limbo.GetComponentInChildren<UnityEngine.Animator>() : null;
+        Animator LimboAnim =>
+            limbo != null ? limbo.GetComponentInChildren<Animator>() : null;
 
         /// <summary>
         /// Лимб уходит вперёд, туда, куда смотрит Ждан.
         /// </summary>
-        System.Collections.IEnumerator LimboLeaves(UnityEngine.Vector3 f)
+        IEnumerator LimboLeaves(Vector3 f)
         {
             if (limbo == null) yield break;
-            yield return new UnityEngine.WaitForSecondsRealtime(1.5f);
-            limbo.rotation = UnityEngine.Quaternion.LookRotation(f);
+            yield return new WaitForSecondsRealtime(1.5f);
+            limbo.rotation = Quaternion.LookRotation(f);
             Anim(LimboAnim, "Walk");
             float t = 0;
             while (t < 8f && !skip)
             {
-                limbo.position += f * 1.1f * UnityEngine.Time.unscaledDeltaTime;
+                limbo.position += f * 1.1f * Time.unscaledDeltaTime;
                 yield return null;
-                t += UnityEngine.Time.unscaledDeltaTime;
+                t += Time.unscaledDeltaTime;
             }
         }
 
@@ -337,7 +341,7 @@ namespace Lanlerix.Game
         /// Ад: убитые жители стоят в огне, камера обходит Ждана, смотрит на Лимба,
         /// и огонь на Ждане разгорается.
         /// </summary>
-        System.Collections.IEnumerator HellScene()
+        IEnumerator HellScene()
         {
             StageOn();
             if (hellCrowd != null)
@@ -345,51 +349,51 @@ namespace Lanlerix.Game
                 hellCrowd.SetActive(true);
                 // Each villager picks Cower 70% of the time and gets a random start offset of up
                 // to 1 s, so the crowd does not move in step.
-                foreach (var a in hellCrowd.GetComponentsInChildren<UnityEngine.Animator>())
-                    Anim(a, UnityEngine.Random.value < 0.7f ? "Cower" : "Pray",
-                        UnityEngine.Random.value);
+                foreach (var a in hellCrowd.GetComponentsInChildren<Animator>())
+                    Anim(a, Random.value < 0.7f ? "Cower" : "Pray",
+                        Random.value);
             }
-            UnityEngine.Vector3 hp = actor != null ? actor.position : UnityEngine.Vector3.zero;
-            UnityEngine.Vector3 f = actor != null ? actor.forward : UnityEngine.Vector3.forward;
-            UnityEngine.Vector3 r = UnityEngine.Vector3.Cross(UnityEngine.Vector3.up, f);
+            Vector3 hp = actor != null ? actor.position : Vector3.zero;
+            Vector3 f = actor != null ? actor.forward : Vector3.forward;
+            Vector3 r = Vector3.Cross(Vector3.up, f);
             if (limbo != null)
             {
                 limbo.gameObject.SetActive(true);
                 // Limbo was hidden by SetupHell and returns facing the same way as the hero.
-                limbo.rotation = UnityEngine.Quaternion.LookRotation(f);
+                limbo.rotation = Quaternion.LookRotation(f);
             }
             // Goes from 0.3 to 1 over half a second: emission 27 to 90 per second, light 4.2 to
             // 14.
             StartCoroutine(FireTo(1f, .5f));
 
-            endFadeColor = UnityEngine.Color.black;
+            endFadeColor = Color.black;
             endFade = 1f;
             StartCoroutine(EndFade(0f, 1.5f));
 
             Say(ending[0]);
             // Swings from 340 to 410 degrees, passing in front of the hero, 3.6 m out and 1.9 m
             // above the feet.
-            yield return Orbit(hp + UnityEngine.Vector3.up * 1.3f, 3.6f, .6f, 160, 230, 7f);
+            yield return Orbit(hp + Vector3.up * 1.3f, 3.6f, .6f, 160, 230, 7f);
             Say(ending[1]);
-            yield return Pan(hp + UnityEngine.Vector3.up * 1.7f, f, -70, 70, 8f);
+            yield return Pan(hp + Vector3.up * 1.7f, f, -70, 70, 8f);
             Say(ending[2]);
             // Without Limbo, the shot aims 14 m ahead.
-            UnityEngine.Vector3 lp = limbo != null ? limbo.position : hp + f * 14f;
-            yield return Shot(6f, hp - f * 1.8f + r * 0.8f + UnityEngine.Vector3.up * 1.9f,
-                hp - f * 1.2f + r * 0.6f + UnityEngine.Vector3.up * 1.8f,
-                lp + UnityEngine.Vector3.up * 1.4f, lp + UnityEngine.Vector3.up * 1.6f);
+            Vector3 lp = limbo != null ? limbo.position : hp + f * 14f;
+            yield return Shot(6f, hp - f * 1.8f + r * 0.8f + Vector3.up * 1.9f,
+                hp - f * 1.2f + r * 0.6f + Vector3.up * 1.8f,
+                lp + Vector3.up * 1.4f, lp + Vector3.up * 1.6f);
             Say(ending[3]);
             StartCoroutine(Flare());
-            yield return Shot(6f, hp + f * 2.6f + UnityEngine.Vector3.up * 1.7f,
-                hp + f * 1.7f + UnityEngine.Vector3.up * 1.75f,
-                hp + UnityEngine.Vector3.up * 1.6f, hp + UnityEngine.Vector3.up * 1.7f);
+            yield return Shot(6f, hp + f * 2.6f + Vector3.up * 1.7f,
+                hp + f * 1.7f + Vector3.up * 1.75f,
+                hp + Vector3.up * 1.6f, hp + Vector3.up * 1.7f);
 
             Say("");
-            yield return Crane(hp, 6f, UnityEngine.Color.black);
+            yield return Crane(hp, 6f, Color.black);
             yield return FinalCard();
         }
 
-        System.Collections.IEnumerator FinalCard()
+        IEnumerator FinalCard()
         {
             // Switches the UI to the end card and restarts endTime for its fade and its 1 s input
             // gate.
@@ -400,7 +404,7 @@ namespace Lanlerix.Game
         }
 
         /// <summary>Плавно меняет силу огня и света на герое.</summary>
-        System.Collections.IEnumerator FireTo(float to, float dur)
+        IEnumerator FireTo(float to, float dur)
         {
             if (actorFire == null) yield break;
             var em = actorFire.emission;
@@ -409,9 +413,9 @@ namespace Lanlerix.Game
             // The start level is fixed by direction, not read from the emitter. Rising to 1 starts
             // at 0.3, and fading to 0 starts at 1.
             float from = to > .5f ? .3f : 1f;
-            for (float t = 0; t < dur; t += UnityEngine.Time.unscaledDeltaTime)
+            for (float t = 0; t < dur; t += Time.unscaledDeltaTime)
             {
-                float k = UnityEngine.Mathf.Lerp(from, to, t / dur);
+                float k = Mathf.Lerp(from, to, t / dur);
                 em.rateOverTime = rate * k;
                 if (actorLight != null) actorLight.intensity = 14f * k;
                 yield return null;
@@ -422,15 +426,15 @@ namespace Lanlerix.Game
         }
 
         /// <summary>В аду огонь на герое разгорается сильнее.</summary>
-        System.Collections.IEnumerator Flare()
+        IEnumerator Flare()
         {
             if (actorFire == null) yield break;
             var em = actorFire.emission;
-            for (float t = 0; t < 5f && !skip; t += UnityEngine.Time.unscaledDeltaTime)
+            for (float t = 0; t < 5f && !skip; t += Time.unscaledDeltaTime)
             {
                 // Ramps from 1 to 2.6 over the first 3 s, then holds: emission 90 to 234, light 14
                 // to 36.4. Nothing resets it when the loop ends or is skipped.
-                float k = 1f + 1.6f * UnityEngine.Mathf.Clamp01(t / 3f);
+                float k = 1f + 1.6f * Mathf.Clamp01(t / 3f);
                 em.rateOverTime = 90f * k;
                 if (actorLight != null) actorLight.intensity = 14f * k;
                 yield return null;
@@ -440,96 +444,96 @@ namespace Lanlerix.Game
         // ---------- камера катсценами ----------
 
         /// <summary>Плавный проезд между двумя точками, взгляд плавно тоже.</summary>
-        System.Collections.IEnumerator Shot(float dur, UnityEngine.Vector3 from, UnityEngine.Vector3 to,
-            UnityEngine.Vector3 lookFrom, UnityEngine.Vector3 lookTo)
+        IEnumerator Shot(float dur, Vector3 from, Vector3 to,
+            Vector3 lookFrom, Vector3 lookTo)
         {
             float t = 0;
             while (t < dur && !skip)
             {
-                float k = UnityEngine.Mathf.SmoothStep(0, 1, t / dur);
-                Place(UnityEngine.Vector3.Lerp(from, to, k), UnityEngine.Vector3.Lerp(lookFrom, lookTo, k));
+                float k = Mathf.SmoothStep(0, 1, t / dur);
+                Place(Vector3.Lerp(from, to, k), Vector3.Lerp(lookFrom, lookTo, k));
                 // t advances after the yield, so the first frame sits exactly on the start pose.
                 yield return null;
-                t += UnityEngine.Time.unscaledDeltaTime;
+                t += Time.unscaledDeltaTime;
             }
         }
 
         /// <summary>Орбита вокруг цели на постоянных радиусе и высоте.</summary>
-        System.Collections.IEnumerator Orbit(UnityEngine.Vector3 center, float radius, float height,
+        IEnumerator Orbit(Vector3 center, float radius, float height,
             float a0, float a1, float dur)
         {
-            UnityEngine.Vector3 f = actor != null ? actor.forward : UnityEngine.Vector3.forward;
+            Vector3 f = actor != null ? actor.forward : Vector3.forward;
             float t = 0;
             while (t < dur && !skip)
             {
-                float k = UnityEngine.Mathf.SmoothStep(0, 1, t / dur);
-                float ang = UnityEngine.Mathf.Lerp(a0, a1, k) + 180f;   // 180 — камера от героя
+                float k = Mathf.SmoothStep(0, 1, t / dur);
+                float ang = Mathf.Lerp(a0, a1, k) + 180f;   // 180 — камера от героя
                 // Angles are measured from the hero's facing. With the added 180, an angle of 0
                 // puts the camera straight behind the hero.
-                UnityEngine.Vector3 dir = UnityEngine.Quaternion.AngleAxis(ang, UnityEngine.Vector3.up) * f;
-                Place(center + dir * radius + UnityEngine.Vector3.up * height, center);
+                Vector3 dir = Quaternion.AngleAxis(ang, Vector3.up) * f;
+                Place(center + dir * radius + Vector3.up * height, center);
                 yield return null;
-                t += UnityEngine.Time.unscaledDeltaTime;
+                t += Time.unscaledDeltaTime;
             }
         }
 
         /// <summary>Камера на месте героя, голова поворачивается — осмотреться.</summary>
-        System.Collections.IEnumerator Pan(UnityEngine.Vector3 eye, UnityEngine.Vector3 f, float a0, float a1, float dur)
+        IEnumerator Pan(Vector3 eye, Vector3 f, float a0, float a1, float dur)
         {
             float t = 0;
             while (t < dur && !skip)
             {
-                float k = UnityEngine.Mathf.SmoothStep(0, 1, t / dur);
-                UnityEngine.Vector3 dir = UnityEngine.Quaternion.AngleAxis(UnityEngine.Mathf.Lerp(a0, a1, k), UnityEngine.Vector3.up) * f;
+                float k = Mathf.SmoothStep(0, 1, t / dur);
+                Vector3 dir = Quaternion.AngleAxis(Mathf.Lerp(a0, a1, k), Vector3.up) * f;
                 // The camera sits half a metre back along the view and 1.3 m above eye level,
                 // which is 3.0 m over the feet here. It looks 10 m ahead and slightly down.
-                Place(eye + UnityEngine.Vector3.up * 1.3f - dir * .5f, eye + dir * 10f - UnityEngine.Vector3.up * .6f);
+                Place(eye + Vector3.up * 1.3f - dir * .5f, eye + dir * 10f - Vector3.up * .6f);
                 yield return null;
-                t += UnityEngine.Time.unscaledDeltaTime;
+                t += Time.unscaledDeltaTime;
             }
         }
 
         /// <summary>Последний крюк: камера поднимается и улетает, взгляд падает на героя.</summary>
-        System.Collections.IEnumerator Crane(UnityEngine.Vector3 c, float dur, UnityEngine.Color to)
+        IEnumerator Crane(Vector3 c, float dur, Color to)
         {
-            UnityEngine.Vector3 f = actor != null ? actor.forward : UnityEngine.Vector3.forward;
+            Vector3 f = actor != null ? actor.forward : Vector3.forward;
             // Rises from 3 m back and 3 m up to 9 m back and 26 m up, looking at a point 0.8 m
             // above the hero.
-            UnityEngine.Vector3 from = c - f * 3f + UnityEngine.Vector3.up * 3f;
-            UnityEngine.Vector3 to2 = c - f * 9f + UnityEngine.Vector3.up * 26f;
+            Vector3 from = c - f * 3f + Vector3.up * 3f;
+            Vector3 to2 = c - f * 9f + Vector3.up * 26f;
             endFadeColor = to;
             // The fade waits for 55% of the crane and covers the rest. For 6 s it holds 3.3 s,
             // then fades over 2.7 s.
             StartCoroutine(EndFade(1f, dur, dur * .55f));
-            for (float t = 0; t < dur && !skip; t += UnityEngine.Time.unscaledDeltaTime)
+            for (float t = 0; t < dur && !skip; t += Time.unscaledDeltaTime)
             {
-                float k = UnityEngine.Mathf.SmoothStep(0, 1, t / dur);
-                Place(UnityEngine.Vector3.Lerp(from, to2, k), c + UnityEngine.Vector3.up * .8f);
+                float k = Mathf.SmoothStep(0, 1, t / dur);
+                Place(Vector3.Lerp(from, to2, k), c + Vector3.up * .8f);
                 yield return null;
             }
             // Forces a full shade even when the crane was skipped before its delayed fade began.
             endFade = 1f;
         }
 
-        System.Collections.IEnumerator EndFade(float to, float dur, float delay = 0f)
+        IEnumerator EndFade(float to, float dur, float delay = 0f)
         {
-            if (delay > 0) yield return new UnityEngine.WaitForSecondsRealtime(delay);
+            if (delay > 0) yield return new WaitForSecondsRealtime(delay);
             // Read after the delay, so the fade starts from whatever shade is showing then.
             float from = endFade;
             // The 0.01 s floor keeps the division defined when the delay is as long as the
             // duration.
-            float d = UnityEngine.Mathf.Max(.01f, dur - delay);
-            for (float t = 0; t < d; t += UnityEngine.Time.unscaledDeltaTime)
+            float d = Mathf.Max(.01f, dur - delay);
+            for (float t = 0; t < d; t += Time.unscaledDeltaTime)
             {
                 // A skip stops the fade, so it cannot undo the full shade that Crane forces.
                 if (skip) yield break;
-                endFade = UnityEngine.Mathf.Lerp(from, to, t / d);
+                endFade = Mathf.Lerp(from, to, t / d);
                 yield return null;
             }
             endFade = to;
         }
 
-        void Place(UnityEngine.Vector3 pos, UnityEngine.Vector3 look)
+        void Place(Vector3 pos, Vector3 look)
         {
             // Uses the ending camera only when it is active and enabled. Otherwise the scene
             // camera plays the cutscene.
@@ -538,21 +542,21 @@ namespace Lanlerix.Game
             c.transform.position = pos;
             // Rotation is left alone when the target sits on the camera.
             if ((look - pos).sqrMagnitude > .0001f)
-                c.transform.rotation = UnityEngine.Quaternion.LookRotation(look - pos);
+                c.transform.rotation = Quaternion.LookRotation(look - pos);
         }
 
         void Say(string text) { subtitle = text; subTime = 0; }
 
-        static void Anim(UnityEngine.Animator a, string state, float offset = 0f)
+        static void Anim(Animator a, string state, float offset = 0f)
         {
             // An inactive animator is skipped, so objects must be activated before Anim is called,
             // as the crowd and Limbo are.
             if (a == null || !a.isActiveAndEnabled) return;
-            int hash = UnityEngine.Animator.StringToHash(state);
+            int hash = Animator.StringToHash(state);
             // Falls back to Idle on layer 0. If that is missing too, the animator is left as it
             // is.
             if (!a.HasState(0, hash))
-                hash = UnityEngine.Animator.StringToHash("Idle");
+                hash = Animator.StringToHash("Idle");
             if (a.HasState(0, hash))
                 a.CrossFadeInFixedTime(hash, 0.3f, 0, offset);
         }
@@ -565,8 +569,8 @@ namespace Lanlerix.Game
             Lanlerix.Audio.LanlerixMusic.Play("heaven");
             if (cam != null) cam.backgroundColor = HeavenSky;
             if (endCam != null) endCam.backgroundColor = HeavenSky;
-            UnityEngine.RenderSettings.fogColor = HeavenSky;
-            if (sun != null) { sun.color = new UnityEngine.Color32(255, 232, 192, 255); sun.intensity *= 1.4f; }
+            RenderSettings.fogColor = HeavenSky;
+            if (sun != null) { sun.color = new Color32(255, 232, 192, 255); sun.intensity *= 1.4f; }
             var z = player != null ? player.GetComponent<Lanlerix.Vfx.ZhdanFireVfx>() : null;
             if (z != null) z.heatOverride = 0;
             if (limbo != null) limbo.gameObject.SetActive(false);
@@ -578,20 +582,20 @@ namespace Lanlerix.Game
 
             if (cam != null) cam.backgroundColor = HellSky;
             if (endCam != null) endCam.backgroundColor = HellSky;
-            UnityEngine.RenderSettings.fogColor = HellSky;
+            RenderSettings.fogColor = HellSky;
             // These distances apply only when the scene uses linear fog.
-            UnityEngine.RenderSettings.fogStartDistance = 5f;
-            UnityEngine.RenderSettings.fogEndDistance = 45f;
+            RenderSettings.fogStartDistance = 5f;
+            RenderSettings.fogEndDistance = 45f;
             if (ground != null)
             {
-                var mpb = new UnityEngine.MaterialPropertyBlock();
+                var mpb = new MaterialPropertyBlock();
                 // Both colour names are set so the ground tints whether its shader reads
                 // _BaseColor or _Color. The property block leaves the shared material unchanged.
                 mpb.SetColor("_BaseColor", HellGround);
                 mpb.SetColor("_Color", HellGround);
                 ground.SetPropertyBlock(mpb);
             }
-            if (sun != null) sun.color = new UnityEngine.Color32(255, 122, 24, 255);
+            if (sun != null) sun.color = new Color32(255, 122, 24, 255);
             if (limbo != null) limbo.gameObject.SetActive(false);
             if (hellFire != null) { hellFire.gameObject.SetActive(true); hellFire.Play(); }
             var z = player != null ? player.GetComponent<Lanlerix.Vfx.ZhdanFireVfx>() : null;
@@ -613,23 +617,23 @@ namespace Lanlerix.Game
             }
             // The cursor is locked and hidden while walking, and freed for the dialogue buttons
             // otherwise.
-            UnityEngine.Cursor.lockState = on ? UnityEngine.CursorLockMode.Locked : UnityEngine.CursorLockMode.None;
-            UnityEngine.Cursor.visible = !on;
+            Cursor.lockState = on ? CursorLockMode.Locked : CursorLockMode.None;
+            Cursor.visible = !on;
         }
 
         // ---------- ui ----------
 
         void OnGUI()
         {
-            float w = UnityEngine.Screen.width, h = UnityEngine.Screen.height;
+            float w = Screen.width, h = Screen.height;
             float s = Ui.S;
 
             switch (mode)
             {
                 case Mode.Walk:
-                    UnityEngine.GUI.Label(new UnityEngine.Rect(0, h * 0.08f, w, 60 * s), "ЛИМБ", Ui.Title(54, Ui.Ink));
-                    UnityEngine.GUI.Label(new UnityEngine.Rect(0, h - 90 * s, w, 40 * s),
-                        "Иди к Лимбу", Ui.Text(24, Ui.Gray, UnityEngine.TextAnchor.MiddleCenter));
+                    GUI.Label(new Rect(0, h * 0.08f, w, 60 * s), "ЛИМБ", Ui.Title(54, Ui.Ink));
+                    GUI.Label(new Rect(0, h - 90 * s, w, 40 * s),
+                        "Иди к Лимбу", Ui.Text(24, Ui.Gray, TextAnchor.MiddleCenter));
                     break;
 
                 case Mode.Talk:
@@ -643,41 +647,41 @@ namespace Lanlerix.Game
 
             // The scene fade is black in hell and white otherwise.
             if (fade > 0f)
-                Ui.Shade(kind == GameProgress.Afterlife.Hell ? UnityEngine.Color.black : UnityEngine.Color.white, fade);
+                Ui.Shade(kind == GameProgress.Afterlife.Hell ? Color.black : Color.white, fade);
         }
 
         void DrawTalk(float w, float h, float s)
         {
-            var box = new UnityEngine.Rect(w * .5f - 520 * s, h - 300 * s, 1040 * s, 230 * s);
+            var box = new Rect(w * .5f - 520 * s, h - 300 * s, 1040 * s, 230 * s);
             Ui.Panel(box, .96f);
             // Портрет Лимба.
             if (limboImage != null)
             {
-                var port = new UnityEngine.Rect(box.x + 18 * s, box.y + 18 * s,
+                var port = new Rect(box.x + 18 * s, box.y + 18 * s,
                     (box.height - 36 * s) * limboImage.width / limboImage.height, box.height - 36 * s);
-                UnityEngine.GUI.DrawTexture(port, limboImage, UnityEngine.ScaleMode.ScaleToFit);
+                GUI.DrawTexture(port, limboImage, ScaleMode.ScaleToFit);
                 Ui.Frame(port, Ui.Ink, 2);
             }
             float tx = box.x + 150 * s;
-            UnityEngine.GUI.Label(new UnityEngine.Rect(tx, box.y + 14 * s, 400 * s, 34 * s),
-                "Лимб", Ui.Text(24, Ui.Blood, UnityEngine.TextAnchor.UpperLeft));
+            GUI.Label(new Rect(tx, box.y + 14 * s, 400 * s, 34 * s),
+                "Лимб", Ui.Text(24, Ui.Blood, TextAnchor.UpperLeft));
             string text = lines[line];
             // печать надписи — посимвольно
-            int shown = UnityEngine.Mathf.Clamp(UnityEngine.Mathf.FloorToInt(lineTime * 40f), 0, text.Length);
-            UnityEngine.GUI.Label(new UnityEngine.Rect(tx, box.y + 52 * s, box.width - 180 * s, 100 * s),
-                text.Substring(0, shown), Ui.Text(30, Ui.Ink, UnityEngine.TextAnchor.UpperLeft));
+            int shown = Mathf.Clamp(Mathf.FloorToInt(lineTime * 40f), 0, text.Length);
+            GUI.Label(new Rect(tx, box.y + 52 * s, box.width - 180 * s, 100 * s),
+                text.Substring(0, shown), Ui.Text(30, Ui.Ink, TextAnchor.UpperLeft));
 
             if (line < lines.Count - 1)
             {
-                UnityEngine.GUI.Label(new UnityEngine.Rect(box.x, box.yMax - 38 * s, box.width - 20 * s, 30 * s),
-                    "Пробел — дальше", Ui.Text(18, Ui.Gray, UnityEngine.TextAnchor.MiddleRight));
+                GUI.Label(new Rect(box.x, box.yMax - 38 * s, box.width - 20 * s, 30 * s),
+                    "Пробел — дальше", Ui.Text(18, Ui.Gray, TextAnchor.MiddleRight));
             }
             else if (shown >= text.Length)
             {
                 float bw = 400 * s, bh = 58 * s;
                 float by = box.yMax - bh - 18 * s;
-                if (Ui.Button(new UnityEngine.Rect(tx, by, bw, bh), "1 · Да. Пусть горят")) Answer(true);
-                if (Ui.Button(new UnityEngine.Rect(tx + bw + 24 * s, by, bw, bh), "2 · Нет. Хватит")) Answer(false);
+                if (Ui.Button(new Rect(tx, by, bw, bh), "1 · Да. Пусть горят")) Answer(true);
+                if (Ui.Button(new Rect(tx + bw + 24 * s, by, bw, bh), "2 · Нет. Хватит")) Answer(false);
             }
         }
 
@@ -690,8 +694,8 @@ namespace Lanlerix.Game
             if (!finalCard)
             {
                 // киношные поля
-                Ui.Fill(new UnityEngine.Rect(0, 0, w, bars), UnityEngine.Color.black);
-                Ui.Fill(new UnityEngine.Rect(0, h - bars, w, bars), UnityEngine.Color.black);
+                Ui.Fill(new Rect(0, 0, w, bars), Color.black);
+                Ui.Fill(new Rect(0, h - bars, w, bars), Color.black);
             }
             // Drawn over the letterbox bars but under the subtitles, so subtitles stay readable
             // during a full shade.
@@ -700,12 +704,12 @@ namespace Lanlerix.Game
             {
                 if (!string.IsNullOrEmpty(subtitle))
                 {
-                    int shown = UnityEngine.Mathf.Clamp(UnityEngine.Mathf.FloorToInt(subTime * 40f), 0, subtitle.Length);
-                    UnityEngine.GUI.Label(new UnityEngine.Rect(w * .1f, h - bars + 12 * s, w * .8f, bars),
-                        subtitle.Substring(0, shown), Ui.Text(30, Ui.Paper, UnityEngine.TextAnchor.UpperCenter));
+                    int shown = Mathf.Clamp(Mathf.FloorToInt(subTime * 40f), 0, subtitle.Length);
+                    GUI.Label(new Rect(w * .1f, h - bars + 12 * s, w * .8f, bars),
+                        subtitle.Substring(0, shown), Ui.Text(30, Ui.Paper, TextAnchor.UpperCenter));
                 }
-                UnityEngine.GUI.Label(new UnityEngine.Rect(0, h - 36 * s, w - 24 * s, 30 * s),
-                    "Пробел — пропустить", Ui.Text(16, Ui.Gray, UnityEngine.TextAnchor.MiddleRight));
+                GUI.Label(new Rect(0, h - 36 * s, w - 24 * s, 30 * s),
+                    "Пробел — пропустить", Ui.Text(16, Ui.Gray, TextAnchor.MiddleRight));
             }
             else
             {
@@ -713,19 +717,19 @@ namespace Lanlerix.Game
                 // into title and subtitle. The cutscenes use only the entries before it, so heaven
                 // needs four entries and hell five.
                 string[] parts = ending[ending.Count - 1].Split('\n');
-                var prev = UnityEngine.GUI.color;
+                var prev = GUI.color;
                 // Card alpha rises 1.2 per second and is fully opaque after about 0.83 s.
-                UnityEngine.GUI.color = new UnityEngine.Color(1, 1, 1, UnityEngine.Mathf.Clamp01(endTime * 1.2f));
-                UnityEngine.GUI.Label(new UnityEngine.Rect(0, h * .36f, w, 120 * s),
+                GUI.color = new Color(1, 1, 1, Mathf.Clamp01(endTime * 1.2f));
+                GUI.Label(new Rect(0, h * .36f, w, 120 * s),
                     parts[0], Ui.Title(110, hell ? Ui.Blood : Ui.Ink));
                 if (parts.Length > 1)
-                    UnityEngine.GUI.Label(new UnityEngine.Rect(0, h * .36f + 125 * s, w, 60 * s),
+                    GUI.Label(new Rect(0, h * .36f + 125 * s, w, 60 * s),
                         parts[1], Ui.Title(38, hell ? Ui.Fire : Ui.Gray));
                 // Restored before the hint so the hint does not fade in with the card.
-                UnityEngine.GUI.color = prev;
+                GUI.color = prev;
                 if (endTime > 1f)
-                    UnityEngine.GUI.Label(new UnityEngine.Rect(0, h - 60 * s, w, 40 * s),
-                        "Пробел — в главное меню", Ui.Text(20, Ui.Gray, UnityEngine.TextAnchor.MiddleCenter));
+                    GUI.Label(new Rect(0, h - 60 * s, w, 40 * s),
+                        "Пробел — в главное меню", Ui.Text(20, Ui.Gray, TextAnchor.MiddleCenter));
             }
         }
     }
