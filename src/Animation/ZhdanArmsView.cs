@@ -146,7 +146,7 @@ namespace Lanlerix.Animation
             Vector3 elbow = S + dir * (L1 * cos1) + bend * (L1 * sin1);
 
             // Camera up is the hint every piece's front is twisted toward, before its own roll.
-            Vector3 roll = body.up;
+            Vector3 hint = body.up;
             // The forearm follows only part of the fist roll: 60·0.5 = 30°, with the sign flipped
             // for the left arm.
             float rollFore = -side * fistRoll * forearmRollShare;
@@ -155,15 +155,15 @@ namespace Lanlerix.Animation
 
             // Thickness widens X and Z only. Y, the length axis, keeps the plain scale.
             var sc = new Vector3(scale * thickness, scale, scale * thickness);
-            Place(upper, S, elbow - S, roll, 0f, sc);
-            Place(fore, elbow, T - elbow, roll, rollFore, sc);
+            Place(upper, S, elbow - S, hint, 0f, sc);
+            Place(fore, elbow, T - elbow, hint, rollFore, sc);
             // The fist is pulled back along the forearm by fistInset·scale, 0.0375 m with
             // defaults.
-            Place(fist, T - Dn(T - elbow) * (fistInset * scale), T - elbow,
-                  roll, rollFist, Vector3.one * scale * fistScale);
+            Place(fist, T - SafeNormalized(T - elbow) * (fistInset * scale), T - elbow,
+                  hint, rollFist, Vector3.one * scale * fistScale);
         }
 
-        static Vector3 Dn(Vector3 v) => v.sqrMagnitude > 1e-8f ? v.normalized : Vector3.forward;
+        static Vector3 SafeNormalized(Vector3 v) => v.sqrMagnitude > 1e-8f ? v.normalized : Vector3.forward;
 
         /// <summary>
         /// Ставит кусок руки: его ось −Y идёт по dir, перёд повёрнут к hint,

@@ -331,8 +331,8 @@ namespace Lanlerix.Combat
                 {
                     // The 15.5 centre sits between the middle pixels of the 32-pixel grid.
                     // Squaring the alpha softens the falloff.
-                    float dx = (x - 15.5f) / 15.5f, dz = (y - 15.5f) / 15.5f;
-                    float a = Mathf.Clamp01(1f - Mathf.Sqrt(dx * dx + dz * dz));
+                    float dx = (x - 15.5f) / 15.5f, dy = (y - 15.5f) / 15.5f;
+                    float a = Mathf.Clamp01(1f - Mathf.Sqrt(dx * dx + dy * dy));
                     glow.SetPixel(x, y, new Color(1, 1, 1, a * a));
                 }
             glow.Apply();
@@ -344,26 +344,26 @@ namespace Lanlerix.Combat
             var rnd = new System.Random(5);
             // 90 angular sectors of 4°. Each gets a width fraction of 0.25–1 and an inner start
             // radius of 0.42–0.67.
-            float[] ang = new float[90], rin = new float[90];
+            float[] width = new float[90], rin = new float[90];
             for (int i = 0; i < 90; i++)
             {
-                ang[i] = 0.25f + (float)rnd.NextDouble() * 0.75f;
+                width[i] = 0.25f + (float)rnd.NextDouble() * 0.75f;
                 rin[i] = 0.42f + (float)rnd.NextDouble() * 0.25f;
             }
             var px = new Color[512 * 512];
             for (int y = 0; y < 512; y++)
                 for (int x = 0; x < 512; x++)
                 {
-                    float dx = (x - 256f) / 256f, dz = (y - 256f) / 256f;
-                    float r = Mathf.Sqrt(dx * dx + dz * dz);
+                    float dx = (x - 256f) / 256f, dy = (y - 256f) / 256f;
+                    float r = Mathf.Sqrt(dx * dx + dy * dy);
                     // Maps Atan2's −π..π to 0..1, then to a sector index. The % 90 below catches
                     // rounding up to exactly 90.
-                    float an = (Mathf.Atan2(dz, dx) / (Mathf.PI * 2f) + 1f) % 1f * 90f;
+                    float an = (Mathf.Atan2(dy, dx) / (Mathf.PI * 2f) + 1f) % 1f * 90f;
                     int i = Mathf.FloorToInt(an) % 90;
                     float frac = an - Mathf.Floor(an);
                     // A needle widens with distance past its start and reaches full width at rin +
                     // 0.5.
-                    float w = 0.5f * ang[i] * Mathf.Clamp01((r - rin[i]) / 0.5f);
+                    float w = 0.5f * width[i] * Mathf.Clamp01((r - rin[i]) / 0.5f);
                     float on = Mathf.Abs(frac - 0.5f) < w ? 1f : 0f;
                     // Needles fade in over the first 1/6 unit past their start radius.
                     on *= Mathf.Clamp01((r - rin[i]) * 6f);

@@ -99,7 +99,7 @@ namespace Lanlerix.Combat
             foreach (var c in colliders)
                 if (c != null) c.enabled = false;
             foreach (var r in renderers)
-                if (r != null && r != (Renderer)labelRenderer) r.enabled = false;
+                if (r != null && r != labelRenderer) r.enabled = false;
             if (rb != null && !rb.isKinematic)
             {
                 rb.linearVelocity = Vector3.zero;
