@@ -494,21 +494,21 @@ namespace Lanlerix.Game
         }
 
         /// <summary>Последний крюк: камера поднимается и улетает, взгляд падает на героя.</summary>
-        IEnumerator Crane(Vector3 c, float dur, Color to)
+        IEnumerator Crane(Vector3 c, float dur, Color fadeColor)
         {
             Vector3 f = actor != null ? actor.forward : Vector3.forward;
             // Rises from 3 m back and 3 m up to 9 m back and 26 m up, looking at a point 0.8 m
             // above the hero.
             Vector3 from = c - f * 3f + Vector3.up * 3f;
-            Vector3 to2 = c - f * 9f + Vector3.up * 26f;
-            endFadeColor = to;
+            Vector3 to = c - f * 9f + Vector3.up * 26f;
+            endFadeColor = fadeColor;
             // The fade waits for 55% of the crane and covers the rest. For 6 s it holds 3.3 s,
             // then fades over 2.7 s.
             StartCoroutine(EndFade(1f, dur, dur * .55f));
             for (float t = 0; t < dur && !skip; t += Time.unscaledDeltaTime)
             {
                 float k = Mathf.SmoothStep(0, 1, t / dur);
-                Place(Vector3.Lerp(from, to2, k), c + Vector3.up * .8f);
+                Place(Vector3.Lerp(from, to, k), c + Vector3.up * .8f);
                 yield return null;
             }
             // Forces a full shade even when the crane was skipped before its delayed fade began.

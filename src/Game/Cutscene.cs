@@ -454,8 +454,7 @@ namespace Lanlerix.Game
         void OnGUI()
         {
             GUI.depth = -20;
-            // S here is the UI scale, not the stake position.
-            float w = Screen.width, h = Screen.height, S = Ui.S;
+            float w = Screen.width, h = Screen.height, s = Ui.S;
             // The letterbox bars are each 11% of the screen height.
             float bar = h * 0.11f;
             Ui.Fill(new Rect(0, 0, w, bar), Color.black);
@@ -467,7 +466,7 @@ namespace Lanlerix.Game
                 // A typewriter effect at 40 characters per second: a 60-character line takes 1.5
                 // s.
                 int n = Mathf.Clamp(Mathf.FloorToInt(subTime * 40f), 0, subtitle.Length);
-                GUI.Label(new Rect(0, h - bar + 12 * S, w, bar), subtitle.Substring(0, n),
+                GUI.Label(new Rect(0, h - bar + 12 * s, w, bar), subtitle.Substring(0, n),
                           Ui.Text(30f, Ui.Paper, TextAnchor.UpperCenter));
             }
             if (!string.IsNullOrEmpty(bigText) && fade > 0.5f)
@@ -481,7 +480,7 @@ namespace Lanlerix.Game
                 GUI.color = was;
             }
             // Подсказка о пропуске
-            GUI.Label(new Rect(0, h - 36 * S, w - 24 * S, 30 * S), "Esc — пропустить",
+            GUI.Label(new Rect(0, h - 36 * s, w - 24 * s, 30 * s), "Esc — пропустить",
                       Ui.Text(16f, Ui.Gray, TextAnchor.MiddleRight));
         }
     }

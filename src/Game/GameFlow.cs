@@ -143,10 +143,10 @@ namespace Lanlerix.Game
 
             // Deaths take priority over a saved wave: deaths 2 gives "Смерть 2", deaths 0 with
             // wave 3 gives "Ждан вернулся", a fresh run gives "Отомсти им, Ждан".
-            string intro = p.deaths > 0 ? $"Смерть {p.deaths}. Ждан вернулся"
-                         : p.wave > 0   ? "Ждан вернулся" : "Отомсти им, Ждан";
+            string banner = p.deaths > 0 ? $"Смерть {p.deaths}. Ждан вернулся"
+                          : p.wave > 0   ? "Ждан вернулся" : "Отомсти им, Ждан";
             if (director != null)
-                director.Begin(p.wave, intro);
+                director.Begin(p.wave, banner);
 
             // Until the tutorial is finished, every Begin restarts the hints from the first one.
             if (!p.tutorialDone)
@@ -546,9 +546,8 @@ namespace Lanlerix.Game
             {
                 // Max keeps a delay of 0 from dividing by zero.
                 float t = Mathf.Clamp01((Time.unscaledTime - upgradeShownAt) / Mathf.Max(upgradeInputDelay, 0.01f));
-                float tw = offer.Count * cw + (offer.Count - 1) * gap;
-                Ui.Fill(new Rect(x0, y0 + ch + 24f * s, tw, 6f * s), new Color(1f, 1f, 1f, 0.15f));
-                Ui.Fill(new Rect(x0, y0 + ch + 24f * s, tw * t, 6f * s), Ui.Fire);
+                Ui.Fill(new Rect(x0, y0 + ch + 24f * s, total, 6f * s), new Color(1f, 1f, 1f, 0.15f));
+                Ui.Fill(new Rect(x0, y0 + ch + 24f * s, total * t, 6f * s), Ui.Fire);
             }
         }
 
