@@ -138,7 +138,7 @@ namespace Lanlerix.Movement
 
                 // Where to look from: from the pivot backwards along the target offset direction.
                 // If a wall gets in the way, we stop it a little in front, but not less than minDistance.
-                float target2 = fullDistance;
+                float targetDistance = fullDistance;
 
                 Vector3 pivot = cameraPivot.position;
                 Vector3 direction = cameraPivot.TransformDirection(local / Mathf.Max(fullDistance, 0.0001f));
@@ -156,19 +156,19 @@ namespace Lanlerix.Movement
                     // A sphere that already overlaps at the start reports distance 0. Such hits
                     // are skipped, so they never pull the camera in.
                     if (hits[i].distance <= 0f) continue;
-                    target2 = Mathf.Min(target2, hits[i].distance);
+                    targetDistance = Mathf.Min(targetDistance, hits[i].distance);
                 }
 
                 // The floor is capped at fullDistance. Early in a transition, when the arm is only
                 // 0.3 m, the camera stays at 0.3 m instead of jumping out to minDistance.
-                target2 = Mathf.Max(Mathf.Min(minDistance, fullDistance), target2);
+                targetDistance = Mathf.Max(Mathf.Min(minDistance, fullDistance), targetDistance);
 
                 // The wall pushes forward instantly (otherwise the camera clips into geometry for a
                 // second), the return is gradual (no jerking)
-                if (target2 < camDistance)
-                    camDistance = target2;
+                if (targetDistance < camDistance)
+                    camDistance = targetDistance;
                 else
-                    camDistance = Mathf.MoveTowards(camDistance, target2, recoverSpeed * dt);
+                    camDistance = Mathf.MoveTowards(camDistance, targetDistance, recoverSpeed * dt);
 
                 // Still never farther than we want to be — the blend itself is unaffected by walls
                 camDistance = Mathf.Min(camDistance, fullDistance);

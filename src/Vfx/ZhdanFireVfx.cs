@@ -352,8 +352,7 @@ namespace Lanlerix.Vfx
             }
             if (rend != null)
             {
-                var b = rend.bounds;
-                var c = b.center;
+                var c = rend.bounds.center;
                 var d = c - fist.position;
                 along = d.sqrMagnitude > 1e-6f ? d.normalized : -fist.up;
                 return c;
@@ -453,7 +452,7 @@ namespace Lanlerix.Vfx
             for (int i = 0; i < 2; i++)
             {
                 bool right = i == 1;
-                var pos = FistPos(right, out var along);
+                var pos = FistPos(right, out _);
 
                 bool active = phase == AttackPhase.Active && UsesFist(kind, right);
                 float amt = fr * (active ? 3f : 1f) * dt;
