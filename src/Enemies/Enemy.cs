@@ -530,9 +530,8 @@ namespace Lanlerix.Enemies
             state = State.Windup;
             var wind = charge ? 0.7f : windup;
             timer = wind;
-            var clip = charge ? "Run" : attackClip;
             if (charge) Play("Hit", 0.1f, restart: true);
-            else PlayAttack(clip, wind);
+            else PlayAttack(attackClip, wind);
 
             aimPoint = PlayerTarget.Chest;
             if (kind == EnemyKind.Bucket) aimPoint = LeadPoint(bucketFlightTime * 0.6f);
@@ -710,7 +709,7 @@ namespace Lanlerix.Enemies
             // seconds: horizontal speed covers the gap in t, and the upward term 0.5·g·t cancels
             // the drop. Example: a 9 m gap, t = 0.9 and g = 18 give 10 m/s forward plus 8.1 m/s
             // up. proj.gravity must stay equal to grav or the water misses.
-            var velocity = (target - origin) / t + Vector3.up * (0.5f * grav * t);
+            var launchVelocity = (target - origin) / t + Vector3.up * (0.5f * grav * t);
 
             var go = GameObject.CreatePrimitive(PrimitiveType.Sphere);
             go.name = "Water";
@@ -727,7 +726,7 @@ namespace Lanlerix.Enemies
             proj.knockback = knockback;
             proj.owner = gameObject;
             proj.splashMaterial = waterMaterial;
-            proj.Launch(velocity);
+            proj.Launch(launchVelocity);
 
             LanlerixSfx.Play("swing", origin, 0.8f, 0.8f);
         }

@@ -313,7 +313,7 @@ namespace Lanlerix.Enemies
         /// <summary>Точка появления — в пределах spawnDistance от игрока, лучше за спиной.</summary>
         bool PickSpawn(out Vector3 point)
         {
-            Vector3 py = PlayerTarget.Position;
+            Vector3 playerPos = PlayerTarget.Position;
             Vector3 fwd = PlayerTarget.Find() ? PlayerTarget.Transform.forward : Vector3.forward;
             point = Vector3.zero;
             float best = float.MinValue;
@@ -321,21 +321,21 @@ namespace Lanlerix.Enemies
             for (int n = 0; n < 24 && spawnPoints.Length > 0; n++)
             {
                 Vector3 c = spawnPoints[Random.Range(0, spawnPoints.Length)];
-                float d = Vector3.Distance(new Vector3(c.x, 0, c.z), new Vector3(py.x, 0, py.z));
+                float d = Vector3.Distance(new Vector3(c.x, 0, c.z), new Vector3(playerPos.x, 0, playerPos.z));
                 if (d < spawnDistance.x || d > spawnDistance.y) continue;
                 bool free = true;
                 // A point counts as taken if any enemy stands within about 1.4 m of it (√2).
                 foreach (var e in Enemy.All) if ((e.transform.position - c).sqrMagnitude < 2f) free = false;
                 if (!free) continue;
                 // За спиной выгоднее, чем перед.
-                float score = -Vector3.Dot((c - py).normalized, fwd) + Random.value * 0.5f;
+                float score = -Vector3.Dot((c - playerPos).normalized, fwd) + Random.value * 0.5f;
                 if (score > best) { best = score; point = c; }
             }
             // When no candidate fits, this is only a real spawn if the scene has no spawn points
             // at all. Otherwise it returns false and the enemy waits.
             if (best > float.MinValue) return true;
             Vector2 r = Random.insideUnitCircle.normalized * spawnDistance.x;
-            point = py + new Vector3(r.x, 0, r.y);
+            point = playerPos + new Vector3(r.x, 0, r.y);
             return spawnPoints.Length == 0;
         }
 

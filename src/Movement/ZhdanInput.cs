@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.LowLevel;
 
 // Input. Keyboard is the main scheme. Gamepad is a thin layer over the same scheme,
 // mouse is look, dash and attack. No delegated
@@ -29,18 +30,12 @@ namespace Lanlerix.Movement
         public bool dashOnMouseButton4 = true;
 
         [Header("Геймпад")]
-        public UnityEngine.InputSystem.LowLevel.GamepadButton jumpButton
-            = UnityEngine.InputSystem.LowLevel.GamepadButton.South;      // A / Cross
-        public UnityEngine.InputSystem.LowLevel.GamepadButton dashButton
-            = UnityEngine.InputSystem.LowLevel.GamepadButton.RightShoulder;
-        public UnityEngine.InputSystem.LowLevel.GamepadButton slideButton
-            = UnityEngine.InputSystem.LowLevel.GamepadButton.East;
-        public UnityEngine.InputSystem.LowLevel.GamepadButton cameraToggleButton
-            = UnityEngine.InputSystem.LowLevel.GamepadButton.RightStick;
-        public UnityEngine.InputSystem.LowLevel.GamepadButton attackButton
-            = UnityEngine.InputSystem.LowLevel.GamepadButton.RightTrigger;    // R2 / RT
-        public UnityEngine.InputSystem.LowLevel.GamepadButton heavyButton
-            = UnityEngine.InputSystem.LowLevel.GamepadButton.LeftTrigger;     // L2 / LT (hold)
+        public GamepadButton jumpButton = GamepadButton.South;      // A / Cross
+        public GamepadButton dashButton = GamepadButton.RightShoulder;
+        public GamepadButton slideButton = GamepadButton.East;
+        public GamepadButton cameraToggleButton = GamepadButton.RightStick;
+        public GamepadButton attackButton = GamepadButton.RightTrigger;    // R2 / RT
+        public GamepadButton heavyButton = GamepadButton.LeftTrigger;     // L2 / LT (hold)
 
         [Tooltip("Скорость поворота камеры правым стиком, град/с")]
         public float gamepadLookSpeed = 220f;
