@@ -502,7 +502,7 @@ namespace Lanlerix.Enemies
             bool sees = SeesPlayer();
             // The firing window is wider than the holding band. Defaults give 4.2–20 m, against a
             // band of 7–16 m.
-            if (cooldownTimer <= 0f & sees && dist > keepDistance.x * 0.6f && dist < keepDistance.y + 4f)
+            if (cooldownTimer <= 0f && sees && dist > keepDistance.x * 0.6f && dist < keepDistance.y + 4f)
             {
                 BeginWindup(charge: false);
                 return Vector3.zero;
